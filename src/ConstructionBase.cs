@@ -1,0 +1,6 @@
+/// <summary>
+/// Marker base for construction behaviours.
+/// </summary>
+public abstract class ConstructionBase : AgentBase
+{
+}

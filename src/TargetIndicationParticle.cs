@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker component used to fetch path particles from the pool.
+/// </summary>
+public class TargetIndicationParticle : MonoBehaviour { 
+}
