@@ -12,9 +12,9 @@ public class AIEngine : UnityEngine.MonoBehaviour
 	
 	public AIEngine()
 	{
-		// One row per AgentType below AGENT_MAX, each with MAX_AGENTS_PER_TYPE slots; an enum id
+		// One row per AgentType below NUM_AGENT_TYPES, each with MAX_AGENTS_PER_TYPE slots; an enum id
 		// of 50 or more in any category would throw IndexOutOfRangeException in AddState.
-		mAgents = new AgentBase[(int)AgentType.AGENT_MAX][];
+		mAgents = new AgentBase[(int)AgentType.NUM_AGENT_TYPES][];
 		for (int i = 0; i < mAgents.Length; ++i)
 		{
 			mAgents[i] = new AgentBase[MAX_AGENTS_PER_TYPE];

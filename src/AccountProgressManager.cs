@@ -1,4 +1,3 @@
-using Core.TransactionModel.Processing;
 
 public class AccountProgressManager {
   private int mExperience = 0;

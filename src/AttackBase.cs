@@ -703,7 +703,7 @@ public class AttackBase : AgentBase
 
 		if (entity.EntityDefinition.HasAttackFxType(AttackFX.Fall) && target.EntityState.IsAlive && target.IsOfType(EntityType.Unit) && !target.IsOfType(EntityType.Air))
 		{
-			target.EntityState.Kill(new EffectSource(entity), isKnockback: true);
+			target.EntityState.Kill(new EffectSource(entity), suppressVFX: true);
 		}
 
 		if (entity.EntityDefinition.HasAttackFxType(AttackFX.Wet) && target.EntityState.IsAlive)
@@ -736,7 +736,7 @@ public class AttackBase : AgentBase
             cure.EntityState.AnimationState.FacingDirection = target.EntityState.AnimationState.FacingDirection;
             cure.EntityState.PreviousCell = target.EntityState.PreviousCell;
 
-            target.EntityState.Kill(new EffectSource(entity), isKnockback: true);
+            target.EntityState.Kill(new EffectSource(entity), suppressVFX: true);
 
             // If this is our first zombie cured...
             if (mWorld.ScriptManager.GetScriptVariable(SCRIPT_VARIABLE_ZOMBIE_CURED) == 0)

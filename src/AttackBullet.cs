@@ -70,7 +70,7 @@ public class AttackBullet : AttackBase
                 if (fader.enabled)
                 {
                     fader.AutoStart = false;
-                    fader.FadeIn(0.05f, forceFade: true);
+                    fader.FadeIn(0.05f, initializeToTransparent: true);
                 }
                 else
                 {

@@ -201,7 +201,7 @@ public class Barracks : BuildingBase
         {
 		    this.mUnitTrainingTimerBar = GameObject.Find("UiFaceplateManager").GetComponent<UiFaceplateManager>().RegisterForTimerBar(this, "unitTraining");
 		    this.mUnitTrainingTimerBar.Initialize(this, "ui_bar_solid_teal", "ui_bar_bg_black", true, false, 0f, 80f, 280f, true, "ui_icon_unit_100");
-		    this.BuildingMoved = (UiWorldPositionHandler)Delegate.Combine(this.BuildingMoved, new UiWorldPositionHandler(this.mUnitTrainingTimerBar.UpdatePosition));
+		    this.BuildingMoved += new UiWorldPositionHandler(this.mUnitTrainingTimerBar.UpdatePosition);
         }
 		this.mFloatingIconManager = GameObject.Find("FloatingIconManager").GetComponent<UiFloatingIconManager>();
 
@@ -243,7 +243,7 @@ public class Barracks : BuildingBase
        	base.OnDestroy();
 		if (this.mUnitTrainingTimerBar != null)
 		{
-			this.BuildingMoved = (UiWorldPositionHandler)Delegate.Remove(this.BuildingMoved, new UiWorldPositionHandler(this.mUnitTrainingTimerBar.UpdatePosition));
+			this.BuildingMoved -= new UiWorldPositionHandler(this.mUnitTrainingTimerBar.UpdatePosition);
             GameObject uiFaceplateManager = GameObject.Find("UiFaceplateManager");
             if(uiFaceplateManager != null)
             {
@@ -278,7 +278,7 @@ public class Barracks : BuildingBase
 
 			// Completion is only applied for the main entity state group, so units are never added
 			// from any other group; the others just show the timer bar.
-			if (this.EntityState.EntityGroup == NativeEntityStateGroup.Main && currentUnitTrainingMillisecondsRemaining == 0)
+			if (this.EntityState.EntityGroup == EntityGroup.Build && currentUnitTrainingMillisecondsRemaining == 0)
 			{
 				if (this.mDoesCurrentUnitFitInStorage)
 				{

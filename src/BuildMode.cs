@@ -355,7 +355,7 @@ public class BuildMode : BuildModeBase {
         // it.
         foreach(MissionWaveEvent evt in ActiveMission.WaveEvents)
         {
-            if (evt.Type == MissionWaveEvent.WaveType.SURVIVORS)
+            if (evt.Type == MissionWaveEvent.WaveType.Survivor)
             {
                 foreach (UnitDefinition unit in evt.Units)
                 {
@@ -650,11 +650,11 @@ public class BuildMode : BuildModeBase {
         base.OnDefenseFailed();
         if ((mDefenseStats != null) && (mDefenseStats.DefenseWon == false))
         {
-            mUiNavigator.ShowPopupAdvisor(string.Empty, LocalizationUtil.LocPrint(("TXT_DEFENSE_FAILED_MESSAGE")), UnitInfo.UnitType.Scout, null, false, 0, true);  // just a generic situation, so display a scout. 
+            mUiNavigator.ShowPopupAdvisor(string.Empty, LocalizationUtil.LocPrint(("TXT_DEFENSE_FAILED_MESSAGE")), 1, null, false, 0, true);  // just a generic situation, so display a scout. 
         }
         else if ((mDefenseStats != null) && (mDefenseStats.NumRescuedSurvivors == 0))
         {
-            mUiNavigator.ShowPopupAdvisor(string.Empty, LocalizationUtil.LocPrint(("TXT_DEFENSE_NO_SURVIVORS_MESSAGE")), UnitInfo.UnitType.Scout, null, false, 0, true);  // Telling user why they didn't get any survivors.
+            mUiNavigator.ShowPopupAdvisor(string.Empty, LocalizationUtil.LocPrint(("TXT_DEFENSE_NO_SURVIVORS_MESSAGE")), 1, null, false, 0, true);  // Telling user why they didn't get any survivors.
         }
 
         if (mDefenseStats != null)

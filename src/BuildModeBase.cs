@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using TorviVia;
-using TorviVia.AI;
 using UnityEngine;
 
 public abstract class BuildModeBase : GameModeBase
@@ -429,7 +428,7 @@ public abstract class BuildModeBase : GameModeBase
 
         // Both shield displays start from the failure threshold.
         mTownHallShield.Initialize(mZombieBunkerThreshold);
-        mBuildHud.ShieldHud.Initialize(mZombieBunkerThreshold);
+        mBuildHud.ShieldHud.Initialize(mZombieBunkerThreshold, false);
 
         // Make the hero sprint
         Hero hero = mWorld.LocalHero;
@@ -804,7 +803,7 @@ public abstract class BuildModeBase : GameModeBase
         Hero hero = mWorld.LocalHero;
         // A defeated hero is sent to hide once. Checking for the hide strategy stops repeated
         // retreat calls every frame.
-        if ( hero != null && hero.EntityState.IsDefeated && hero.EntityState.AgentStrategy.CurrentAgentID != StrategyAgent.STRATEGY_HIDE )
+        if ( hero != null && hero.EntityState.IsDefeated && hero.EntityState.AgentStrategy.CurrentAgentID != (int)StrategyAgent.STRATEGY_HIDE )
         {
             MakeHeroRetreat();
         }
@@ -1196,7 +1195,7 @@ public abstract class BuildModeBase : GameModeBase
     protected void SetBuildingRangeIndicatorsEnabled( bool flag )
     {
         #region Attractors
-        RangeIndicatedBuilding.Mode mode = flag ? RangeIndicatedBuilding.Mode.Manual : RangeIndicatedBuilding.Mode.Off;
+        RangeIndicatedBuilding.Mode mode = RangeIndicatedBuilding.Mode.Manual;
         List< BuildingBase > attractors = mWorld.BuildingList.FilterBuildings( EntityType.Attractor, EntityType.None );
         foreach( BuildingBase building in attractors )
         {
@@ -1225,7 +1224,7 @@ public abstract class BuildModeBase : GameModeBase
         #endregion // Attractors
 
         #region Armed
-        mode = flag ? RangeIndicatedBuilding.Mode.On : RangeIndicatedBuilding.Mode.Off;
+        mode = flag ? RangeIndicatedBuilding.Mode.NearestEnemyTarget : RangeIndicatedBuilding.Mode.Manual;
         List< BuildingBase > armedBuildings = mWorld.BuildingList.FilterBuildings( EntityType.Armed, EntityType.None );
         foreach( BuildingBase building in armedBuildings )
         {
@@ -1255,11 +1254,11 @@ public abstract class BuildModeBase : GameModeBase
         }
         #endregion // Armed
 
-        mode = flag ? RangeIndicatedBuilding.Mode.FriendlyAttraction : RangeIndicatedBuilding.Mode.Off;
+        mode = flag ? RangeIndicatedBuilding.Mode.NearestAllyFire : RangeIndicatedBuilding.Mode.Manual;
         List<BuildingBase> fireHalls = mWorld.BuildingList.FindBuildingsWithName(NAME_FIREHALL);
         SetupRangeIndicatedDecoy(fireHalls, mode, flag);
 
-        mode = flag ? RangeIndicatedBuilding.Mode.On : RangeIndicatedBuilding.Mode.Off;
+        mode = flag ? RangeIndicatedBuilding.Mode.NearestEnemyTarget : RangeIndicatedBuilding.Mode.Manual;
         List<BuildingBase> discos = mWorld.BuildingList.FindBuildingsWithName(NAME_DISCO);
         SetupRangeIndicatedDecoy(discos, mode, flag);
 

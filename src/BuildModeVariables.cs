@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Zombie3;
 
 /// <summary>
 /// Holds, per gating building, a list indexed by level minus one of {building name, count} limits;

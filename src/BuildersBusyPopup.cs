@@ -10,8 +10,8 @@ public class BuildersBusyPopup : SpendPCConfirmationPopup
         var cost = CalculateLowestBuildCost();
         var isBalanceSufficient = World.Instance.ResourceManager.PremiumCurrencyBalance >= cost;
 
-        Show(Wellezo.Core.Util.LocalizationUtil.LocPrint("TXT_POPUP_BUILDERS_ARE_BUSY_TITLE"),
-            Wellezo.Core.Util.LocalizationUtil.LocPrint("TXT_POPUP_BUILDERS_ARE_BUSY_MSG"),
+        Show(LocalizationUtil.LocPrint("TXT_POPUP_BUILDERS_ARE_BUSY_TITLE"),
+            LocalizationUtil.LocPrint("TXT_POPUP_BUILDERS_ARE_BUSY_MSG"),
             cost,
             isBalanceSufficient,
             SpendPCConfirmationPopup.CurrencyType.Fuel,

@@ -78,7 +78,7 @@ public class BuildingFloatingIconController : MonoBehaviour
                     mFloatingIcon = mFloatingIconManager.RegisterForIcon(Building, UiFloatingIconId.FULL_CAPACITY).GetComponent<UiFloatingSpeechBubble>();
                     if (mFloatingIcon == null)
                     {
-                        Debug.LogError("Invalid Floating icon setup on " + Building.Definition.Name);
+                        Debug.LogError("Invalid Floating icon setup on " + Building.EntityDefinition.Name);
                     }
                 }
                 else

@@ -7,7 +7,7 @@ public class ConstructionActive : ConstructionBase
     {
         // Only an unstarted timer is marked in progress; a state that is already in progress or
         // complete is left as it is.
-        if (entity.EntityState.ConstructionState == ConstructionState.State_None)
+        if (entity.EntityState.ConstructionState == ConstructionState.State_Paused)
         {
             entity.EntityState.ConstructionState = ConstructionState.State_InProgress;
         }
@@ -19,7 +19,7 @@ public class ConstructionActive : ConstructionBase
     {
         // The timer only advances in campaign mode.
         if (entity.EntityState.ConstructionState == ConstructionState.State_InProgress &&
-            CurrentGameMode.Instance.GameModeType == GameModeType.Campaign)
+            CurrentGameMode.Instance.GameModeType == GameModeType.Build)
         {
             DateTime now = ServerClock.Now;
             double secondsElapsed = (now - entity.EntityState.ActionTime).TotalSeconds;

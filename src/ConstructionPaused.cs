@@ -10,10 +10,10 @@ public class ConstructionPaused : ConstructionBase
             double secondsElapsed = (entity.EntityState.CreationTime - entity.EntityState.ActionTime).TotalSeconds;
             
             entity.EntityState.ConstructionTimeRemaining = Mathf.Max((int)(entity.EntityState.ConstructionLength - secondsElapsed), 0);
-            // Time still left sends the building back to State_None, so ConstructionActive marks
+            // Time still left sends the building back to State_Paused, so ConstructionActive marks
             // it in progress again on Enter.
             entity.EntityState.ConstructionState = 
-                entity.EntityState.ConstructionTimeRemaining > 0 ? ConstructionState.State_None : ConstructionState.State_Complete;
+                entity.EntityState.ConstructionTimeRemaining > 0 ? ConstructionState.State_Paused : ConstructionState.State_Complete;
         }
     }
 }

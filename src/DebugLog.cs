@@ -313,6 +313,12 @@ public class DebugLog
 		}
 	}
 
+	// A plain formatted line for the verbose replay logs; callers check EnableVerboseReplayLogging.
+	public void WriteLineFormat(string format, params object[] args)
+	{
+		LogVerboseReplayData(Category.Pathfinding, string.Format(format, args));
+	}
+
 	private void Log (LogType type, Category category, string message)
 	{
 		if(mEnabled && CategoryEnabled(category))

@@ -62,7 +62,7 @@ public class DiscoBuilding : RangeIndicatedBuilding
 		
 		// register for a timer bar to show the effect duration
 		EffectDurationBar = GameObject.Find("UiFaceplateManager").GetComponent<UiFaceplateManager>().RegisterForTimerBar(this, DISCO_EFFECT_DURATION_TIMER_ID);
-		EffectDurationBar.Initialize(this, "ui_bar_solid_green", "ui_bar_bg_white");
+		EffectDurationBar.Initialize(this, "ui_bar_solid_green", "ui_bar_bg_white", false);
 		
 		// subscribe the timer bar to our own moved event (this happens on mBuildingMoved which only happens for construction)
 		BuildingMoved -= EffectDurationBar.UpdatePosition;

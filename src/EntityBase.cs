@@ -21,11 +21,11 @@ public class EntityBase : MonoBehaviour
     protected UiHealthBar mHealthBar;
 	
 	public StrategyAgent CurrentStrategyAgent = StrategyAgent.None;
-	public DestinationAgent CurrentDestinationAgent = DestinationAgent.None;
-	public MoveAgent CurrentMoveAgent = MoveAgent.None;
-	public AttackAgent CurrentAttackAgent = AttackAgent.None;
-	public NavigationAgent CurrentNavigationAgent = NavigationAgent.None;
-	public CollisionAgent CurrentCollisionAgent = CollisionAgent.None;
+	public DestinationAgent CurrentDestinationAgent = DestinationAgent.DESTINATION_NULL;
+	public MoveAgent CurrentMoveAgent = MoveAgent.MOVE_NULL;
+	public AttackAgent CurrentAttackAgent = AttackAgent.ATTACK_NULL;
+	public NavigationAgent CurrentNavigationAgent = NavigationAgent.NAVIGATION_NULL;
+	public CollisionAgent CurrentCollisionAgent = CollisionAgent.COLLISION_NONE;
 	public TargetAgent CurrentTargetAgent = TargetAgent.None;
 
     public SpriteRenderer Sprite;

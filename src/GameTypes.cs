@@ -1,3 +1,4 @@
+#if false // duplicate of GameModeType.cs, the copy the code builds
 public enum GameModeType
 {
   Build,
@@ -11,6 +12,7 @@ public enum GameModeType
   Testbed,
   Editor,
 }
+#endif
 public enum RaidState
 {
   State_Loading,

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Zombie3;
 
 /// <summary>
 /// No members; only a component type.

@@ -61,6 +61,8 @@ public enum EntityType : ulong
   StackBase = 70368744177664, // 0x0000400000000000
   LockedTerrain = 140737488355328, // 0x0000800000000000
   PCGenerator = 281474976710656, // 0x0001000000000000
+  LotCornerOuter = 562949953421312, // 0x0002000000000000
+  LotCornerInner = 1125899906842624, // 0x0004000000000000
   /// <summary>
   /// All sets every bit, including ones no member uses, so x &amp; All is nonzero for anything but
   /// None.
@@ -177,6 +179,7 @@ public enum ConstructionType
   Type_New,
   Type_Upgrade,
   Type_Any,
+  Type_NotUsed,
 }
 public enum ConstructionState
 {
@@ -230,6 +233,7 @@ public enum EntityGroup
   Raider,
   Raidee,
   Defend,
+  Offense = Build, // the player's own town: hero, army, research and missions load with it
 }
 public enum ScrimType
 {

@@ -45,12 +45,12 @@ public class PurchaseOptionBuilding : PurchaseOption
             }
             else
             {
-                Logger.LogError( string.Format( "PurchaseOptionBuilding : Building {0} was not able to find the defintion for level {1}", buildingName, buildingLevel ) );
+                DebugLog.Instance.LogError( DebugLog.Category.System, string.Format( "PurchaseOptionBuilding : Building {0} was not able to find the defintion for level {1}", buildingName, buildingLevel ) );
             }
         }
         else
         {
-            Logger.LogError( string.Format( "PurchaseOptionBuilding : Store asked for building template {0}, but none found.", buildingName ) );
+            DebugLog.Instance.LogError( DebugLog.Category.System, string.Format( "PurchaseOptionBuilding : Store asked for building template {0}, but none found.", buildingName ) );
         }
 
         FirstFree = firstFree;

@@ -1,6 +1,5 @@
 using TorviVia;
 
-using Sundown;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -584,7 +583,7 @@ public class RaidTutorialMainMode : RaidModeBase {
         World.WorldLoaded -= OnWorldLoaded;
         CurrentGameMode.TransitionToBuildMode();
         mUINavigator.ShowPopupGeneric(LocalizationUtil.LocPrint("TXT_POPUP_STATIC_WORLD_LOAD_FAILED_TITLE"),
-                                        LocalizationUtil.LocPrint("TXT_POPUP_STATIC_WORLD_LOAD_FAILED_MESSAGE"));
+                                        LocalizationUtil.LocPrint("TXT_POPUP_STATIC_WORLD_LOAD_FAILED_MESSAGE"), false);
         Telemetry.TelemetryManager<SundownTelemetryManager>.Instance.SendEvent(SundownTelemetryFactory.CreateConnectivityErrorEvent("Raid tutorial static world load failed"));
     }
 

@@ -535,7 +535,7 @@ public class RaidMode : RaidModeBase
 			                                 replayData, currentReserveTroopsMinusStarting.Serialize(), mCurrentReserveTroops.Serialize(), 
 			                                 mRaidResultsInfo.BonusResources, mRaidResultsInfo.IsShieldBroken,
 			                                 mRaidStartTime, mRaidFinishTime, earnedXp, mTriggeredTrapIds,
-			                                 mRaidResultsInfo.DidRaiderWin, isValidRaid: true);
+			                                 mRaidResultsInfo.DidRaiderWin, createRaidLog: true);
 
 		ServerRequestManager.Instance.Enqueue(postRaidReportRequest);
 

@@ -258,7 +258,7 @@ public abstract class RaidModeBase : GameModeBase
             }
             else if (building.EntityDefinition.Name == "Graveyard")
             {
-                (building as TorviVia.Barracks).FloatingIconsEnabled = false;
+                (building as Barracks).FloatingIconsEnabled = false;
             }
             else if (building.EntityDefinition.Name == "Pharmacy")
             {
@@ -1175,7 +1175,7 @@ public abstract class RaidModeBase : GameModeBase
     /// </summary>
     protected void SetBuildingRangeIndicatorsEnabled(bool flag)
     {
-        RangeIndicatedBuilding.Mode mode = (flag ? RangeIndicatedBuilding.Mode.Automatic : RangeIndicatedBuilding.Mode.Manual);
+        RangeIndicatedBuilding.Mode mode = (flag ? RangeIndicatedBuilding.Mode.NearestEnemyAttraction : RangeIndicatedBuilding.Mode.Manual);
         List<BuildingBase> attractors = World.BuildingList.FilterBuildings(EntityType.Attractor, EntityType.None);
         foreach (BuildingBase attractor in attractors)
         {
@@ -1207,7 +1207,7 @@ public abstract class RaidModeBase : GameModeBase
 
         // Armed buildings show their range all the time while the raid is on; the max range is
         // hidden for guns stacked on the bunker.
-        mode = (flag ? RangeIndicatedBuilding.Mode.AutomaticAlwaysOn : RangeIndicatedBuilding.Mode.Manual);
+        mode = (flag ? RangeIndicatedBuilding.Mode.NearestEnemyTarget : RangeIndicatedBuilding.Mode.Manual);
         List<BuildingBase> armedBuildings = World.BuildingList.FilterBuildings(EntityType.Armed, EntityType.None);
         foreach (BuildingBase armedBuilding in armedBuildings)
         {

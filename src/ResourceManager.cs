@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using TorviVia;
-using TorviVia.GameMode;
-using TorviVia.Alliance;
 
 
 public class ResourceStorage

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using TorviVia;
 
 /// <summary>
 /// Restocks the selected building, or every restockable building at once, after the player confirms

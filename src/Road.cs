@@ -323,14 +323,14 @@ public class Road : MonoBehaviour {
 
         if (str != null)
         {
-            mSpriteState.SetAsset(str);
+            mSpriteState.SetAsset(str, 0);
             mSpriteState.SetSpriteIndex(0);
         }
         else
         {
             // Fallback when no rule above gave an asset, for example when Size is neither 1 nor 2.
             string assetName = SpriteName.AssetPrefix;
-            mSpriteState.SetAsset(assetName);
+            mSpriteState.SetAsset(assetName, 0);
             mSpriteState.SetSpriteIndex(0);
         }
 

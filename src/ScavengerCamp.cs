@@ -91,7 +91,7 @@ public class ScavengerCamp : BuildingBase
 	        HideCollectionIcon();
 		}
 		else if (this.EntityState.GetTotalResources() >= GetMinCollectionAmount()
-			&& this.EntityState.AgentStrategy.CurrentAgentID == BuildingAgentID.Sniper
+			&& this.EntityState.AgentStrategy.CurrentAgentID == (int)StrategyAgent.STRATEGY_SCAVENGE
 			&& this.BuildingState == BuildingState.State_Active)
 		{
             ShowCollectionIcon();			
@@ -186,7 +186,7 @@ public class ScavengerCamp : BuildingBase
         bool ret = base.OnSelected();
 
 		// A successful collect on tap returns false, so the building does not become selected.
-		if(EntityState.AgentStrategy.CurrentAgentID == BuildingAgentID.Sniper &&
+		if(EntityState.AgentStrategy.CurrentAgentID == (int)StrategyAgent.STRATEGY_SCAVENGE &&
 			EntityState.GetTotalResources() >= GetMinCollectionAmount() &&
 			CollectResources(true))
 		{

@@ -1,4 +1,4 @@
-public class ScriptEnableInputComponent : TorviVia.ScriptComponent
+public class ScriptEnableInputComponent : ScriptComponent
 {
 	public ScriptEnableInputComponent (TorviVia.ScriptArguments args) : base (args)
 	{

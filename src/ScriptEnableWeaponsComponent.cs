@@ -1,4 +1,4 @@
-public class ScriptEnableWeaponsComponent : TorviVia.ScriptComponent
+public class ScriptEnableWeaponsComponent : ScriptComponent
 {
 	public ScriptEnableWeaponsComponent (TorviVia.ScriptArguments args) : base (args)
 	{

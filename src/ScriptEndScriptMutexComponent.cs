@@ -1,5 +1,5 @@
 /// <summary>Tell the script manager the caller no longer needs script mutex.</summary>
-public class ScriptEndScriptMutexComponent : TorviVia.ScriptComponent
+public class ScriptEndScriptMutexComponent : ScriptComponent
 {
     public ScriptEndScriptMutexComponent(TorviVia.ScriptArguments args) : base(args)
     {

@@ -153,10 +153,10 @@ public class ScriptFocusCameraComponent : ScriptFocusCameraPointComponent
                     if (entityRef.EntityState.Altitude < SCRIPT_FOCUS_CAMERA_MAX_ALTITUDE)
                     {
                         // Attacking horde units are preferred over idle ones with the same type.
-                        if ((entityRef.EntityState.AgentStrategy.CurrentAgentID == SquadAgentID.SMASH_MONUMENT) ||
-                            (entityRef.EntityState.AgentStrategy.CurrentAgentID == SquadAgentID.ATTACK_POWERK) ||
-                            (entityRef.EntityState.AgentStrategy.CurrentAgentID == SquadAgentID.ATTACK_POWERUP) ||
-                            (entityRef.EntityState.AgentStrategy.CurrentAgentID == SquadAgentID.ATTACK_POWERSPEED))
+                        if ((entityRef.EntityState.AgentStrategy.CurrentAgentID == (int)StrategyAgent.STRATEGY_ENRAGED) ||
+                            (entityRef.EntityState.AgentStrategy.CurrentAgentID == (int)StrategyAgent.STRATEGY_ENRAGED_HEALER) ||
+                            (entityRef.EntityState.AgentStrategy.CurrentAgentID == (int)StrategyAgent.STRATEGY_ENRAGED_FIREMAN) ||
+                            (entityRef.EntityState.AgentStrategy.CurrentAgentID == (int)StrategyAgent.STRATEGY_BIKERZOMBIE))
                         {
                             mTarget = entityRef;
                             potentialTargets.Add(entityRef);

@@ -184,7 +184,7 @@ public class ScriptManager : ActivatedBehavior
         ParseAllScripts(World.Bunker.Level);
 
         // Initialize common script vars we need on script start
-        if (CurrentGameMode.Instance.GameModeType == GameModeType.GMT_BUILD && this.World.IsLocalPlayer)
+        if (CurrentGameMode.Instance.GameModeType == GameModeType.Build && this.World.IsLocalPlayer)
         { 
             // BunkerLevel is set only for the local player in build mode. For anyone else it reads
             // as 0.
@@ -954,7 +954,7 @@ public class ScriptManager : ActivatedBehavior
     {
         // Any bunker add or completion refreshes BunkerLevel and prunes old level flags. The level
         // is re-read from the list rather than taken from the event argument.
-        if( building.IsOfType( EntityType.Bunker ) && CurrentGameMode.Instance.GameModeType == GameModeType.GMT_BUILD && this.World.IsLocalPlayer)
+        if( building.IsOfType( EntityType.Bunker ) && CurrentGameMode.Instance.GameModeType == GameModeType.Build && this.World.IsLocalPlayer)
         {
             BuildingBase bunker = this.BuildingList.FindBunker( );
             mScriptVolatileVariables["BunkerLevel"] = bunker.Level;

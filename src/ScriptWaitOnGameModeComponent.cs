@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using TorviVia;
 
 /// <summary>
 /// Completes when the current game mode type matches Args[0], parsed by name.

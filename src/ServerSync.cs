@@ -345,7 +345,7 @@ public class ServerSync : MonoBehaviour
 			mNavigator.ShowPopupGeneric( errorTitle, errorString, false, false, new GenericPopup.GenericPopupOption( Localization.Get( "TXT_BTN_RECONNECT" ), OnServerErrorPopupAccepted ) );
         }
 
-        SundownTelemetryEvent evt = SundownTelemetryFactory.CreateConnectivityErrorEvent( errorMessage );
+        Telemetry.TelemetryEvent evt = SundownTelemetryFactory.CreateConnectivityErrorEvent( errorMessage );
         Telemetry.TelemetryManager< SundownTelemetryManager >.Instance.SendEvent( evt );
     }
     

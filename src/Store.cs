@@ -217,7 +217,7 @@ public class Store : UiScreenBase
             {
                 mShouldRefreshPage = false;
                 
-                Logger.LogDebug( string.Format( "Store.Update() : Refreshing Page after {0} frame delay", mInitialRefreshFrameDelay ) );
+                DebugLog.Instance.Log( DebugLog.Category.System, string.Format( "Store.Update() : Refreshing Page after {0} frame delay", mInitialRefreshFrameDelay ) );
                 RefreshPage();
             }
         }
@@ -419,7 +419,7 @@ public class Store : UiScreenBase
 
         if( !isCategoryFound )
         {
-            Logger.LogError( string.Format( "Store::ShowCategory : Attempted to show category {0}, but none was found in definitions.", categoryName ) );
+            DebugLog.Instance.LogError( DebugLog.Category.System, string.Format( "Store::ShowCategory : Attempted to show category {0}, but none was found in definitions.", categoryName ) );
 
             BackButton.gameObject.SetActive( false );
             mIsShowingStoreHome = true;
@@ -710,7 +710,7 @@ public class Store : UiScreenBase
             }
             else
             {
-                Logger.LogError( "Store::PopulateCategoryButtons - Attempted to create category button, but out of buttons." );
+                DebugLog.Instance.LogError( DebugLog.Category.System, "Store::PopulateCategoryButtons - Attempted to create category button, but out of buttons." );
             }
         }
         // we're done enumerating
@@ -817,7 +817,7 @@ public class Store : UiScreenBase
                 }
                 else
                 {
-                    Logger.LogError( "Store::PopulatePurchaseButtons - Attempted to create purchase button, but out of buildings buttons." );
+                    DebugLog.Instance.LogError( DebugLog.Category.System, "Store::PopulatePurchaseButtons - Attempted to create purchase button, but out of buildings buttons." );
                 }
             }
             else if( option is PurchaseOptionPremiumCurrency )
@@ -845,12 +845,12 @@ public class Store : UiScreenBase
                 }
                 else
                 {
-                    Logger.LogError( "Store::PopulatePurchaseButtons - Attempted to create purchase button, but out of PC buttons." );
+                    DebugLog.Instance.LogError( DebugLog.Category.System, "Store::PopulatePurchaseButtons - Attempted to create purchase button, but out of PC buttons." );
                 }
             }
             else
             {
-                Logger.LogError( "Store::PopulatePurchaseButtons - Attempted to create purchase button, but no button prefab for this category." );
+                DebugLog.Instance.LogError( DebugLog.Category.System, "Store::PopulatePurchaseButtons - Attempted to create purchase button, but no button prefab for this category." );
             }
 
             // transit to the next cell position
@@ -950,7 +950,7 @@ public class Store : UiScreenBase
             newObject.GetComponent<UIDragScrollView>().scrollView = ScrollView;
             
             cache.Add( newObject );
-            Logger.LogWarning( "Store::EnsureMinButtonCacheSize - UI pool expanded to fit " + prefab.name + " " + cache.Count.ToString() );
+            DebugLog.Instance.LogWarning( DebugLog.Category.System, "Store::EnsureMinButtonCacheSize - UI pool expanded to fit " + prefab.name + " " + cache.Count.ToString() );
         }
     }
 

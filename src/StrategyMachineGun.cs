@@ -42,7 +42,7 @@ public class StrategyMachineGun : StrategyBase {
 	}
 	
 	public override void Update(EntityBase entity, float deltatime) {
-		if (entity.EntityState.AttackingState == AttackingState.State_NotAttacking) {
+		if (entity.EntityState.AttackingState == EntityState.AttackState.Ready) {
 			
 				// With no target in range the turret sweeps idly between random points and holds
 				// each for one to ten seconds.

@@ -16,7 +16,7 @@ public class StrategyRescueSurvivors : StrategyBase {
 	public override void Update(EntityBase entity, float deltatime) {
 		base.Update(entity, deltatime);
 		// Once escaping, the helicopter deactivates itself when it reaches the destination.
-		if (entity.EntityState.AgentDestination.CurrentAgentID == (int)DestinationAgent.DESTINATION_ESCAPE) {
+		if (entity.EntityState.AgentDestination.CurrentAgentID == (int)DestinationAgent.DESTINATION_TARGETPOSITION) {
 			if (entity.EntityState.AtDestination()) {
 				entity.EntityState.Active = false;
 				entity.gameObject.SetActive(false);

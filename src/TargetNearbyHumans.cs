@@ -26,7 +26,7 @@ public class TargetNearbyHumans : TargetBase {
                 state.CurrentTargetCell = currentTargetEntity.GetTargetCell(entity);
 
 				if (DebugLog.Instance.EnableVerboseReplayLogging)
-					Logging.LogFormat("New target: {0}! State: {1}", currentTargetEntity, entity.GetEntityState());
+					DebugLog.Instance.WriteLineFormat("New target: {0}! State: {1}", currentTargetEntity, entity.EntityState);
 			}
 			else if( state.TargetEntity != null
 					&& !CanTargetEntity(entity, state.TargetEntity))
@@ -35,7 +35,7 @@ public class TargetNearbyHumans : TargetBase {
                 // Because of this, the target may not always be within range, so we need to validate okay to have this check here.
 
 				if (DebugLog.Instance.EnableVerboseReplayLogging)
-					Logging.LogFormat("Dropping old target: {0}! State: {1}", state.TargetEntity, entity.GetEntityState());
+					DebugLog.Instance.WriteLineFormat("Dropping old target: {0}! State: {1}", state.TargetEntity, entity.EntityState);
 
 				// CurrentTargetCell falls back to the entity's own cell so that movement code
 				// still has a cell to use.

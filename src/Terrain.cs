@@ -577,7 +577,7 @@ public class Terrain : ActivatedBehavior
     public void UpdateIntersections()
     {
         // Only add intersections in the default game mode.
-        if (CurrentGameMode.Instance.GameModeType != GameModeType.BuildMode)
+        if (CurrentGameMode.Instance.GameModeType != GameModeType.Build)
         {
             return;
         }

@@ -208,7 +208,7 @@ public class TestbedMode : GameModeBase
             {
                 // Movement and attack animations are left out because clicks and the attack button
                 // drive them; only animations the set defines get a button.
-                if( animType != EntityAnimationSetDefinition.EntityAnimationType.Unknown
+                if( animType != EntityAnimationSetDefinition.EntityAnimationType.None
                     && animType != EntityAnimationSetDefinition.EntityAnimationType.WalkHappy
                     && animType != EntityAnimationSetDefinition.EntityAnimationType.WalkSad
                     && animType != EntityAnimationSetDefinition.EntityAnimationType.Walk
@@ -227,9 +227,9 @@ public class TestbedMode : GameModeBase
     {
         foreach(EntityAnimationSetDefinition.EntityAnimationType animType in System.Enum.GetValues(typeof(EntityAnimationSetDefinition.EntityAnimationType)))
         {
-            // Every type except Unknown is unregistered, so any button a unit registered is always
+            // Every type except None is unregistered, so any button a unit registered is always
             // removed.
-            if(animType != EntityAnimationSetDefinition.EntityAnimationType.Unknown)
+            if(animType != EntityAnimationSetDefinition.EntityAnimationType.None)
                 DebugMenu.Instance.UnregisterDebugMenuItem("Set Anim", EntityAnimationSetDefinition.GetSpriteStringForType(animType));
         }
     }
@@ -340,10 +340,10 @@ public class TestbedMode : GameModeBase
     {
         // All steering agents are set to null so the units stand still, and clicks then move them
         // by setting the target and destination cells directly.
-        unit.EntityState.AgentStrategy.ChangeAgent(SteeringAgentStrategy.TYPE_NULL);
-        unit.EntityState.AgentTarget.ChangeAgent(SteeringAgentTarget.TYPE_NULL);
-        unit.EntityState.AgentDestination.ChangeAgent(SteeringAgentDestination.TYPE_NULL);
-        unit.EntityState.AgentCollision.ChangeAgent(SteeringAgentCollision.TYPE_NULL);
+        unit.EntityState.AgentStrategy.ChangeAgent((int)StrategyAgent.STRATEGY_NULL);
+        unit.EntityState.AgentTarget.ChangeAgent((int)TargetAgent.TARGET_NULL);
+        unit.EntityState.AgentDestination.ChangeAgent((int)DestinationAgent.DESTINATION_NULL);
+        unit.EntityState.AgentCollision.ChangeAgent((int)CollisionAgent.COLLISION_NONE);
 
         unit.EntityState.TargetEntity = null;
         unit.EntityState.CurrentTargetCell = cell;

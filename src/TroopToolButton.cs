@@ -1,6 +1,4 @@
 using UnityEngine;
-using ProjectVStormManager;
-using TorviVia_Battle;
 using TorviVia;
 
 /// <summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 /* The purpose of this class is to keep track of all tuning variables for the
  * whole application. */
-using Zombie3;
 
 // This is where we need to define all variable names.
 

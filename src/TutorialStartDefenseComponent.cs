@@ -103,7 +103,7 @@ public class TutorialStartDefenseComponent : ScriptComponent
                 {
                     // Outside build mode the play button cannot start a mission, so nothing is
                     // pointed at.
-                    if (ScriptManager.BuildMode.ActiveMission.CurrentPhase == ActiveMission.MissionPhase.Build)
+                    if (ScriptManager.BuildMode.ActiveMission.CurrentPhase == MissionState.Phase.Inactive)
                     {
                         mObjectiveIndicator.TargetObject = ScriptManager.MissionButton;
                     }
@@ -132,7 +132,7 @@ public class TutorialStartDefenseComponent : ScriptComponent
         }
 
         // Runs even after completion, so the arrow follows whatever target is set, including null.
-        if (mShowIndicatorArrow && ScriptManager.BuildMode.ActiveMission.CurrentPhase == ActiveMission.MissionPhase.Build)
+        if (mShowIndicatorArrow && ScriptManager.BuildMode.ActiveMission.CurrentPhase == MissionState.Phase.Inactive)
         {
             ScriptManager.ShowIndicator(mObjectiveIndicator.TargetObject, false);
         }
@@ -144,7 +144,7 @@ public class TutorialStartDefenseComponent : ScriptComponent
         // variable.
         if (mMissionStarted || !mRequireMissionStart)
         {
-            if (ScriptManager.BuildMode.ActiveMission.CurrentPhase == ActiveMission.MissionPhase.Build)
+            if (ScriptManager.BuildMode.ActiveMission.CurrentPhase == MissionState.Phase.Inactive)
             {
                 // An empty completion variable means no variable check; otherwise the variable
                 // must reach the required value, e.g. value 1 needs the variable to be 1 or more.

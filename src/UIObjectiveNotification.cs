@@ -1,7 +1,6 @@
 using UnityEngine;
 using TorviVia;
 using System;
-using Bunkerdash;
 
 /// <summary>
 /// Short pop-up for one objective event; it stays SHOWN for NotificationDuration seconds, then

@@ -186,7 +186,7 @@ public class UiHeroScreen : UiScreenBase
 					recoveryProgress = Mathf.Clamp(1f - hs.TimeUntilStaminaFull / fullRecoverySeconds, 0f, 1f);
 				}
 	
-				this.StaminaMeter.SetValue(recoveryProgress, -1f, -1f);
+				this.StaminaMeter.SetValue(recoveryProgress, -1, -1);
 			}
 			else
 			{

@@ -43,7 +43,7 @@ public class UiInfoBuildingBasic : ActivatedBehavior
         LocalizationUtil.LocalizeNumber(buildingCurrentHP),
         LocalizationUtil.LocalizeNumber(buildingMaxHP)), buildingCurrentHP, buildingMaxHP);
 
-    PopupWindow.Show(GetWindowTitle(), false, ScrimType.Standard, dialogueGuyAdjust: false);
+    PopupWindow.Show(GetWindowTitle(), false, ScrimType.Standard);
   }
 
   public void Hide()

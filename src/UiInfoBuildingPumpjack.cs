@@ -33,7 +33,7 @@ public class UiInfoBuildingPumpjack : MonoBehaviour
     StatMeterHP.SetData(
       LocalizationUtil.LocPrint(LocalizationKeys.STAT_PROGRESS_LABEL_FRACTION, Localization.Get(LocalizationKeys.STAT_HP), LocalizationUtil.LocalizeNumber(buildingCurrentHP), LocalizationUtil.LocalizeNumber(buildingMaxHP)), buildingCurrentHP, buildingMaxHP);
 
-    PopupWindow.Show(GetWindowTitle(), false, ScrimType.Standard, dialogueGuyAdjust: false);
+    PopupWindow.Show(GetWindowTitle(), false, ScrimType.Standard);
   }
 
   public void Hide()

@@ -66,7 +66,7 @@ public class UiInfoBuildingStorage : MonoBehaviour
         LocalizationUtil.LocalizeNumber(buildingCurrentHP), 
         LocalizationUtil.LocalizeNumber(buildingMaxHP)), buildingCurrentHP, buildingMaxHP);
 
-    PopupWindow.Show(GetWindowTitle(), false, ScrimType.Standard, dialogueGuyAdjust: false);
+    PopupWindow.Show(GetWindowTitle(), false, ScrimType.Standard);
   }
 
   public void Hide()

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using TorviVia;
+using eResource = ResourceType;
 
 /// <summary>
 /// Popup that serves as the building info screen or the upgrade screen, chosen by

@@ -189,7 +189,7 @@ public class UiUpgradeInfoUnit : UiScreenBase
             DiscountButton.gameObject.SetActive(false);
 
             // Set up the icon for the research in the upgrade button
-            UpgradeCostIcon.sprite2D = UISpriteManager.Instance.FindSprite(mNextUnitDef.BuildCosts.PrimaryResource == PrimaryResourceType.None ? "ui_icon_ammo" : "ui_icon_steel");
+            UpgradeCostIcon.sprite2D = UISpriteManager.Instance.FindSprite(mNextUnitDef.BuildCosts.PrimaryResource == ResourceType.Ammo ? "ui_icon_ammo" : "ui_icon_steel");
 
             if(!isUpgradingInProgress)
             {
@@ -221,7 +221,7 @@ public class UiUpgradeInfoUnit : UiScreenBase
 
         PropertyGrid.Reposition();
 
-        TorvevioAudioManager.Instance.PlaySfx(TorvevioAudioManager.SoundEffect.UIWindowShow);
+        SundownAudioManager.Instance.PlaySfx(SundownAudioManager.SoundEffect.UIWindowShow);
     }
 
     /// <summary>
@@ -231,7 +231,7 @@ public class UiUpgradeInfoUnit : UiScreenBase
     {
         // The screen is deactivated before its bars are destroyed, and the escape notice is sent
         // last, once the screen is gone.
-        TorvevioAudioManager.Instance.PlaySfx(TorvevioAudioManager.SoundEffect.UIWindowHide);
+        SundownAudioManager.Instance.PlaySfx(SundownAudioManager.SoundEffect.UIWindowHide);
         gameObject.SetActive(false);
         CleanUpPropertyBars();
         DispatchEscapePressed();
@@ -287,7 +287,7 @@ public class UiUpgradeInfoUnit : UiScreenBase
             mBackButtonCallback();
         }
 
-        TorvevioAudioManager.Instance.PlaySfx(TorvevioAudioManager.SoundEffect.UIButtonClick);
+        SundownAudioManager.Instance.PlaySfx(SundownAudioManager.SoundEffect.UIButtonClick);
     }
 
     /// <summary>
@@ -296,7 +296,7 @@ public class UiUpgradeInfoUnit : UiScreenBase
     public void OnCloseButtonPressed()
     {
         Hide();
-        TorvevioAudioManager.Instance.PlaySfx(TorvevioAudioManager.SoundEffect.UIButtonClick);
+        SundownAudioManager.Instance.PlaySfx(SundownAudioManager.SoundEffect.UIButtonClick);
     }
 
     /// <summary>
@@ -428,7 +428,7 @@ public class UiUpgradeInfoUnit : UiScreenBase
                 PopulatePropertyBar(propertyGridList, LocalizationUtil.LocPrint("TXT_POPUP_UNIT_UPGRADE_DAMAGE"), currDamage, -1, maxDamage, "ui_icon_attack", false);
             }
 
-            PopulatePropertyBar(propertyGridList, LocalizationUtil.LocPrint("TXT_POPUP_UNIT_UPGRADE_TRAINING_COST"), mCurrUnitDef.BuildCosts.PrimaryResourceCount, -1, mMaxUnitDef.BuildCosts.PrimaryResourceCount, mCurrUnitDef.BuildCosts.PrimaryResource == PrimaryResourceType.None ? "ui_icon_ammo" : "ui_icon_steel", false);
+            PopulatePropertyBar(propertyGridList, LocalizationUtil.LocPrint("TXT_POPUP_UNIT_UPGRADE_TRAINING_COST"), mCurrUnitDef.BuildCosts.PrimaryResourceCount, -1, mMaxUnitDef.BuildCosts.PrimaryResourceCount, mCurrUnitDef.BuildCosts.PrimaryResource == ResourceType.Ammo ? "ui_icon_ammo" : "ui_icon_steel", false);
         }
         else
         {
@@ -447,7 +447,7 @@ public class UiUpgradeInfoUnit : UiScreenBase
                 PopulatePropertyBar(propertyGridList, LocalizationUtil.LocPrint("TXT_POPUP_UNIT_UPGRADE_DAMAGE"), currDamage, nextDamage, maxDamage, "ui_icon_attack", false);
             }
 
-            PopulatePropertyBar(propertyGridList, LocalizationUtil.LocPrint("TXT_POPUP_UNIT_UPGRADE_TRAINING_COST"), mCurrUnitDef.BuildCosts.PrimaryResourceCount, mNextUnitDef.BuildCosts.PrimaryResourceCount, mMaxUnitDef.BuildCosts.PrimaryResourceCount, mNextUnitDef.BuildCosts.PrimaryResource == PrimaryResourceType.None ? "ui_icon_ammo" : "ui_icon_steel", false);
+            PopulatePropertyBar(propertyGridList, LocalizationUtil.LocPrint("TXT_POPUP_UNIT_UPGRADE_TRAINING_COST"), mCurrUnitDef.BuildCosts.PrimaryResourceCount, mNextUnitDef.BuildCosts.PrimaryResourceCount, mMaxUnitDef.BuildCosts.PrimaryResourceCount, mNextUnitDef.BuildCosts.PrimaryResource == ResourceType.Ammo ? "ui_icon_ammo" : "ui_icon_steel", false);
         }
 
         // Secondary information about the unit

@@ -65,7 +65,7 @@ public class UiUpgradeResourceBuilding : UiUpgradeBuildingBase
 			                                       mBuilding.EntityState.GetCurrentResources(resType), 
 			                                       -1, 
 			                                       mCurrBuildingDef.ResourceCapacity.PrimaryResourceCount,
-			                                       resType == ResourceType.Population ? "ui_icon_weapon_capacity" : "ui_icon_steel_capacity",
+			                                       resType == ResourceType.Ammo ? "ui_icon_weapon_capacity" : "ui_icon_steel_capacity",
 			                                       true,
 			                                       124);
 			
@@ -76,7 +76,7 @@ public class UiUpgradeResourceBuilding : UiUpgradeBuildingBase
 					                    mCurrBuildingDef.LootRate.PrimaryResourceCount * MINUTES_PER_HOUR, 
 			                            -1, 
 			                            mMaxBuildingDef.LootRate.PrimaryResourceCount * MINUTES_PER_HOUR,
-			                            resType == ResourceType.Population ? "ui_icon_weapon_reload" : "ui_icon_steel_production",
+			                            resType == ResourceType.Ammo ? "ui_icon_weapon_reload" : "ui_icon_steel_production",
 			                            false,
 			                            124);
 				}
@@ -115,7 +115,7 @@ public class UiUpgradeResourceBuilding : UiUpgradeBuildingBase
 				                    mCurrBuildingDef.ResourceCapacity.PrimaryResourceCount, 
 				                    mNextBuildingDef.ResourceCapacity.PrimaryResourceCount, 
 				                    mMaxBuildingDef.ResourceCapacity.PrimaryResourceCount,
-				                    resType == ResourceType.Population ? "ui_icon_weapon_capacity" : "ui_icon_steel_capacity",
+				                    resType == ResourceType.Ammo ? "ui_icon_weapon_capacity" : "ui_icon_steel_capacity",
 				                    false,
 				                    124);
 				
@@ -126,7 +126,7 @@ public class UiUpgradeResourceBuilding : UiUpgradeBuildingBase
 					                    mCurrBuildingDef.LootRate.PrimaryResourceCount * MINUTES_PER_HOUR, 
 					                    mNextBuildingDef.LootRate.PrimaryResourceCount * MINUTES_PER_HOUR, 
 					                    mMaxBuildingDef.LootRate.PrimaryResourceCount * MINUTES_PER_HOUR,
-					                    resType == ResourceType.Population ? "ui_icon_weapon_reload" : "ui_icon_steel_production",
+					                    resType == ResourceType.Ammo ? "ui_icon_weapon_reload" : "ui_icon_steel_production",
 					                    false,
 					                    124);
 				}

@@ -74,7 +74,7 @@ public class UnitBase : EntityBase
                     float facingDirection;
                     // The squash faces along the killer's facing; with no killing entity, it uses
                     // the unit's own facing turned by pi radians.
-                    if (killer.Type == EffectSourceType.Entity && killer.Entity != null)
+                    if (killer.Type == EffectSource.EffectSourceType.Entity && killer.Entity != null)
                     {
                         facingDirection = killer.Entity.EntityState.AnimationState.FacingDirection;
                     }

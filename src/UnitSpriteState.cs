@@ -227,7 +227,7 @@ public class UnitSpriteState : SpriteState
         SetAsset(mSpritePrefix, mCurrentSpriteLevel);
         HasAnimations = false;
         mCurrentAnimDirection = GetSpriteDirectionFromFacingDirection(0f, NumDirections);
-        SetSpriteIndex(mCurrentAnimFrame, mCurrentAnimDirection);
+        SetSpriteIndex(mCurrentAnimFrame, mCurrentAnimDirection, false);
     }
     
     public void UpdateAnimation(long entityId, float facingDirection, float altitude, bool forceFrameAdvancement = false)

@@ -34,6 +34,8 @@ public class ScriptComponent
         return Complete;
     }
     public virtual void End() { }
+    // Script faults go to the scripting category of the debug log
+    protected void Log(string message) { DebugLog.Instance.Log(DebugLog.Category.Scripting, message); }
 
     // Initiate a callback for when the start message is dismissed
     public void StartMessageClosedCallback()
@@ -59,8 +61,8 @@ public class ScriptComponent
         get { return mArgs; }
     }
 
-    public TorviVia.ScriptThread ScriptThread { get; set; }
-    protected TorviVia.ScriptManager ScriptManager { get; set; }
+    public ScriptThread ScriptThread { get; set; }
+    protected ScriptManager ScriptManager { get; set; }
     protected string Header { get; set; }
     protected string StartMsg { get; set; }
     protected string EndMsg { get; set; }

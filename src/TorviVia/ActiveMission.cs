@@ -912,7 +912,7 @@ namespace TorviVia
 
         public bool AnySurvivorsWithinRangeOfSecondaryGate(Gate gate)
         {
-            UnitManager unitManager = mWorld.AttackerTroops;
+            UnitList unitManager = mWorld.AttackerTroops;
             foreach(UnitBase unit in unitManager.Units)
             {
                 if (!unit.EntityState.IsDefeated)

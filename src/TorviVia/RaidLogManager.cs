@@ -28,8 +28,8 @@ namespace TorviVia
             // default holds until then.
             mRaidReplayDir = AccountUtils.GetAccountDataPath() + "replays/";
             // Tuning values override the defaults, which remain when the variable is absent.
-            RAID_LOG_LIFETIME_DAYS = TorviVia.TuningVariables.Instance().GetVariableAsFloat("Raid Log Lifetime", RAID_LOG_LIFETIME_DAYS);
-            RAID_LOG_MAX_ENTRIES = TorviVia.TuningVariables.Instance().GetVariableAsInt("Raid Log Max Entries", RAID_LOG_MAX_ENTRIES);
+            RAID_LOG_LIFETIME_DAYS = TuningVariables.Instance().GetVariableAsFloat("Raid Log Lifetime", RAID_LOG_LIFETIME_DAYS);
+            RAID_LOG_MAX_ENTRIES = TuningVariables.Instance().GetVariableAsInt("Raid Log Max Entries", RAID_LOG_MAX_ENTRIES);
         
             base.Start();
         }

@@ -44,7 +44,7 @@ namespace TorviVia
       }
       
       // Ammo gets the ammo icon. Every other primary resource falls back to the steel icon.
-      if (upgradeCost.PrimaryResource == ResourceManager.ResourceType.Ammo)
+      if (upgradeCost.PrimaryResource == ResourceType.Ammo)
       {
         ResourceIcon.sprite2D = UISpriteManager.Instance.FindSprite(ASSET_NAME_AMMO_ICON);
       }

@@ -193,7 +193,7 @@ public class SimTextDriver
         }
         else if(mMission.CurrentPhase == MissionState.Phase.GatesOpened)
         {
-            if((mUiMissionSimText.SpeechBubbleAnimationState != UiMissionSimText.AnimState.STOPPED) || (mUiMissionSimText.IconsAnimationState != UiMissionSimText.AnimState.STOPPED))
+            if((mUiMissionSimText.SpeechBubbleAnimationState != UiAnimationStateBasic.HIDDEN) || (mUiMissionSimText.IconsAnimationState != UiAnimationStateBasic.HIDDEN))
             {
                 mUiMissionSimText.Hide();
             }
@@ -213,7 +213,7 @@ public class SimTextDriver
 
         foreach (MissionWaveEvent ev in mMission.WaveEvents)
         {
-            if (ev.Type == MissionWaveEvent.WaveType.Agent)
+            if (ev.Type == MissionWaveEvent.WaveType.Survivor)
             {
                 foreach (UnitDefinition def in ev.Units)
                 {

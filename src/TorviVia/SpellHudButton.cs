@@ -55,7 +55,7 @@ namespace TorviVia
             {
                 AmmoContainer.gameObject.SetActive(false);
             }
-            else if (mSpell.SpellTemplate.ReloadingType == SpellReloadingType.Instant &&
+            else if (mSpell.SpellTemplate.ReloadingType == SpellDefinition.ReloadType.Constant &&
                 mSpell.HighestAvailableSpellLevelDefinition.AmmunitionMagazineSize <= 1)
             {
                 AmmoContainer.gameObject.SetActive(false);

@@ -314,7 +314,7 @@ namespace TorviVia
         public void ShowConfirmationPopupSpendResource(string title, string message, int amount, ResourceType resourceType,
                                                        EventDelegate onOk = null, EventDelegate onCancel = null)
         {
-            if (resourceType == ResourceType.AMMO)
+            if (resourceType == ResourceType.Ammo)
             {
                 EnqueuePopup(new UiPopupParamsSpendPCConfirmation(title, message, SpendPCConfirmationPopup.CurrencyType.Ammo,
                                                                   amount, onOk, onCancel));

@@ -8,11 +8,11 @@ namespace TorviVia
 	/// </summary>
 	public class ScriptArguments 
 	{
-		public TorviVia.ScriptManager ScriptManager;
-		public TorviVia.ScriptThread ScriptThread;
+		public ScriptManager ScriptManager;
+		public ScriptThread ScriptThread;
 		public List<object> Args;
 		
-		public ScriptArguments(TorviVia.ScriptManager scriptManager, TorviVia.ScriptThread thread, List<object> args)
+		public ScriptArguments(ScriptManager scriptManager, ScriptThread thread, List<object> args)
 		{
 			this.ScriptManager = scriptManager;
 			this.ScriptThread = thread;

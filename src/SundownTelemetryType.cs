@@ -1,0 +1,38 @@
+/// <summary>
+/// Telemetry event titles; the factory sends the member name as the event Title.
+/// </summary>
+public enum SundownTelemetryType
+{
+    DefenseMissionStart,
+    DefenseMissionResult,
+    DefenseMissionResources,
+    DefenseMissionPremiumCurrency,
+    DecoysRestocked,
+    BuildingConstructionStarted,
+    BuildingConstructionCanceled,
+    BuildingConstructionCompleted,
+    BuildingUpgradeStarted,
+    BuildingUpgradeCanceled,
+    BuildingUpgradeCompleted,
+    BuildingBoosted,
+    ObjectiveCompleted,
+    HeroUpgraded,
+    CollectResources,
+    CollectPremiumCurrency,
+    GateOpened,
+    RefillHeroStamina,
+    RaidStarted,
+    RaidResults,
+    RaidUnitTrainingStarted,
+    RaidUnitTrainingCanceled,
+    RaidUnitTrainingComplete,
+    RaidUnitResearchStarted,
+    RaidUnitResearchCanceled,
+    RaidUnitResearchComplete,
+    RaidCompleteAllTraining,
+    RaidBunkerBroken,
+    RaiderInfo,
+    RaideeInfo,
+    RaidGameplay,
+    RaidSearchAgain,
+}
