@@ -50,6 +50,16 @@ namespace UnityEngine
         public static void Shutdown() { foreach (MonoBehaviour b in Snapshot()) Call(b, "OnApplicationQuit", null); PlayerPrefs.Save(); }
         /// <summary>Runs up to n frames; stops early when Application.Quit was called. Returns the frames run.</summary>
         public static int Run(int n) { int i = 0; for (; i < n && !QuitRequested; i++) Frame(); return i; }
+        /// <summary>Starts over (a second run in one process): destroys every object, kept ones and prefabs too, drops scenes, pending work, input and prefs, and sets time to 0.</summary>
+        public static void Reset()
+        {
+            foreach (GameObject g in s_objects.ToArray()) if (g.transform.m_parent == null) DestroyNow(g);
+            s_objects.Clear(); s_behaviours.Clear(); s_coroutines.Clear(); s_destroys.Clear(); s_loads.Clear(); s_scenes.Clear(); s_sceneNames.Clear();
+            QuitRequested = false; LastURL = null; LoadedLevelName = "";
+            Time.s_frame = 0; Time.s_time = Time.s_delta = Time.s_real = s_levelLoadTime = 0;
+            SetMouse(Vector3.zero, false); SetTouches(); Input.s_keys.Clear(); Input.s_axes.Clear(); Input.EndFrame();
+            PlayerPrefs.Reload();
+        }
 
         public static void Frame()
         {

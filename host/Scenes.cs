@@ -1,0 +1,246 @@
+// The scenes the code loads, written as builders: each creates the GameObjects with the game's components,
+// named as other code finds them, and sets the inspector fields the code reads (Scene.Fill does the rest).
+// Order of loads: 0 (expansion-file check) -> login -> loading (+ spritemanagerday|night, ui) -> town.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using TorviVia;
+using UnityEngine;
+
+namespace Host
+{
+    static class Scenes
+    {
+        public const string Loading = "loading", Town = "town";
+
+        static readonly Type[] Road = { typeof(Road), typeof(SpriteState), typeof(SpriteRenderer), typeof(SpriteName) };  // (before Kinds, which uses it)
+        /// <summary>Components for GameObject fields ("Type.Field" or "Field"): screens, meters and prefabs.</summary>
+        static readonly Dictionary<string, Type[]> Kinds = new Dictionary<string, Type[]>
+        {
+            // UiContentManager's screens
+            ["RaidResults"] = T<RaidResults>(), ["DefenseResults"] = T<DefenseResults>(), ["DecoySelectionScreen"] = T<UiDecoySelectionScreen>(),
+            ["HeroHub"] = T<UiHeroScreen>(), ["RescueMissionSelection"] = T<UiRescueMissionSelection>(), ["PlayNowScreen"] = T<UiPlayNow>(),
+            ["UiContentManager.Store"] = T<Store>(), ["WorldBuildingSelectionUi"] = T<BuildingSelectionUiManager>(), ["WorldPopEatenIndicator"] = T<PopEatenIndicator>(),
+            ["WorldFlyTextManager"] = T<UiFlyTextManager>(), ["WorldFlyIconManager"] = T<UiFlyIconManager>(), ["UiContentManager.BuildHud"] = T<UiBuildHud>(),
+            ["BunkerAmmoHud"] = T<UiBunkerAmmoHud>(), ["NonInteractiveMessaging"] = T<UiNonInteractiveMessaging>(), ["UiContentManager.SpellHud"] = T<SpellHud>(),
+            ["UiContentManager.RaidHud"] = T<RaidHud>(), ["RaidHudSelection"] = T<RaidSelectionHud>(), ["UiContentManager.RaidReplayHud"] = T<RaidReplayHud>(),
+            ["UiContentManager.MissionReplayHud"] = T<MissionReplayHud>(), ["UiContentManager.ModeTransitionOverlay"] = T<ModeTransitionOverlay>(),
+            ["PopupCharacter"] = T<CharacterPopup>(), ["PopupGeneric"] = T<GenericPopup>(), ["PopupSpendPremiumCurrencyConfirmation"] = T<SpendPCConfirmationPopup>(),
+            ["PopupLower"] = T<AdvisorPopup>(), ["PopupInfoBuildingBasic"] = T<UiInfoBuildingBasic>(), ["PopupInfoBuildingStorage"] = T<UiInfoBuildingStorage>(),
+            ["PopupInfoBuildingPumpjack"] = T<UiInfoBuildingPumpjack>(), ["PopupUpgradeInfoTownHall"] = T<UiUpgradeTownHall>(),
+            ["PopupUpgradeInfoSupportBuilding"] = T<UiUpgradeSupportBuilding>(), ["PopupUpgradeInfoWeapon"] = T<UiUpgradeWeapon>(),
+            ["PopupUpgradeInfoResourceBuilding"] = T<UiUpgradeResourceBuilding>(), ["PopupUpgradeInfoDecoyBuilding"] = T<UiUpgradeDecoyBuilding>(),
+            ["PopupUpgradeInfoTrapBuilding"] = T<UiUpgradeTrapBuilding>(), ["PopupUpgradeInfoTrap"] = T<UiUpgradeTrap>(),
+            ["PopupUpgradeInfoRaidBuilding"] = T<UiUpgradeRaidBuilding>(), ["PopupUpgradeInfoUnit"] = T<UiUpgradeInfoUnit>(),
+            ["PopupInsufficientPremiumCurrency"] = T<InsufficientPremiumCurrencyPopup>(), ["PopupInsufficientResources"] = T<InsufficientResourcePopup>(),
+            ["PopupPurchaseConfirmation"] = T<PurchaseConfirmationPopup>(), ["PopupBuildersBusy"] = T<BuildersBusyPopup>(),
+            ["PopupStoreRewards"] = T<UiStoreRewardsPopup>(), ["PopupRateApp"] = T<RateAppPopup>(), ["UiContentManager.HeroLabelManager"] = T<UiHeroLabelManager>(),
+            ["InboxScreen"] = T<UiInboxScreen>(), ["InboxLoader"] = T<UiInboxLoader>(), ["UiContentManager.ObjectiveHud"] = T<UIObjectiveHud>(),
+            ["UiContentManager.HeroHud"] = T<UiHeroHud>(), ["UiContentManager.Settings"] = T<UiSettingsScreen>(),
+            ["SelectionContextMenuGo"] = T<SelectionContextMenu>(), ["StartScreenCoverGo"] = T<UiStartScreenCover>(),
+            ["UnitTrainingMenu"] = T<UiUnitTrainingMenu>(), ["UnitResearchMenu"] = T<UiUnitResearchMenu>(), ["RaidTroopToolbar"] = T<TroopToolbar>(),
+            ["UiContentManager.TownHallShield"] = T<UiTownHallShield>(), ["UiContentManager.ScrimManagerController"] = T<ScrimManagerController>(),
+            ["ModeTransitionFeedbackLabel"] = T<UILabel>(), ["NameYourself"] = T<UiNameYourselfScreen>(), ["UnderAttack"] = T<UiUnderAttack>(),
+            ["MissedAttacks"] = T<UiMissedAttacks>(),
+            // the build HUD's meters
+            ["Meter_Ammo"] = T<UiResourceMeter>(), ["Meter_Steel"] = T<UiResourceMeter>(), ["Meter_PremiumCurrency"] = T<UiPremiumCurrencyMeter>(),
+            ["Meter_Population"] = T<UiPopulationMeter>(), ["Meter_Builder"] = T<UiBuilderMeter>(),
+            // entity prefabs: the building or unit component, its sprite state and renderer
+            ["BuildingTemplateObject"] = E<BuildingBase>(), ["BarracksTemplateObject"] = E<Barracks>(), ["WeaponsLabTemplateObject"] = E<ResearchBuilding>(),
+            ["ArmyCampTemplateObject"] = E<ArmyCamp>(), ["WallTemplateObject"] = E<Wall>(), ["MachineGunTemplateObject"] = E<MachineGun>(),
+            ["DoubleMachineGunTemplateObject"] = E<MachineGun>(), ["HowitzerTemplateObject"] = E<RangeIndicatedBuilding>(), ["SniperChairTemplateObject"] = E<SniperChair>(),
+            ["GateTemplateObject"] = E<Gate>(), ["PumpjackTemplateObject"] = E<ScavengerCamp>(), ["RefineryTemplateObject"] = E<ScavengerCamp>(),
+            ["OilDerrickTemplateObject"] = E<ScavengerCamp>(), ["PCGeneratorTemplateObject"] = E<PCGeneratorBuilding>(), ["SteelFactoryTemplateObject"] = E<ScavengerCamp>(),
+            ["AmmoFactoryTemplateObject"] = E<ScavengerCamp>(), ["RangeIndicatedBuildingTemplateObject"] = E<RangeIndicatedBuilding>(), ["DiscoBuildingTemplate"] = E<DiscoBuilding>(),
+            ["IceCreamBuildingTemplate"] = E<IceCreamBuilding>(), ["SteamrollerBuildingTemplate"] = E<SteamrollerBuilding>(), ["StorageTemplateObject"] = E<BuildingBase>(),
+            ["IntersectionTemplate"] = E<Intersection>(), ["ConstructionFenceTemplate"] = T<ConstructionFence>(), ["PitTrapTemplate"] = E<PitTrapBuilding>(),
+            ["RoadPlaceableBuildingTemplate"] = E<RoadPlaceableBuilding>(), ["BuilderTrailerTemplate"] = E<BuilderTrailerBuilding>(),
+            ["IceCreamTruckTemplate"] = U<IceCreamTruck>(), ["RangeIndicatedUnitTemplate"] = U<RangeIndicatedUnit>(), ["SteamrollerTemplate"] = U<Steamroller>(),
+            ["HeroTemplate"] = U<Hero>(),
+            // pools: what their prefab carries
+            ["OffscreenIndicators.ObjectPrefab"] = T<UiIndicator>(), ["ObjectiveIndicatorPool.ObjectPrefab"] = T<UiIndicator>(),
+            ["InfoIndicatorPool.ObjectPrefab"] = T<UiIndicator>(), ["UnitIndicatorPool.ObjectPrefab"] = T<UiUnitIndicator>(),
+            ["TargetIndicationParticlePool.ObjectPrefab"] = T<TargetIndicationParticle>(), ["ExplosionPool.ObjectPrefab"] = T<Explosion>(),
+            ["FlyTextPool.ObjectPrefab"] = T<FlyTextAnim>(), ["PowerupFlyIconPool.ObjectPrefab"] = T<FlyIconAnim>(),
+            ["WeaponStackIndicatorPool.ObjectPrefab"] = T<WeaponStackIndicator>(),
+            // other prefabs and copied objects
+            ["HealthBarPrefab"] = T<UiHealthBar>(), ["TimerBarPrefab"] = T<UiTimerBar>(), ["ConstructionMeterPrefab"] = T<UiConstructionMeter>(),
+            ["HeroLabelPrefab"] = T<UiHeroLabel>(), ["PropertyBarPrefab"] = T<UiPropertyBar>(), ["ExpendedUnitPrefab"] = T<UiExpendedUnit>(),
+            ["ResultsListItemPrefab"] = T<UiRescueResultsListItem>(), ["KilledUnitItemPrefab"] = new[] { typeof(UI2DSprite), typeof(UILabel) },
+            ["VFX.SpeechBubblePrefab"] = T<SpeechBubbleVFX>(), ["UiFloatingIconManager.SpeechBubblePrefab"] = T<UiFloatingSpeechBubble>(),
+            ["FloatingIconPrefab"] = T<UiFloatingIcon>(), ["UiMovementIndicator.Target"] = T<TweenPosition>(), ["UiMovementIndicator.UITarget"] = T<TweenPosition>(), ["SuperTraderVFXPrefab"] = T<EntityParticleLayerSetter>(), ["BunkerGunScorchMarkPrefab"] = T<SpriteFader>(),
+            ["TroopToolButtonPrefab"] = T<TroopToolButton>(), ["UnitResearchMenuButtonPrefab"] = T<UiUnitResearchMenuButton>(),
+            ["UnitTrainingMenuButtonPrefab"] = T<UiUnitTrainingMenuButton>(), ["UiRaidLogEntryPrefab"] = T<UiRaidLogEntry>(), ["UiInboxEntryPrefab"] = T<UiInboxEntry>(),
+            ["UiRaidLogEntryPortraitPrefab"] = T<UiRaidLogEntryPortrait>(), ["TemplateMessage"] = T<UiNonInteractiveMessage>(),
+            ["CreditLabel"] = T<UILabel>(), ["IconSprite"] = T<UI2DSprite>(), ["BunkerMinRangeIndicator"] = new[] { typeof(AnimateFadeOut), typeof(SpriteRenderer) },
+            // the building context menu's buttons
+            ["CancelConstructionButton"] = T<ScmCancelButton>(), ["FinishConstructionButton"] = T<ScmFinishButton>(), ["InfoButton"] = T<ScmInfoButton>(),
+            ["UpgradeButton"] = T<ScmUpgradeButton>(), ["BoostButton"] = T<ScmBoostButton>(), ["OpenButton"] = T<ScmOpenButton>(), ["TrainButton"] = T<ScmTrainButton>(),
+            ["ResearchButton"] = T<ScmResearchButton>(), ["RestockButton"] = T<ScmRestockButton>(), ["RestockAllButton"] = T<ScmRestockAllButton>(),
+            ["UnstackButton"] = T<ScmUnstackButton>(), ["SwitchToStackedBuildingButton"] = T<ScmSwitchToStackedBuildingButton>(),
+            // the terrain's roads
+            ["Crossroad"] = Road, ["Crossroad2x2"] = Road, ["RoadEW"] = Road, ["RoadNS"] = Road, ["RoadTemplate"] = Road,
+        };
+        static readonly string[] UnitPrefabs = { "UnitTemplate", "ZombieTemplate", "DogTemplate", "ProjectileTemplate", "StandardBulletTemplate", "FireMortarTemplate",
+            "CrateMortarTemplate", "OilMortarTemplate", "ShockMortarTemplate", "RainbowMortarTemplate", "CureMortarTemplate", "BounceMortarTemplate", "HealMortarTemplate",
+            "CowMortarTemplate", "BigMortarTemplate", "WaterBalloonMortarTemplate", "RallyProjectileTemplate", "BasketballProjectileTemplate" };
+
+        static Type[] T<C>() => new[] { typeof(C) };
+        static Type[] E<C>() => new[] { typeof(C), typeof(SpriteState), typeof(SpriteRenderer) };
+        static Type[] U<C>() => new[] { typeof(C), typeof(UnitSpriteState), typeof(SpriteRenderer) };
+
+        static string sRoot;
+
+        public static void Register(string root)
+        {
+            sRoot = root;
+            Scene.ReadNeeds(Path.Combine(root, "src"));
+            foreach (string u in UnitPrefabs) Kinds[u] = U<UnitBase>();
+            Player.RegisterScene("obb", 0, () => new GameObject("AndroidObbDownloadManager").AddComponent<AndroidObbDownloadManager>());
+            Player.RegisterScene("login", 1, BuildLogin);
+            Player.RegisterScene(Loading, 2, BuildLoading);
+            Player.RegisterScene("spritemanagerday", -1, () => BuildSpriteManagers(false));
+            Player.RegisterScene("spritemanagernight", -1, () => BuildSpriteManagers(true));
+            Player.RegisterScene("ui", -1, BuildUi);
+            Player.RegisterScene(Town, 3, BuildTown);
+        }
+
+        /// <summary>A UI root with its camera: NGUI's UIRoot scales to 2/manualHeight, so the camera's size is 1.</summary>
+        static Transform UiRoot(Scene s, string name)
+        {
+            GameObject root = s.Obj(name, null, true, typeof(UIRoot));
+            GameObject cam = s.Obj("Camera", root.transform, true, typeof(Camera), typeof(UICamera));
+            cam.GetComponent<Camera>().orthographicSize = 1f;
+            return cam.transform;
+        }
+
+        static void BuildLogin()
+        {
+            Scene s = new Scene(Kinds);
+            Transform ui = UiRoot(s, "Login UI");
+            LoginView login = s.Obj("LoginView", null, true, typeof(LoginView)).GetComponent<LoginView>();
+            login.NextScene = Loading;
+            login.LocFile = Text("English", File.ReadAllBytes(Path.Combine(sRoot, "data", "loc", "english.txt")));
+            login.EternalRequestManagerPrefab = Player.Prefab("EternalRequestManager").AddComponent<ServerRequestManager>().gameObject;
+            login.SplashScreen = s.Obj("SplashScreen", ui);
+            login.AcceptanceScreen = s.Obj("AcceptanceScreen", ui, false, typeof(AgreementScreen));
+            login.VersionUpdateScreen = s.Obj("VersionUpdateScreen", ui, false, typeof(VersionUpdate));
+            login.ErrorMessagingScreen = s.Obj("ErrorMessagingScreen", ui, false);
+            login.RetryButton = s.Obj("RetryButton", login.ErrorMessagingScreen.transform, true, typeof(UIButton)).GetComponent<UIButton>();
+            login.NewAccountButton = s.Obj("NewAccountButton", login.ErrorMessagingScreen.transform, true, typeof(UIButton)).GetComponent<UIButton>();
+            login.ErrorMessage = s.Obj("ErrorMessage", login.ErrorMessagingScreen.transform, true, typeof(UILabel)).GetComponent<UILabel>();
+            login.AccountRecoveryId = s.Obj("AccountRecoveryId", login.ErrorMessagingScreen.transform, true, typeof(UILabel)).GetComponent<UILabel>();
+            s.Obj("CrashlyticsManager", null, true, typeof(CrashlyticsManager));
+            s.Fill();
+        }
+
+        static void BuildLoading()
+        {
+            Scene s = new Scene(Kinds);
+            Transform ui = UiRoot(s, "Loading UI");
+            AsyncLoader loader = s.Obj("AsyncLoader", null, true, typeof(AsyncLoader)).GetComponent<AsyncLoader>();
+            loader.NextScene = "ui"; // only needs to be set: LoadUi loads "ui"
+            loader.LoadingScreen = s.Obj("LoadingScreen"); // kept (DontDestroyOnLoad) until the town has loaded
+            StartScreenController start = s.Obj("StartScreenController", null, true, typeof(StartScreenController), typeof(UiTimeDelayedActionManager)).GetComponent<StartScreenController>();
+            s.Obj("StartScreen", ui, false, typeof(UiStartScreen));
+            start.LoadingIndicator = s.Obj("LoadingIndicator", loader.LoadingScreen.transform);
+            s.Fill();
+        }
+
+        static void BuildSpriteManagers(bool night)
+        {
+            Scene s = new Scene(Kinds);
+            SpriteManager sprites = s.Obj(night ? "SpriteManagerNight" : "SpriteManagerDay", null, true, typeof(SpriteManager)).GetComponent<SpriteManager>();
+            sprites.IsNightManager = night;
+            sprites.DaySprites = sprites.NightSprites = new[] { s.Obj("Sprites", sprites.transform, true, typeof(SpriteList)).GetComponent<SpriteList>() };
+            s.Obj(night ? "AnimatorManagerNight" : "AnimatorManagerDay", null, true, typeof(AnimatorManager)).GetComponent<AnimatorManager>().IsNightManager = night;
+            s.Fill();
+        }
+
+        static void BuildUi()
+        {
+            Scene s = new Scene(Kinds);
+            Transform ui = UiRoot(s, "UI Root");
+            UiLoader loader = s.Obj("UiLoader", null, true, typeof(UiLoader)).GetComponent<UiLoader>();
+            loader.NextScene = Town;
+            loader.UiRoot = ui.parent.gameObject;
+            loader.UiContentManager = s.Obj("UIContentManager", null, true, typeof(UiContentManager));
+            loader.UiEventProxy = s.Obj("UIEventProxy", null, true, typeof(UiEventProxy));
+            loader.UiInputProxy = s.Obj("UIInputProxy", null, true, typeof(UiInputProxy));
+            loader.UiNavigator = s.Obj("UINavigator", null, true, typeof(UiNavigator));
+            loader.UiSpriteManager = s.Obj("UISpriteManager", null, true, typeof(UISpriteManager));
+            s.Obj("LocalizationManager");
+            // The screens live under the UI camera, hidden until shown; the managers and world overlays among them run from the start.
+            UiContentManager content = loader.UiContentManager.GetComponent<UiContentManager>();
+            foreach (FieldInfo f in typeof(UiContentManager).GetFields().Where(f => f.FieldType == typeof(GameObject)))
+            {
+                Type[] kinds = Kinds.TryGetValue("UiContentManager." + f.Name, out Type[] k) || Kinds.TryGetValue(f.Name, out k) ? k : new Type[0];
+                bool running = f.Name.StartsWith("World") || f.Name.EndsWith("Manager") || f.Name.EndsWith("Controller");
+                f.SetValue(content, s.Obj(f.Name, ui, running, kinds));
+            }
+            ModeTransitionOverlay overlay = content.ModeTransitionOverlay.GetComponent<ModeTransitionOverlay>();
+            overlay.ImageFrames = Enumerable.Range(1, 5).Select(i => s.Obj("Frame" + i, overlay.transform, false, typeof(UI2DSprite)).GetComponent<UI2DSprite>()).ToArray();
+            BuildingSelectionUiManager selection = content.WorldBuildingSelectionUi.GetComponent<BuildingSelectionUiManager>();
+            selection.BuildingSelectionUis = new[] { "A", "B" }.Select(n => s.Child(selection.transform, "BuildingSelectionUi" + n, typeof(BuildingSelectionUi)).GetComponent<BuildingSelectionUi>()).ToArray();
+            s.Obj("DebugMenu", ui, true, typeof(DebugMenu));
+            s.Obj("FloatingIconManager", ui, true, typeof(UiFloatingIconManager));
+            s.Obj("ResourceCollectionAnimManager", ui, true, typeof(UiResourceCollectionAnimManager));
+            s.Obj("UiFaceplateManager", ui, true, typeof(UiFaceplateManager));
+            s.Obj("UnitIndicatorPool", ui, true, typeof(PrefabGameObjectPool));
+            s.Fill();
+        }
+
+        static void BuildTown()
+        {
+            Scene s = new Scene(Kinds);
+            World world = s.Obj("World", null, true, typeof(World)).GetComponent<World>();
+            world.WidthInTiles = world.HeightInTiles = Terrain.WORLD_CELLS_OUTSIDE_WALL + 68 + Terrain.WORLD_CELLS_OUTSIDE_WALL; // around PerimeterWall's 68 cells
+            world.CameraContainer = s.Obj("CameraContainer", null, true, typeof(CameraClickAndDrag));
+            GameObject camera = s.Obj("Main Camera", s.Obj("CameraZoom", world.CameraContainer.transform, true, typeof(CameraZoom)).transform, true, typeof(Camera), typeof(AnimateShake2D));
+            camera.tag = "MainCamera";
+            world.Camera = camera.GetComponent<Camera>();
+            s.Share(world);
+
+            CurrentGameMode modes = s.Obj("CurrentGameMode", null, true, typeof(CurrentGameMode)).GetComponent<CurrentGameMode>();
+            modes.StartMode = modes.BuildMode = s.Obj("BuildMode", null, false, typeof(BuildMode)).GetComponent<BuildMode>();
+            modes.MissionReplayMode = s.Obj("MissionReplayMode", null, false, typeof(MissionReplayMode)).GetComponent<MissionReplayMode>();
+            modes.RaidMode = s.Obj("RaidMode", null, false, typeof(RaidMode)).GetComponent<RaidMode>();
+            modes.RaidTutorialIntroMode = s.Obj("RaidTutorialIntroMode", null, false, typeof(RaidTutorialIntroMode)).GetComponent<RaidTutorialIntroMode>();
+            modes.RaidTutorialMainMode = s.Obj("RaidTutorialMainMode", null, false, typeof(RaidTutorialMainMode)).GetComponent<RaidTutorialMainMode>();
+            modes.RaidReplayMode = s.Obj("RaidReplayMode", null, false, typeof(RaidReplayMode)).GetComponent<RaidReplayMode>();
+            modes.TestBedMode = s.Obj("TestBedMode", null, false, typeof(TestbedMode)).GetComponent<TestbedMode>();
+            s.Share(modes.BuildMode);
+            s.Share(modes.RaidMode);
+
+            s.Obj("SelectBuilding", null, true, typeof(SelectBuilding), typeof(MoveBuilding));
+            s.Obj("AddBuildingDialog", null, true, typeof(AddBuilding));
+            s.Obj("RestockBuilding", null, true, typeof(RestockBuilding));
+            s.Obj("MobileAppTracker", null, true, typeof(SundownMobileAppTracker));
+            s.Fill();
+            // The 2x2 crossroad's east-west and north-south pieces.
+            foreach (string piece in new[] { "RoadEW", "RoadNS" }) s.Child(world.TerrainTemplate.Crossroad2x2.transform, piece, Road);
+            // The sprite layers of the entity prefabs (SpriteState finds them by name), each with its blank sprite; the "Anim" layer plays.
+            foreach (Component factory in new Component[] { world.BuildingFactory, world.UnitFactory })
+                foreach (GameObject prefab in factory.GetType().GetFields().Select(f => f.GetValue(factory) as GameObject).Where(p => p != null && p.GetComponent<SpriteState>() != null))
+                    foreach (string layer in new[] { "Shadow", "Skirt", "Turret", "Fill", "Anim", "Platform" })
+                        s.Child(prefab.transform, layer, layer == "Anim" ? new[] { typeof(SpriteRenderer), typeof(Animator) } : new[] { typeof(SpriteRenderer) })
+                            .GetComponent<SpriteRenderer>().sprite = Resources.Load<Sprite>(prefab.name + "_" + layer);
+            // Switched on once the town is loaded.
+            BuildMode build = (BuildMode)modes.BuildMode;
+            foreach (Component c in new Component[] { world.ScriptManager, build.AmbientZombieGenerator, build.TombstoneClearer }) c.gameObject.SetActive(false);
+
+            world.WorldLoaded += (sender, e) => Console.WriteLine("[Host] WorldLoaded in " + CurrentGameMode.Instance.GameMode.GetGameModeString() + " mode: "
+                + World.Instance.BuildingList.Buildings.Count + " buildings");
+        }
+
+        /// <summary>A TextAsset the scene holds (the engine makes them only from files).</summary>
+        static TextAsset Text(string name, byte[] bytes)
+        {
+            TextAsset t = (TextAsset)Activator.CreateInstance(typeof(TextAsset), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { bytes }, null);
+            t.name = name;
+            return t;
+        }
+    }
+}

@@ -1,0 +1,35 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace Game.Tests
+{
+    // Step 5, the start (J1, J2): a new account reaches the town, and a second run with the same
+    // player data logs in to that account.
+    public class StartTests
+    {
+        static string Start(string data, string input)
+        {
+            StringWriter output = new StringWriter();
+            Assert.Equal(0, Host.Program.Run(new[] { "--data", data, Path.Combine(AppContext.BaseDirectory, "jobs", input) }, output));
+            return output.ToString();
+        }
+
+        [Fact]
+        public void NewAccountReachesTheTownAndTheSecondRunLogsInToIt()
+        {
+            string data = Directory.CreateTempSubdirectory("start").FullName;
+
+            string first = Start(data, "login.txt");
+            foreach (string request in new[] { "GET /gameVersion", "POST /user", "POST /session", "GET /definitionsv2", "GET /profanity", "POST /gamedata/lock/play" })
+                Assert.Contains("SERVER " + request + " -> 200", first);
+            Assert.DoesNotContain("[Host] no active object", first);
+            Assert.Matches(@"\[Host\] WorldLoaded in Build mode: [1-9]\d* buildings", first);
+
+            string second = Start(data, "relogin.txt");
+            Assert.DoesNotContain("POST /user", second);
+            Assert.Contains("SERVER POST /session -> 200", second);
+            Assert.Matches(@"\[Host\] WorldLoaded in Build mode: [1-9]\d* buildings", second);
+        }
+    }
+}
