@@ -100,6 +100,7 @@ namespace Host
                 case "drag": Touch(F(p[1]), F(p[2]), F(p[3]), F(p[4])); break;
                 case "send": Send(p[1], p[2], rest); break;
                 case "text": Text(p[1], string.Join(" ", p.Skip(2))); break;
+                case "pause": Pause(double.Parse(p[1], System.Globalization.CultureInfo.InvariantCulture)); break;
                 case "quit": return false;
                 default: Console.WriteLine("[Host] unknown command: " + line); break;
             }
@@ -161,6 +162,17 @@ namespace Host
             input.value = text;
             input.Submit();
             input.RemoveFocus();
+            Frames(1);
+        }
+
+        static readonly FieldInfo sPausedAt = typeof(PauseManager).GetField("mPausedDateTime", BindingFlags.Instance | BindingFlags.NonPublic);
+
+        /// <summary>The app in the background for the given seconds: OnApplicationPause(true), the clock PauseManager reads moved on, OnApplicationPause(false).</summary>
+        static void Pause(double seconds)
+        {
+            Player.Pause(true);
+            foreach (PauseManager m in UnityEngine.Object.FindObjectsOfType<PauseManager>()) sPausedAt.SetValue(m, ((DateTime)sPausedAt.GetValue(m)).AddSeconds(-seconds));
+            Player.Pause(false);
             Frames(1);
         }
 

@@ -15,6 +15,7 @@ namespace Host
     {
         public const string Loading = "loading", Town = "town";
 
+        static readonly Type[] ObjectiveItem = { typeof(UIObjectiveListItem), typeof(UIWidget), typeof(UIDragScrollView) };
         static readonly Type[] Road = { typeof(Road), typeof(SpriteState), typeof(SpriteRenderer), typeof(SpriteName) };  // (before Kinds, which uses it)
         /// <summary>Components for GameObject fields ("Type.Field" or "Field"): screens, meters and prefabs.</summary>
         static readonly Dictionary<string, Type[]> Kinds = new Dictionary<string, Type[]>
@@ -43,7 +44,9 @@ namespace Host
             ["UnitTrainingMenu"] = T<UiUnitTrainingMenu>(), ["UnitResearchMenu"] = T<UiUnitResearchMenu>(), ["RaidTroopToolbar"] = T<TroopToolbar>(),
             ["UiContentManager.TownHallShield"] = T<UiTownHallShield>(), ["UiContentManager.ScrimManagerController"] = T<ScrimManagerController>(),
             ["ModeTransitionFeedbackLabel"] = T<UILabel>(), ["NameYourself"] = T<UiNameYourselfScreen>(), ["UnderAttack"] = T<UiUnderAttack>(),
-            ["MissedAttacks"] = T<UiMissedAttacks>(),
+            ["ButtonStore"] = T<StoreButton>(), ["Store.ButtonContainer"] = T<UIWidget>(), ["CategoryButtonPrefab"] = new[] { typeof(StoreCategoryButton), typeof(UIDragScrollView) },
+            ["BuildingButtonPrefab"] = new[] { typeof(StoreBuildingButton), typeof(UIDragScrollView) }, ["PcButtonPrefab"] = new[] { typeof(StorePremiumCurrencyButton), typeof(UIDragScrollView) },
+            ["MissedAttacks"] = T<UiMissedAttacks>(), ["ObjectivesList"] = T<UIObjectiveList>(), ["UIObjectiveList.ScrollView"] = new[] { typeof(UIScrollView), typeof(UIPanel) },
             // the build HUD's meters
             ["Meter_Ammo"] = T<UiResourceMeter>(), ["Meter_Steel"] = T<UiResourceMeter>(), ["Meter_PremiumCurrency"] = T<UiPremiumCurrencyMeter>(),
             ["Meter_Population"] = T<UiPopulationMeter>(), ["Meter_Builder"] = T<UiBuilderMeter>(),
@@ -74,14 +77,16 @@ namespace Host
             ["TroopToolButtonPrefab"] = T<TroopToolButton>(), ["UnitResearchMenuButtonPrefab"] = T<UiUnitResearchMenuButton>(),
             ["UnitTrainingMenuButtonPrefab"] = T<UiUnitTrainingMenuButton>(), ["UiRaidLogEntryPrefab"] = T<UiRaidLogEntry>(), ["UiInboxEntryPrefab"] = T<UiInboxEntry>(),
             ["UiRaidLogEntryPortraitPrefab"] = T<UiRaidLogEntryPortrait>(), ["TemplateMessage"] = T<UiNonInteractiveMessage>(),
-            ["CreditLabel"] = T<UILabel>(), ["IconSprite"] = T<UI2DSprite>(), ["BunkerMinRangeIndicator"] = new[] { typeof(AnimateFadeOut), typeof(SpriteRenderer) },
+            ["ObjectiveListItemPrefab"] = ObjectiveItem, ["CreditLabel"] = T<UILabel>(), ["IconSprite"] = T<UI2DSprite>(), ["BunkerMinRangeIndicator"] = new[] { typeof(AnimateFadeOut), typeof(SpriteRenderer) },
             // the building context menu's buttons
             ["CancelConstructionButton"] = T<ScmCancelButton>(), ["FinishConstructionButton"] = T<ScmFinishButton>(), ["InfoButton"] = T<ScmInfoButton>(),
-            ["UpgradeButton"] = T<ScmUpgradeButton>(), ["BoostButton"] = T<ScmBoostButton>(), ["OpenButton"] = T<ScmOpenButton>(), ["TrainButton"] = T<ScmTrainButton>(),
-            ["ResearchButton"] = T<ScmResearchButton>(), ["RestockButton"] = T<ScmRestockButton>(), ["RestockAllButton"] = T<ScmRestockAllButton>(),
+            ["SelectionContextMenuButtonPool.UpgradeButton"] = T<ScmUpgradeButton>(), ["BoostButton"] = T<ScmBoostButton>(), ["OpenButton"] = T<ScmOpenButton>(), ["TrainButton"] = T<ScmTrainButton>(),
+            ["ResearchButton"] = T<ScmResearchButton>(), ["SelectionContextMenuButtonPool.RestockButton"] = T<ScmRestockButton>(), ["RestockAllButton"] = T<ScmRestockAllButton>(),
             ["UnstackButton"] = T<ScmUnstackButton>(), ["SwitchToStackedBuildingButton"] = T<ScmSwitchToStackedBuildingButton>(),
             // the terrain's roads
             ["Crossroad"] = Road, ["Crossroad2x2"] = Road, ["RoadEW"] = Road, ["RoadNS"] = Road, ["RoadTemplate"] = Road,
+            // screens' buttons named like the context menu's
+            ["UiHeroScreen.UpgradeButton"] = T<UIButton>(), ["UnitTrainingQueueTilePrefab"] = T<UiUnitTrainingQueueTile>(),
         };
         static readonly string[] UnitPrefabs = { "UnitTemplate", "ZombieTemplate", "DogTemplate", "ProjectileTemplate", "StandardBulletTemplate", "FireMortarTemplate",
             "CrateMortarTemplate", "OilMortarTemplate", "ShockMortarTemplate", "RainbowMortarTemplate", "CureMortarTemplate", "BounceMortarTemplate", "HealMortarTemplate",
@@ -189,7 +194,28 @@ namespace Host
             s.Obj("ResourceCollectionAnimManager", ui, true, typeof(UiResourceCollectionAnimManager));
             s.Obj("UiFaceplateManager", ui, true, typeof(UiFaceplateManager));
             s.Obj("UnitIndicatorPool", ui, true, typeof(PrefabGameObjectPool));
+            s.Obj("UiScaleController", ui, true, typeof(UiScaleController));
             s.Fill();
+            UIObjectiveList goals = content.ObjectivesList.GetComponent<UIObjectiveList>();
+            goals.ObjectiveListItemPool = new[] { s.Child(goals.transform, "ObjectiveListItem", ObjectiveItem).GetComponent<UIObjectiveListItem>() };
+            goals.ScaleTween.SetOnFinished(goals.OnAnimateComplete);
+            AdvisorPopup advisor = content.PopupLower.GetComponent<AdvisorPopup>();
+            advisor.AdvisorScaleTween.SetOnFinished(advisor.OnAnimateComplete);
+            advisor.AdvisorAlphaTween.SetOnFinished(advisor.OnAdvisorAlphaComplete);
+            UiNameYourselfScreen naming = content.NameYourself.GetComponent<UiNameYourselfScreen>();
+            EventDelegate.Add(naming.RenameBox.onChange, naming.OnRenameValueChanged);
+            // A generic popup's option buttons (Button0, Button1), under its button grid.
+            foreach (GenericPopup popup in new[] { content.PopupGeneric, content.PopupRateApp }.Select(g => g.GetComponent<GenericPopup>()))
+                popup.ButtonPool = new[] { 0, 1 }.Select(i => s.Child(popup.ButtonGrid.transform, "Button" + i, typeof(GenericPopupButton), typeof(UI2DSprite)).GetComponent<GenericPopupButton>()).ToArray();
+            // The context menu's pooled buttons are hidden until a populator shows them; each screen shown is printed.
+            SelectionContextMenu menu = content.SelectionContextMenuGo.GetComponent<SelectionContextMenu>();
+            SelectionContextMenuButtonPool pool = menu.ButtonPool;
+            menu.IntroPositionAnim.SetOnFinished(menu.OnAnimateInComplete);
+            menu.OutroPositionAnim.SetOnFinished(menu.OnAnimateOutComplete);
+            foreach (FieldInfo f in typeof(SelectionContextMenuButtonPool).GetFields()) ((GameObject)f.GetValue(pool)).SetActive(false);
+            loader.UiNavigator.GetComponent<UiNavigator>().ScreenStackPushed += screen => Console.WriteLine("[Host] screen " + screen.name);
+            // A popup window's ScreenContainer is the popup itself (a widget), shown and hidden by PopupWindow.
+            foreach (PopupWindow w in ui.GetComponentsInChildren<PopupWindow>(true)) w.ScreenContainer = w.transform.parent.GetComponent<UIWidget>() != null ? w.transform.parent.gameObject : w.transform.parent.gameObject.AddComponent<UIWidget>().gameObject;
         }
 
         static void BuildTown()
@@ -206,10 +232,11 @@ namespace Host
             CurrentGameMode modes = s.Obj("CurrentGameMode", null, true, typeof(CurrentGameMode)).GetComponent<CurrentGameMode>();
             modes.StartMode = modes.BuildMode = s.Obj("BuildMode", null, false, typeof(BuildMode)).GetComponent<BuildMode>();
             modes.MissionReplayMode = s.Obj("MissionReplayMode", null, false, typeof(MissionReplayMode)).GetComponent<MissionReplayMode>();
-            modes.RaidMode = s.Obj("RaidMode", null, false, typeof(RaidMode)).GetComponent<RaidMode>();
-            modes.RaidTutorialIntroMode = s.Obj("RaidTutorialIntroMode", null, false, typeof(RaidTutorialIntroMode)).GetComponent<RaidTutorialIntroMode>();
-            modes.RaidTutorialMainMode = s.Obj("RaidTutorialMainMode", null, false, typeof(RaidTutorialMainMode)).GetComponent<RaidTutorialMainMode>();
-            modes.RaidReplayMode = s.Obj("RaidReplayMode", null, false, typeof(RaidReplayMode)).GetComponent<RaidReplayMode>();
+            // The raid modes carry their own delayed-action manager (the loading scene's is not theirs to point at).
+            modes.RaidMode = s.Obj("RaidMode", null, false, typeof(RaidMode), typeof(UiTimeDelayedActionManager)).GetComponent<RaidMode>();
+            modes.RaidTutorialIntroMode = s.Obj("RaidTutorialIntroMode", null, false, typeof(RaidTutorialIntroMode), typeof(UiTimeDelayedActionManager)).GetComponent<RaidTutorialIntroMode>();
+            modes.RaidTutorialMainMode = s.Obj("RaidTutorialMainMode", null, false, typeof(RaidTutorialMainMode), typeof(UiTimeDelayedActionManager)).GetComponent<RaidTutorialMainMode>();
+            modes.RaidReplayMode = s.Obj("RaidReplayMode", null, false, typeof(RaidReplayMode), typeof(UiTimeDelayedActionManager)).GetComponent<RaidReplayMode>();
             modes.TestBedMode = s.Obj("TestBedMode", null, false, typeof(TestbedMode)).GetComponent<TestbedMode>();
             s.Share(modes.BuildMode);
             s.Share(modes.RaidMode);

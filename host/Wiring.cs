@@ -24,7 +24,11 @@ namespace Host
         static readonly Dictionary<Type, List<Type>> sNeeds = new Dictionary<Type, List<Type>>();
         readonly List<Component> mShared = new List<Component>();
         readonly Dictionary<string, Type[]> mKinds;
-        readonly Component[] mElsewhere = Resources.FindObjectsOfTypeAll(typeof(Component)).Cast<Component>().Where(c => c.GetType().Assembly == Game).ToArray();
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<GameObject, string> sPrefabs = new();  // the prefabs made, with the scene they were made for
+        readonly string mLevel = Player.LoadedLevelName;
+        // (A scene loaded again doesn't count the prefabs its first load made as another scene's.)
+        readonly Component[] mElsewhere = Resources.FindObjectsOfTypeAll(typeof(Component)).Cast<Component>().Where(c => c.GetType().Assembly == Game
+            && !(sPrefabs.TryGetValue(c.transform.root.gameObject, out string level) && level == Player.LoadedLevelName)).ToArray();
         bool mSharing;
 
         /// <param name="kinds">Components for GameObject fields, by "OwnerObject.Field", "OwnerType.Field" or "Field".</param>
@@ -127,6 +131,7 @@ namespace Host
             if (name.Contains("Prefab") || name.Contains("Template"))
             {
                 GameObject p = Player.Prefab(name);
+                sPrefabs.AddOrUpdate(p, mLevel);
                 foreach (Component pc in kinds.SelectMany(t => Add(p, t)).ToArray()) Fill(pc, 5);
                 return component ? p.GetComponent(type) : p;
             }

@@ -244,7 +244,8 @@ namespace GameServer
 
         Reply RaidCandidates(Request q)
         {
-            var ids = Data.Accounts.Where(a => a != q.Account && Data.ActiveLock(a.Id) == null && !Data.InPlay(a.Id)).Select(a => (JsonNode)a.Id);
+            // A town this raider holds locked stays a candidate: the client releases it before the next lock.
+            var ids = Data.Accounts.Where(a => a != q.Account && (Data.ActiveLock(a.Id) == null || Data.ActiveLock(a.Id).RaiderId == q.Account.Id) && !Data.InPlay(a.Id)).Select(a => (JsonNode)a.Id);
             return Json(new JsonObject { ["candidates"] = new JsonArray(ids.ToArray()) });
         }
 

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using Xunit;
 
@@ -8,25 +7,18 @@ namespace Game.Tests
     // player data logs in to that account.
     public class StartTests
     {
-        static string Start(string data, string input)
-        {
-            StringWriter output = new StringWriter();
-            Assert.Equal(0, Host.Program.Run(new[] { "--data", data, Path.Combine(AppContext.BaseDirectory, "jobs", input) }, output));
-            return output.ToString();
-        }
-
         [Fact]
         public void NewAccountReachesTheTownAndTheSecondRunLogsInToIt()
         {
             string data = Directory.CreateTempSubdirectory("start").FullName;
 
-            string first = Start(data, "login.txt");
+            string first = HostRun.Run(HostRun.Job("town.txt") + "quit\n", data);
             foreach (string request in new[] { "GET /gameVersion", "POST /user", "POST /session", "GET /definitionsv2", "GET /profanity", "POST /gamedata/lock/play" })
                 Assert.Contains("SERVER " + request + " -> 200", first);
             Assert.DoesNotContain("[Host] no active object", first);
             Assert.Matches(@"\[Host\] WorldLoaded in Build mode: [1-9]\d* buildings", first);
 
-            string second = Start(data, "relogin.txt");
+            string second = HostRun.Run(HostRun.Job("relogin.txt"), data);
             Assert.DoesNotContain("POST /user", second);
             Assert.Contains("SERVER POST /session -> 200", second);
             Assert.Matches(@"\[Host\] WorldLoaded in Build mode: [1-9]\d* buildings", second);
