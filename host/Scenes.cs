@@ -45,7 +45,8 @@ namespace Host
             ["UiContentManager.TownHallShield"] = T<UiTownHallShield>(), ["UiContentManager.ScrimManagerController"] = T<ScrimManagerController>(),
             ["ModeTransitionFeedbackLabel"] = T<UILabel>(), ["NameYourself"] = T<UiNameYourselfScreen>(), ["UnderAttack"] = T<UiUnderAttack>(),
             ["ButtonStore"] = T<StoreButton>(), ["Store.ButtonContainer"] = T<UIWidget>(), ["CategoryButtonPrefab"] = new[] { typeof(StoreCategoryButton), typeof(UIDragScrollView) },
-            ["BuildingButtonPrefab"] = new[] { typeof(StoreBuildingButton), typeof(UIDragScrollView) }, ["PcButtonPrefab"] = new[] { typeof(StorePremiumCurrencyButton), typeof(UIDragScrollView) },
+            ["BuildingButtonPrefab"] = new[] { typeof(StoreBuildingButton), typeof(UIDragScrollView) },
+            ["LockUiNorthWest"] = T<AnimateFadeOut>(), ["LockUiSouthWest"] = T<AnimateFadeOut>(), ["PcButtonPrefab"] = new[] { typeof(StorePremiumCurrencyButton), typeof(UIDragScrollView) },
             ["MissedAttacks"] = T<UiMissedAttacks>(), ["ObjectivesList"] = T<UIObjectiveList>(), ["UIObjectiveList.ScrollView"] = new[] { typeof(UIScrollView), typeof(UIPanel) },
             // the build HUD's meters
             ["Meter_Ammo"] = T<UiResourceMeter>(), ["Meter_Steel"] = T<UiResourceMeter>(), ["Meter_PremiumCurrency"] = T<UiPremiumCurrencyMeter>(),
@@ -72,7 +73,7 @@ namespace Host
             ["HealthBarPrefab"] = T<UiHealthBar>(), ["TimerBarPrefab"] = T<UiTimerBar>(), ["ConstructionMeterPrefab"] = T<UiConstructionMeter>(),
             ["HeroLabelPrefab"] = T<UiHeroLabel>(), ["PropertyBarPrefab"] = T<UiPropertyBar>(), ["ExpendedUnitPrefab"] = T<UiExpendedUnit>(),
             ["ResultsListItemPrefab"] = T<UiRescueResultsListItem>(), ["KilledUnitItemPrefab"] = new[] { typeof(UI2DSprite), typeof(UILabel) },
-            ["VFX.SpeechBubblePrefab"] = T<SpeechBubbleVFX>(), ["UiFloatingIconManager.SpeechBubblePrefab"] = T<UiFloatingSpeechBubble>(),
+            ["VFX.SpeechBubblePrefab"] = T<SpeechBubbleVFX>(), ["GhostPrefab"] = E<GhostVFX>(), ["UiFloatingIconManager.SpeechBubblePrefab"] = T<UiFloatingSpeechBubble>(),
             ["FloatingIconPrefab"] = T<UiFloatingIcon>(), ["UiMovementIndicator.Target"] = T<TweenPosition>(), ["UiMovementIndicator.UITarget"] = T<TweenPosition>(), ["SuperTraderVFXPrefab"] = T<EntityParticleLayerSetter>(), ["BunkerGunScorchMarkPrefab"] = T<SpriteFader>(),
             ["TroopToolButtonPrefab"] = T<TroopToolButton>(), ["UnitResearchMenuButtonPrefab"] = T<UiUnitResearchMenuButton>(),
             ["UnitTrainingMenuButtonPrefab"] = T<UiUnitTrainingMenuButton>(), ["UiRaidLogEntryPrefab"] = T<UiRaidLogEntry>(), ["UiInboxEntryPrefab"] = T<UiInboxEntry>(),
@@ -214,6 +215,9 @@ namespace Host
             menu.OutroPositionAnim.SetOnFinished(menu.OnAnimateOutComplete);
             foreach (FieldInfo f in typeof(SelectionContextMenuButtonPool).GetFields()) ((GameObject)f.GetValue(pool)).SetActive(false);
             loader.UiNavigator.GetComponent<UiNavigator>().ScreenStackPushed += screen => Console.WriteLine("[Host] screen " + screen.name);
+            loader.UiNavigator.GetComponent<UiNavigator>().ScreenStackPushed += screen => { if (screen is GenericPopup g) Console.WriteLine("[Host] popup says: " + g.MessageLabel.text); };
+            // Each non-interactive message (a notice such as "You need more ammo.") is printed.
+            content.NonInteractiveMessaging.GetComponent<UiNonInteractiveMessaging>().TemplateMessage.AddComponent<MessagePrinter>();
             // A popup window's ScreenContainer is the popup itself (a widget), shown and hidden by PopupWindow.
             foreach (PopupWindow w in ui.GetComponentsInChildren<PopupWindow>(true)) w.ScreenContainer = w.transform.parent.GetComponent<UIWidget>() != null ? w.transform.parent.gameObject : w.transform.parent.gameObject.AddComponent<UIWidget>().gameObject;
         }
@@ -227,16 +231,19 @@ namespace Host
             GameObject camera = s.Obj("Main Camera", s.Obj("CameraZoom", world.CameraContainer.transform, true, typeof(CameraZoom)).transform, true, typeof(Camera), typeof(AnimateShake2D));
             camera.tag = "MainCamera";
             world.Camera = camera.GetComponent<Camera>();
+            // One list each for the attackers, the defenders and the townsfolk (a field of a list type would otherwise get the first list made).
+            world.AttackerTroops = s.Obj("AttackerTroops", world.transform, true, typeof(HumanTroops)).GetComponent<HumanTroops>();
+            world.DefenderTroops = s.Obj("DefenderTroops", world.transform, true, typeof(HumanTroops)).GetComponent<HumanTroops>();
+            world.Townsfolk = s.Obj("Townsfolk", world.transform, true, typeof(UnitList)).GetComponent<UnitList>();
             s.Share(world);
 
             CurrentGameMode modes = s.Obj("CurrentGameMode", null, true, typeof(CurrentGameMode)).GetComponent<CurrentGameMode>();
             modes.StartMode = modes.BuildMode = s.Obj("BuildMode", null, false, typeof(BuildMode)).GetComponent<BuildMode>();
             modes.MissionReplayMode = s.Obj("MissionReplayMode", null, false, typeof(MissionReplayMode)).GetComponent<MissionReplayMode>();
-            // The raid modes carry their own delayed-action manager (the loading scene's is not theirs to point at).
-            modes.RaidMode = s.Obj("RaidMode", null, false, typeof(RaidMode), typeof(UiTimeDelayedActionManager)).GetComponent<RaidMode>();
-            modes.RaidTutorialIntroMode = s.Obj("RaidTutorialIntroMode", null, false, typeof(RaidTutorialIntroMode), typeof(UiTimeDelayedActionManager)).GetComponent<RaidTutorialIntroMode>();
-            modes.RaidTutorialMainMode = s.Obj("RaidTutorialMainMode", null, false, typeof(RaidTutorialMainMode), typeof(UiTimeDelayedActionManager)).GetComponent<RaidTutorialMainMode>();
-            modes.RaidReplayMode = s.Obj("RaidReplayMode", null, false, typeof(RaidReplayMode), typeof(UiTimeDelayedActionManager)).GetComponent<RaidReplayMode>();
+            modes.RaidMode = s.Obj("RaidMode", null, false, typeof(RaidMode)).GetComponent<RaidMode>();
+            modes.RaidTutorialIntroMode = s.Obj("RaidTutorialIntroMode", null, false, typeof(RaidTutorialIntroMode)).GetComponent<RaidTutorialIntroMode>();
+            modes.RaidTutorialMainMode = s.Obj("RaidTutorialMainMode", null, false, typeof(RaidTutorialMainMode)).GetComponent<RaidTutorialMainMode>();
+            modes.RaidReplayMode = s.Obj("RaidReplayMode", null, false, typeof(RaidReplayMode)).GetComponent<RaidReplayMode>();
             modes.TestBedMode = s.Obj("TestBedMode", null, false, typeof(TestbedMode)).GetComponent<TestbedMode>();
             s.Share(modes.BuildMode);
             s.Share(modes.RaidMode);
@@ -269,5 +276,11 @@ namespace Host
             t.name = name;
             return t;
         }
+    }
+
+    /// <summary>Prints a non-interactive message's text when it starts (it is set just after the message is made).</summary>
+    sealed class MessagePrinter : MonoBehaviour
+    {
+        void Start() => Console.WriteLine("[Host] message: " + GetComponent<UiNonInteractiveMessage>().Label.text);
     }
 }

@@ -135,7 +135,8 @@ namespace Host
                 foreach (Component pc in kinds.SelectMany(t => Add(p, t)).ToArray()) Fill(pc, 5);
                 return component ? p.GetComponent(type) : p;
             }
-            if (component)
+            // A pool or a delayed-action manager belongs to the prefab holding the field: never shared.
+            if (component && type != typeof(PrefabGameObjectPool) && type != typeof(UiTimeDelayedActionManager))
             {
                 Component[] found = mShared.Where(type.IsInstanceOfType).ToArray();
                 Component hit = found.FirstOrDefault(x => x.name == name) ?? (found.Length == 1 ? found[0] : null);

@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -53,6 +54,39 @@ namespace Game.Tests
             string output = HostRun.InTown("j26-objectives.txt");
             Assert.Equal(1, Count(output, "SERVER   TX AccountXpUpdated"));
             Assert.Equal(1, Count(output, "SERVER   TX AccountLevelUp"));
+        }
+
+        [Fact]
+        public void J25_AnUnpaidPurchaseSaysSoAndGrantsNothingAPaidOneIsGranted()
+        {
+            string unpaid = HostRun.InTown("j25-buy-pc.txt");
+            Assert.Contains("[Host] screen Store", unpaid);
+            Assert.Contains("[Host] popup says: Purchase failed", unpaid);
+            Assert.DoesNotContain("RequestPremiumCurrencyPurchase", unpaid);
+
+            NimbleBridge_MTX.PayPurchases = true;
+            try
+            {
+                string paid = HostRun.InTown("j25-buy-pc.txt");
+                Assert.Contains("SERVER   TX RequestPremiumCurrencyPurchase", paid);
+                Assert.DoesNotContain("Purchase failed", paid);
+            }
+            finally { NimbleBridge_MTX.PayPurchases = false; }
+        }
+
+        [Fact]
+        public void J27_SettingsTogglesAreKeptInThePrefsAndTheLegalPageOpens()
+        {
+            string data = Directory.CreateTempSubdirectory("j27").FullName;
+            string output = HostRun.InTown("j27-settings.txt", data);
+            Assert.Contains("[Host] screen Settings", output);
+            Assert.Contains("[OpenURL] https://terms.invalid/eula", output);
+            Player.PersistentDataPath = Path.Combine(data, "player");
+            PlayerPrefs.Reload();
+            Assert.Equal(1, PlayerPrefs.GetInt("MuteMusic"));
+            Assert.Equal(1, PlayerPrefs.GetInt("MuteSFX"));
+            Assert.Equal(0, PlayerPrefs.GetInt("NotificationsEnabled", 1));
+            Assert.Equal(0, PlayerPrefs.GetInt("TelemetryEnabled", 1));
         }
 
         [Fact]
