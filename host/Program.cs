@@ -22,7 +22,7 @@ namespace Host
 
         /// <summary>
         /// Runs the start: `[--data DIR] [INPUT]`. DIR holds the device's player data (DIR/player) and the
-        /// server's accounts (DIR/server-accounts.json), so a second run with the same DIR logs in to the
+        /// server's accounts and raid reports (DIR/server-accounts.json, server-raids.json), so a second run with the same DIR logs in to the
         /// same account; without it a fresh temp folder is used. INPUT is a command file (stdin when none).
         /// Everything printed goes to output. Returns 0, or 1 on bad arguments.
         /// </summary>
@@ -39,7 +39,7 @@ namespace Host
             TextWriter console = Console.Out;
             Console.SetOut(output);
             LocalGameServer server = new LocalGameServer();
-            string accounts = Path.Combine(dataDir, "server-accounts.json");
+            string accounts = Path.Combine(dataDir, "server-accounts.json"), raids = Path.Combine(dataDir, "server-raids.json");
             try
             {
                 string root = RepoRoot();
@@ -53,6 +53,7 @@ namespace Host
 
                 server.Start(LocalGameServer.ConfigPort(File.ReadAllText(Path.Combine(root, "Resources", "config.json"))), Path.Combine(root, "data"));
                 LoadAccounts(server.Data, accounts);
+                if (File.Exists(raids)) server.Data.Raids.AddRange(System.Text.Json.JsonSerializer.Deserialize<List<RaidRecord>>(File.ReadAllText(raids), Fields));
                 Scenes.Register(root);
                 Console.WriteLine("[Host] player data " + Player.PersistentDataPath);
                 Application.LoadLevel(0);
@@ -69,7 +70,11 @@ namespace Host
             finally
             {
                 if (server.Data != null) SaveAccounts(server.Data, accounts);
+                if (server.Data != null) File.WriteAllText(raids, System.Text.Json.JsonSerializer.Serialize(server.Data.Raids, Fields));
                 server.Stop();
+                // The player's process ends: the file the game keeps open (the telemetry cache) is closed.
+                if (UnityEngine.Object.FindObjectOfType<SundownTelemetryManager>() is SundownTelemetryManager telemetry)
+                    ((FileStream)typeof(Telemetry.TelemetryManager<SundownTelemetryManager>).GetField("mCacheFile", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(telemetry))?.Dispose();
                 Player.Reset();
                 Console.SetOut(console);
             }
@@ -101,6 +106,7 @@ namespace Host
                 case "send": Send(p[1], p[2], rest); break;
                 case "text": Text(p[1], string.Join(" ", p.Skip(2))); break;
                 case "pause": Pause(double.Parse(p[1], System.Globalization.CultureInfo.InvariantCulture)); break;
+                case "wait": Wait(double.Parse(p[1], System.Globalization.CultureInfo.InvariantCulture)); break;
                 case "quit": return false;
                 default: Console.WriteLine("[Host] unknown command: " + line); break;
             }
@@ -165,6 +171,16 @@ namespace Host
             Frames(1);
         }
 
+        static readonly Type sClock = typeof(World).Assembly.GetType("ServerClock");
+
+        /// <summary>Time passes in the town: the game's clock (ServerClock, read from the device's clock) moved on by the given seconds, then one frame.</summary>
+        static void Wait(double seconds)
+        {
+            DateTime now = (DateTime)sClock.GetMethod("ToServerTime").Invoke(null, new object[] { DateTime.UtcNow });
+            sClock.GetProperty("ServerTimeStamp").SetValue(null, now.AddSeconds(seconds));
+            Frames(1);
+        }
+
         static readonly FieldInfo sPausedAt = typeof(PauseManager).GetField("mPausedDateTime", BindingFlags.Instance | BindingFlags.NonPublic);
 
         /// <summary>The app in the background for the given seconds: OnApplicationPause(true), the clock PauseManager reads moved on, OnApplicationPause(false).</summary>
@@ -191,6 +207,9 @@ namespace Host
         }
 
         // ---- the server's accounts, kept beside the player data between runs ----
+
+        // The raid reports the server was sent (DIR/server-raids.json), so a later run's raid log and replays have them.
+        static readonly System.Text.Json.JsonSerializerOptions Fields = new System.Text.Json.JsonSerializerOptions { IncludeFields = true };
 
         static void LoadAccounts(ServerData data, string file)
         {

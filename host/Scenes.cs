@@ -46,7 +46,10 @@ namespace Host
             ["ModeTransitionFeedbackLabel"] = T<UILabel>(), ["NameYourself"] = T<UiNameYourselfScreen>(), ["UnderAttack"] = T<UiUnderAttack>(),
             ["ButtonStore"] = T<StoreButton>(), ["Store.ButtonContainer"] = T<UIWidget>(), ["CategoryButtonPrefab"] = new[] { typeof(StoreCategoryButton), typeof(UIDragScrollView) },
             ["BuildingButtonPrefab"] = new[] { typeof(StoreBuildingButton), typeof(UIDragScrollView) },
-            ["LockUiNorthWest"] = T<AnimateFadeOut>(), ["LockUiSouthWest"] = T<AnimateFadeOut>(), ["PcButtonPrefab"] = new[] { typeof(StorePremiumCurrencyButton), typeof(UIDragScrollView) },
+            ["LockUiNorthWest"] = T<AnimateFadeOut>(), ["LockUiSouthWest"] = T<AnimateFadeOut>(),
+            ["UnlockItemPrefab"] = T<UiUnlockItem>(), ["ResourceCollectionAnim.Label"] = new[] { typeof(UILabel), typeof(TweenAlpha), typeof(TweenPosition) },
+            ["UiUpgradeTownHall.ScrollViewWidget"] = new[] { typeof(UIWidget), typeof(BoxCollider) },
+            ["UiUpgradeTownHall.ScrollView"] = new[] { typeof(UIScrollView), typeof(UIPanel) }, ["PcButtonPrefab"] = new[] { typeof(StorePremiumCurrencyButton), typeof(UIDragScrollView) },
             ["MissedAttacks"] = T<UiMissedAttacks>(), ["ObjectivesList"] = T<UIObjectiveList>(), ["UIObjectiveList.ScrollView"] = new[] { typeof(UIScrollView), typeof(UIPanel) },
             // the build HUD's meters
             ["Meter_Ammo"] = T<UiResourceMeter>(), ["Meter_Steel"] = T<UiResourceMeter>(), ["Meter_PremiumCurrency"] = T<UiPremiumCurrencyMeter>(),
@@ -66,7 +69,7 @@ namespace Host
             // pools: what their prefab carries
             ["OffscreenIndicators.ObjectPrefab"] = T<UiIndicator>(), ["ObjectiveIndicatorPool.ObjectPrefab"] = T<UiIndicator>(),
             ["InfoIndicatorPool.ObjectPrefab"] = T<UiIndicator>(), ["UnitIndicatorPool.ObjectPrefab"] = T<UiUnitIndicator>(),
-            ["TargetIndicationParticlePool.ObjectPrefab"] = T<TargetIndicationParticle>(), ["ExplosionPool.ObjectPrefab"] = T<Explosion>(),
+            ["TargetIndicationParticlePool.ObjectPrefab"] = new[] { typeof(TargetIndicationParticle), typeof(AnimateFadeOut), typeof(SpriteRenderer) }, ["ExplosionPool.ObjectPrefab"] = T<Explosion>(),
             ["FlyTextPool.ObjectPrefab"] = T<FlyTextAnim>(), ["PowerupFlyIconPool.ObjectPrefab"] = T<FlyIconAnim>(),
             ["WeaponStackIndicatorPool.ObjectPrefab"] = T<WeaponStackIndicator>(),
             // other prefabs and copied objects
@@ -88,6 +91,8 @@ namespace Host
             ["Crossroad"] = Road, ["Crossroad2x2"] = Road, ["RoadEW"] = Road, ["RoadNS"] = Road, ["RoadTemplate"] = Road,
             // screens' buttons named like the context menu's
             ["UiHeroScreen.UpgradeButton"] = T<UIButton>(), ["UnitTrainingQueueTilePrefab"] = T<UiUnitTrainingQueueTile>(),
+            ["UiRescueMissionSelection.MissionButtonPrefab"] = new[] { typeof(RescueMissionButton), typeof(UIDragScrollView) }, ["UiRescueMissionSelection.ButtonContainer"] = T<UIWidget>(),
+            ["UiRescueMissionSelection.ScrollView"] = new[] { typeof(UIScrollView), typeof(UIPanel) },
         };
         static readonly string[] UnitPrefabs = { "UnitTemplate", "ZombieTemplate", "DogTemplate", "ProjectileTemplate", "StandardBulletTemplate", "FireMortarTemplate",
             "CrateMortarTemplate", "OilMortarTemplate", "ShockMortarTemplate", "RainbowMortarTemplate", "CureMortarTemplate", "BounceMortarTemplate", "HealMortarTemplate",
@@ -183,7 +188,7 @@ namespace Host
             foreach (FieldInfo f in typeof(UiContentManager).GetFields().Where(f => f.FieldType == typeof(GameObject)))
             {
                 Type[] kinds = Kinds.TryGetValue("UiContentManager." + f.Name, out Type[] k) || Kinds.TryGetValue(f.Name, out k) ? k : new Type[0];
-                bool running = f.Name.StartsWith("World") || f.Name.EndsWith("Manager") || f.Name.EndsWith("Controller");
+                bool running = f.Name.StartsWith("World") || f.Name.EndsWith("Manager") || f.Name.EndsWith("Controller") || f.Name == "NonInteractiveMessaging";
                 f.SetValue(content, s.Obj(f.Name, ui, running, kinds));
             }
             ModeTransitionOverlay overlay = content.ModeTransitionOverlay.GetComponent<ModeTransitionOverlay>();
@@ -215,11 +220,23 @@ namespace Host
             menu.OutroPositionAnim.SetOnFinished(menu.OnAnimateOutComplete);
             foreach (FieldInfo f in typeof(SelectionContextMenuButtonPool).GetFields()) ((GameObject)f.GetValue(pool)).SetActive(false);
             loader.UiNavigator.GetComponent<UiNavigator>().ScreenStackPushed += screen => Console.WriteLine("[Host] screen " + screen.name);
+            // The collection animations' pools: one hidden animation each.
+            UiResourceCollectionAnimManager anims = ui.GetComponentInChildren<UiResourceCollectionAnimManager>();
+            GameObject Anim(string name, Type kind) { GameObject a = s.Child(anims.transform, name, kind); a.SetActive(false); return a; }
+            anims.AmmoAnimPool = new[] { Anim("AmmoAnim", typeof(ResourceCollectionAnim)) };
+            anims.SteelAnimPool = new[] { Anim("SteelAnim", typeof(ResourceCollectionAnim)) };
+            anims.PCAnimPool = new[] { Anim("PCAnim", typeof(ResourceCollectionAnim)) };
+            anims.PopAnimPool = new[] { Anim("PopAnim", typeof(PopulationRescueAnim)) };
             loader.UiNavigator.GetComponent<UiNavigator>().ScreenStackPushed += screen => { if (screen is GenericPopup g) Console.WriteLine("[Host] popup says: " + g.MessageLabel.text); };
             // Each non-interactive message (a notice such as "You need more ammo.") is printed.
             content.NonInteractiveMessaging.GetComponent<UiNonInteractiveMessaging>().TemplateMessage.AddComponent<MessagePrinter>();
             // A popup window's ScreenContainer is the popup itself (a widget), shown and hidden by PopupWindow.
             foreach (PopupWindow w in ui.GetComponentsInChildren<PopupWindow>(true)) w.ScreenContainer = w.transform.parent.GetComponent<UIWidget>() != null ? w.transform.parent.gameObject : w.transform.parent.gameObject.AddComponent<UIWidget>().gameObject;
+            // The play screen's raid button runs its handler (the prefab's click delegate; a greyed button does nothing).
+            UiPlayNow play = content.PlayNowScreen.GetComponent<UiPlayNow>();
+            EventDelegate.Add(play.RaidButton.onClick, play.OnRaidButtonPressed);
+            // A count-up label's length in frames (a prefab value): one second.
+            foreach (AnimTextCount count in ui.GetComponentsInChildren<AnimTextCount>(true)) count.NumDurationFrames = 30;
         }
 
         static void BuildTown()
@@ -236,6 +253,8 @@ namespace Host
             world.DefenderTroops = s.Obj("DefenderTroops", world.transform, true, typeof(HumanTroops)).GetComponent<HumanTroops>();
             world.Townsfolk = s.Obj("Townsfolk", world.transform, true, typeof(UnitList)).GetComponent<UnitList>();
             s.Share(world);
+            // On an object of its own, active all along (the modes holding its field start switched off): World.Start finds it.
+            s.Obj("PauseManager", null, true, typeof(PauseManager));
 
             CurrentGameMode modes = s.Obj("CurrentGameMode", null, true, typeof(CurrentGameMode)).GetComponent<CurrentGameMode>();
             modes.StartMode = modes.BuildMode = s.Obj("BuildMode", null, false, typeof(BuildMode)).GetComponent<BuildMode>();
@@ -251,10 +270,14 @@ namespace Host
             s.Obj("SelectBuilding", null, true, typeof(SelectBuilding), typeof(MoveBuilding));
             s.Obj("AddBuildingDialog", null, true, typeof(AddBuilding));
             s.Obj("RestockBuilding", null, true, typeof(RestockBuilding));
+            s.Obj("FinishConstruction", null, true, typeof(FinishConstruction));
             s.Obj("MobileAppTracker", null, true, typeof(SundownMobileAppTracker));
             s.Fill();
             // The 2x2 crossroad's east-west and north-south pieces.
             foreach (string piece in new[] { "RoadEW", "RoadNS" }) s.Child(world.TerrainTemplate.Crossroad2x2.transform, piece, Road);
+            // The move skirt's grid sprite (one; it falls back to the first for every size).
+            MoveSkirt skirt = GameObject.Find("SelectBuilding").GetComponent<MoveBuilding>().MoveFeedback.MoveSkirt;
+            s.Child(skirt.transform, "Grid", typeof(SpriteRenderer));
             // The sprite layers of the entity prefabs (SpriteState finds them by name), each with its blank sprite; the "Anim" layer plays.
             foreach (Component factory in new Component[] { world.BuildingFactory, world.UnitFactory })
                 foreach (GameObject prefab in factory.GetType().GetFields().Select(f => f.GetValue(factory) as GameObject).Where(p => p != null && p.GetComponent<SpriteState>() != null))

@@ -132,14 +132,17 @@ namespace Host
             {
                 GameObject p = Player.Prefab(name);
                 sPrefabs.AddOrUpdate(p, mLevel);
+                bool sharing = mSharing;  // what a prefab holds is no scene object others may point at
+                mSharing = false;
                 foreach (Component pc in kinds.SelectMany(t => Add(p, t)).ToArray()) Fill(pc, 5);
+                mSharing = sharing;
                 return component ? p.GetComponent(type) : p;
             }
             // A pool or a delayed-action manager belongs to the prefab holding the field: never shared.
             if (component && type != typeof(PrefabGameObjectPool) && type != typeof(UiTimeDelayedActionManager))
             {
                 Component[] found = mShared.Where(type.IsInstanceOfType).ToArray();
-                Component hit = found.FirstOrDefault(x => x.name == name) ?? (found.Length == 1 ? found[0] : null);
+                Component hit = found.FirstOrDefault(x => x.name == name) ?? (found.Length == 1 && type.Assembly == Game ? found[0] : null);  // a widget is no scene's only one
                 if (hit != null) return hit;
                 // A scene can't point at objects of other scenes: the code finds those itself.
                 if (mElsewhere.Any(type.IsInstanceOfType) || kinds.Length == 0) return null;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 
 namespace Telemetry
 {
+    [System.Serializable]
     public class TelemetryEvent
     {
         public int Id = -1;

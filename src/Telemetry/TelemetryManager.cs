@@ -36,11 +36,6 @@ namespace Telemetry {
 					// Grab profile and init
 					sInstance.mTelemetryEnabled = (PlayerPrefs.GetInt("TelemetryEnabled", 0) > 0);
 		
-					// Update all listeners' enabled state
-					foreach (TelemetrySDKInterface<T> listener in sInstance.listeners.Values) {
-						listener.TelemetryEnabled = sInstance.mTelemetryEnabled;
-					}
-		
 					// Register default SDKs
 					GameTelemetrySDK<T> gameTelemetrySdk = new GameTelemetrySDK<T>(sInstance);
 					// The names "game" and "standard" are dictionary keys. RegisterListener
@@ -50,6 +45,12 @@ namespace Telemetry {
 					
 					NimbleTelemetrySDK<T> nimbleTelemetrySdk = new NimbleTelemetrySDK<T>(sInstance);
 					TelemetryManager<T>.sInstance.RegisterListener("standard", nimbleTelemetrySdk);
+		
+					// Update all listeners' enabled state
+					foreach (TelemetrySDKInterface<T> listener in sInstance.listeners.Values) {
+						listener.TelemetryEnabled = sInstance.mTelemetryEnabled;
+					}
+					sInstance.DeserializeCachedEvents();
 				}
 		
 				return sInstance;
@@ -244,8 +245,9 @@ namespace Telemetry {
 				return true;
 			}
 			// A serialized Dictionary with string keys also records the type of its comparer, so
-			// the default string comparer must be accepted.
-			if (type == EqualityComparer<string>.Default.GetType()) {
+			// the default string comparer must be accepted. On .NET the default one records itself
+			// as GenericEqualityComparer<string>, not as its own type.
+			if (type == EqualityComparer<string>.Default.GetType() || type == Type.GetType("System.Collections.Generic.GenericEqualityComparer`1[[System.String]]")) {
 				return true;
 			}
 			if (type.IsGenericType) {

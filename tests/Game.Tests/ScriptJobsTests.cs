@@ -61,7 +61,7 @@ namespace Game.Tests
         {
             string unpaid = HostRun.InTown("j25-buy-pc.txt");
             Assert.Contains("[Host] screen Store", unpaid);
-            Assert.Contains("[Host] popup says: Purchase failed", unpaid);
+            Assert.Contains("[Host] popup says: The purchase did not go through", unpaid);
             Assert.DoesNotContain("RequestPremiumCurrencyPurchase", unpaid);
 
             NimbleBridge_MTX.PayPurchases = true;
@@ -69,7 +69,7 @@ namespace Game.Tests
             {
                 string paid = HostRun.InTown("j25-buy-pc.txt");
                 Assert.Contains("SERVER   TX RequestPremiumCurrencyPurchase", paid);
-                Assert.DoesNotContain("Purchase failed", paid);
+                Assert.DoesNotContain("did not go through", paid);
             }
             finally { NimbleBridge_MTX.PayPurchases = false; }
         }

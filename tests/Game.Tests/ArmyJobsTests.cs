@@ -1,0 +1,58 @@
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using Xunit;
+
+namespace Game.Tests
+{
+    // Step 6c, jobs from the start: army (J13), rescue mission (J16), hero (J19).
+    public class ArmyJobsTests
+    {
+        /// <summary>The town the server stand-in keeps for the run's new account (not the rival's).</summary>
+        static JsonObject StoredTown(string data) =>
+            JsonNode.Parse(File.ReadAllText(Path.Combine(data, "server-accounts.json"))).AsArray().Single(a => (string)a["name"] != "Rival")["world"].AsObject();
+
+        [Fact]
+        public void J13_TrainHurryCompleteAndDiscardUnits()
+        {
+            string output = HostRun.InTown("j13-train.txt");
+            Assert.Contains("[Host] screen UnitTrainingMenu", output);
+            foreach (string tx in new[] { "UnitTrainModified", "UnitTrainHurried", "UnitTrainComplete", "ArmyUnitDiscarded" })
+                Assert.Contains("SERVER   TX " + tx, output);
+        }
+
+        [Fact]
+        public void J13_AFullQueueTakesNoMoreAndTooLittleAmmoSaysSo()
+        {
+            string data = Directory.CreateTempSubdirectory("j13").FullName;
+            string output = HostRun.InTown("j13-train-limits.txt", data);
+            // Ten of the eleven asked for were queued (and hurried into the army); the one asked for without ammo was refused.
+            Assert.Equal(10, (int)StoredTown(data)["army"]["ZombieMale"]["1"]);
+            Assert.Contains("[Host] message: You need more ammo.", output);
+        }
+
+        [Fact]
+        public void J16_PickARescueMissionAndDispatchTheHero()
+        {
+            string data = Directory.CreateTempSubdirectory("j16").FullName;
+            string output = HostRun.InTown("j16-mission.txt", data);
+            Assert.Contains("SERVER GET /missions/1 -> 200", output);
+            Assert.Contains("SERVER   TX MissionDispatch", output);
+            // The server started the mission it was sent (its reply built from the mission's data); the stamina cost (2) was paid.
+            Assert.Equal(1, (int)StoredTown(data)["mission"]["MissionId"]);
+            Assert.Equal(8, (int)StoredTown(data)["hero"]["stamina"]);
+        }
+
+        [Fact]
+        public void J19_UpgradeRenameAndRefillTheHero()
+        {
+            string data = Directory.CreateTempSubdirectory("j19").FullName;
+            string output = HostRun.InTown("j19-hero.txt", data);
+            Assert.Contains("SERVER   TX HeroLevelUp", output);
+            Assert.Contains("SERVER   TX HeroStaminaRefilled", output);
+            // The refused name says so in a popup; the good one is kept.
+            Assert.Matches(@"\[Host\] popup says: (Pick another name|Crapface can't be used as a name\.)", output);
+            Assert.Equal("Rocky", (string)StoredTown(data)["hero"]["name"]);
+        }
+    }
+}

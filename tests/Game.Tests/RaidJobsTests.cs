@@ -1,0 +1,60 @@
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using Xunit;
+
+namespace Game.Tests
+{
+    // Step 6d: jobs from the start — raid another town (J21), raid tutorials (J22), inbox and replays (J23).
+    public class RaidJobsTests
+    {
+        /// <summary>A new account reaches the town once; then its town on the server is changed as given.</summary>
+        static string Account(System.Action<JsonObject> change)
+        {
+            string data = Directory.CreateTempSubdirectory("j21").FullName;
+            HostRun.Run(HostRun.Job("town.txt") + "quit\n", data);
+            string file = Path.Combine(data, "server-accounts.json");
+            JsonArray accounts = JsonNode.Parse(File.ReadAllText(file)).AsArray();
+            change(accounts.Single(a => (string)a["id"] != "900001")["world"].AsObject());
+            File.WriteAllText(file, accounts.ToJsonString());
+            return data;
+        }
+
+        [Fact]
+        public void J21_RaidSearchesNextReleasesTheLockPlacesTroopsAndPostsTheReport()
+        {
+            string data = Directory.CreateTempSubdirectory("j21").FullName;
+            string output = HostRun.InTown("j21-raid.txt", data);
+            int next = output.IndexOf("[Input] send UIEventProxy Dispatch_RaidNextRequested");
+            int results = output.IndexOf("[Host] screen RaidResults");
+            Assert.Contains("SERVER GET /gamedata/raid -> 200\nSERVER GET /gamedata/raid/account/900001 -> 200\n[Host] WorldLoaded in Raid mode", output.Substring(0, next));
+            Assert.Contains("SERVER PUT /gamedata/raid/account/900001 -> 200\nSERVER GET /gamedata/raid/account/900001 -> 200", output.Substring(next));
+            Assert.True(results > next);
+            Assert.Contains("SERVER POST /gamedata/raid/results/account/900001 -> 200", output.Substring(results));
+            Assert.Contains("[Host] WorldLoaded in Build mode", output.Substring(results));
+
+            // The report the server keeps: the troops placed by the taps were spent, the rest went home.
+            JsonObject raid = JsonNode.Parse(File.ReadAllText(Path.Combine(data, "server-raids.json"))).AsArray().Single().AsObject();
+            Assert.Equal("900001", (string)raid["RaideeId"]);
+            Assert.Equal(1, (int)raid["Expended"]["Hero Female"]["1"]);
+            Assert.Equal(2, (int)raid["Expended"]["AmmoGuy"]["1"]);
+            Assert.Equal(2, (int)raid["Expended"]["SteelGuy"]["1"]);
+            Assert.NotEmpty((string)raid["Replay"]);
+        }
+
+        [Fact]
+        public void J21_TooLittleAmmoOrRaidsStillLockedMakeNoSearch()
+        {
+            const string raid = "send HeroHud OnMissionButtonPressed\nframes 10\nsend PlayNowScreen/RaidButton OnClick\nframes 60\nquit\n";
+            string poor = HostRun.Run(HostRun.Job("relogin.txt").Replace("quit\n", raid), Account(w => w["resources"][0] = 5));
+            Assert.Contains("[Host] screen PopupInsufficientResources", poor);
+            Assert.DoesNotContain("/gamedata/raid ", poor);
+
+            // Before the tutorial gives the raid hero: the play screen greys its raid button (showing what it requires), so the press does nothing.
+            string fresh = HostRun.Run(HostRun.Job("relogin.txt").Replace("quit\n", raid), Account(w => w["raidhero"]["level"] = 0));
+            Assert.Contains("[Host] screen PlayNowScreen", fresh);
+            Assert.DoesNotContain("/gamedata/raid ", fresh);
+            Assert.DoesNotContain("PopupInsufficientResources", fresh);
+        }
+    }
+}

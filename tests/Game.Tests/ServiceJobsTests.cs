@@ -1,0 +1,71 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Text.RegularExpressions;
+using Telemetry;
+using Xunit;
+
+namespace Game.Tests
+{
+    // Step 6e: jobs from the start — Facebook connect, link and import (J28), local notifications (J32),
+    // telemetry (J33).
+    public class ServiceJobsTests
+    {
+        static int Count(string text, string part) => Regex.Matches(text, Regex.Escape(part)).Count;
+
+        [Fact]
+        public void J28_FacebookLinksANewPersonaAndOnAnotherDeviceImportsItsAccountBackAtLogin()
+        {
+            string data = Directory.CreateTempSubdirectory("j28").FullName;
+            string linked = HostRun.InTown("j28-facebook.txt", data);
+            string id = Regex.Match(linked, @"raid/log/account/(\d+)").Groups[1].Value;
+            Assert.Matches(@"SERVER GET /user/checkLinkedAccount/\d+ -> 200", linked);
+            Assert.Contains("SERVER POST /user/linkAccount -> 200", linked);
+            Assert.DoesNotContain("importAccount", linked);
+
+            // A new device (the server keeps its accounts): a new account, whose Facebook sign-in finds the persona taken.
+            Directory.Delete(Path.Combine(data, "player"), true);
+            string imported = HostRun.InTown("j28-import.txt", data);
+            int import = imported.IndexOf("SERVER POST /user/importAccount -> 200");
+            Assert.True(import > 0);
+            Assert.DoesNotContain("linkAccount", imported);
+            Assert.DoesNotContain("/account/" + id + "/", imported.Substring(0, import));
+            Assert.Contains("SERVER GET /gamedata/raid/log/account/" + id + " -> 200", imported.Substring(import));
+        }
+
+        [Fact]
+        public void J32_StartedWorkSchedulesItsNoticeInTheBackgroundAndNoneOnceNotificationsAreOff()
+        {
+            string output = HostRun.InTown("j32-notify.txt");
+            Assert.Contains("SERVER   TX BuildingUpgrade", output);
+            int off = output.IndexOf("[Input] send Settings OnToggleNotificationsPressed");
+            Assert.Equal(1, Count(output.Substring(0, off), "Notification scheduled for"));
+            Assert.Contains("Town Hall reached level 2", output.Substring(0, off));
+            Assert.DoesNotContain("Notification scheduled", output.Substring(off));
+        }
+
+        [Fact]
+        public void J33_LoginAndPlayEventsReachTrackingAndTheCachedEventsAreReadBack()
+        {
+            string data = Directory.CreateTempSubdirectory("j33").FullName;
+            NimbleBridge_Tracking.Events.Clear();
+            HostRun.InTown("j33-telemetry.txt", data);
+            List<Dictionary<string, string>> sent = NimbleBridge_Tracking.Events.Select(e => e.Value).ToList();
+            Assert.Contains(sent, p => p["eventType"] == "0" && p["keyValue02"].EndsWith(" - CreateAccount"));
+            Assert.Contains(sent, p => p["keyValue01"] == "PurchasePCButton" && p["keyValue03"] == "1");
+            string cache = Path.Combine(data, "player", "telemetry", "telemetry.dat");
+            Assert.True(File.Exists(cache));
+
+            // An event a session left in the cache is sent at the next start.
+            TelemetryEvent left = new TelemetryEvent { Id = 1014, PoolId = TelemetryPoolId.TelemetryPoolAll, Category = "Build" };
+            left.Parameters.Add("Collected", "cached");
+#pragma warning disable SYSLIB0011
+            using (FileStream file = File.Create(cache)) new BinaryFormatter().Serialize(file, new List<TelemetryEvent> { left });
+#pragma warning restore SYSLIB0011
+            NimbleBridge_Tracking.Events.Clear();
+            HostRun.Run(HostRun.Job("relogin.txt"), data);
+            Assert.Contains(NimbleBridge_Tracking.Events, e => e.Value["eventType"] == "1014" && e.Value["keyValue01"] == "cached");
+        }
+    }
+}
