@@ -81,7 +81,7 @@ namespace Host
             ["TroopToolButtonPrefab"] = T<TroopToolButton>(), ["UnitResearchMenuButtonPrefab"] = T<UiUnitResearchMenuButton>(),
             ["UnitTrainingMenuButtonPrefab"] = T<UiUnitTrainingMenuButton>(), ["UiRaidLogEntryPrefab"] = T<UiRaidLogEntry>(), ["UiInboxEntryPrefab"] = T<UiInboxEntry>(),
             ["UiRaidLogEntryPortraitPrefab"] = T<UiRaidLogEntryPortrait>(), ["TemplateMessage"] = T<UiNonInteractiveMessage>(),
-            ["ObjectiveListItemPrefab"] = ObjectiveItem, ["CreditLabel"] = T<UILabel>(), ["IconSprite"] = T<UI2DSprite>(), ["BunkerMinRangeIndicator"] = new[] { typeof(AnimateFadeOut), typeof(SpriteRenderer) },
+            ["ObjectiveListItemPrefab"] = ObjectiveItem, ["CreditLabel"] = T<UILabel>(), ["IconSprite"] = T<UI2DSprite>(), ["BunkerMinRangeIndicator"] = new[] { typeof(AnimateFadeOut), typeof(SpriteRenderer) }, ["ChargeIndicator"] = T<SpriteRenderer>(),
             // the building context menu's buttons
             ["CancelConstructionButton"] = T<ScmCancelButton>(), ["FinishConstructionButton"] = T<ScmFinishButton>(), ["InfoButton"] = T<ScmInfoButton>(),
             ["SelectionContextMenuButtonPool.UpgradeButton"] = T<ScmUpgradeButton>(), ["BoostButton"] = T<ScmBoostButton>(), ["OpenButton"] = T<ScmOpenButton>(), ["TrainButton"] = T<ScmTrainButton>(),
@@ -227,6 +227,9 @@ namespace Host
             anims.SteelAnimPool = new[] { Anim("SteelAnim", typeof(ResourceCollectionAnim)) };
             anims.PCAnimPool = new[] { Anim("PCAnim", typeof(ResourceCollectionAnim)) };
             anims.PopAnimPool = new[] { Anim("PopAnim", typeof(PopulationRescueAnim)) };
+            // The missed-attacks screen's fixed rows: three (the inbox loader shows at most three).
+            UiMissedAttacks missed = content.MissedAttacks.GetComponent<UiMissedAttacks>();
+            missed.MissedAttacks = Enumerable.Range(0, 3).Select(i => s.Child(missed.MissedAttacksGrid.transform, "MissedAttack" + i, typeof(UiMissedAttack)).GetComponent<UiMissedAttack>()).ToArray();
             loader.UiNavigator.GetComponent<UiNavigator>().ScreenStackPushed += screen => { if (screen is GenericPopup g) Console.WriteLine("[Host] popup says: " + g.MessageLabel.text); };
             // Each non-interactive message (a notice such as "You need more ammo.") is printed.
             content.NonInteractiveMessaging.GetComponent<UiNonInteractiveMessaging>().TemplateMessage.AddComponent<MessagePrinter>();
@@ -235,6 +238,8 @@ namespace Host
             // The play screen's raid button runs its handler (the prefab's click delegate; a greyed button does nothing).
             UiPlayNow play = content.PlayNowScreen.GetComponent<UiPlayNow>();
             EventDelegate.Add(play.RaidButton.onClick, play.OnRaidButtonPressed);
+            // The build HUD's inbox button opens the inbox through the inbox loader (the prefab's click delegate).
+            EventDelegate.Add(content.BuildHud.GetComponent<UiBuildHud>().Inbox.AddComponent<UIButton>().onClick, content.InboxLoader.GetComponent<UiInboxLoader>().OnOpenInboxButtionPressed);
             // A count-up label's length in frames (a prefab value): one second.
             foreach (AnimTextCount count in ui.GetComponentsInChildren<AnimTextCount>(true)) count.NumDurationFrames = 30;
         }
@@ -272,7 +277,12 @@ namespace Host
             s.Obj("RestockBuilding", null, true, typeof(RestockBuilding));
             s.Obj("FinishConstruction", null, true, typeof(FinishConstruction));
             s.Obj("MobileAppTracker", null, true, typeof(SundownMobileAppTracker));
+            // Each raid tutorial mode and the raid replay mode place troops with a PlaceRaider of their own, pointing at that mode;
+            // the replay places its recorded troops with the replay mode's.
+            foreach (RaidModeBase mode in new[] { modes.RaidTutorialIntroMode, modes.RaidTutorialMainMode, modes.RaidReplayMode }.Cast<RaidModeBase>())
+                (mode.PlaceRaider = s.Child(mode.transform, "PlaceRaider", typeof(PlaceRaider)).GetComponent<PlaceRaider>()).RaidMode = mode;
             s.Fill();
+            world.RaidReplay.PlaceRaider = ((RaidModeBase)modes.RaidReplayMode).PlaceRaider;
             // The 2x2 crossroad's east-west and north-south pieces.
             foreach (string piece in new[] { "RoadEW", "RoadNS" }) s.Child(world.TerrainTemplate.Crossroad2x2.transform, piece, Road);
             // The move skirt's grid sprite (one; it falls back to the first for every size).
@@ -289,7 +299,7 @@ namespace Host
             foreach (Component c in new Component[] { world.ScriptManager, build.AmbientZombieGenerator, build.TombstoneClearer }) c.gameObject.SetActive(false);
 
             world.WorldLoaded += (sender, e) => Console.WriteLine("[Host] WorldLoaded in " + CurrentGameMode.Instance.GameMode.GetGameModeString() + " mode: "
-                + World.Instance.BuildingList.Buildings.Count + " buildings");
+                + World.Instance.BuildingList.Buildings.Count + " buildings" + (SpriteManager.Instance.IsNightManager ? " by night" : " by day"));
         }
 
         /// <summary>A TextAsset the scene holds (the engine makes them only from files).</summary>

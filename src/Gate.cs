@@ -87,6 +87,11 @@ public class Gate : BuildingBase
                 mWorld.NavigationGrid.RequestRefresh(this, ChangeType.Addition);
             }
             mJumpPoint.Active = value;
+            // Paths may cross a shut gate while its jump point carries units over it.
+            if (!Passible)
+            {
+                SetPassible(value);
+            }
         }
     }
 

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Step 6c, jobs from the start: army (J13), rescue mission (J16), hero (J19).
+    // Step 6c, jobs from the start: army (J13), rescue mission (J16), defence (J17), hero (J19).
     public class ArmyJobsTests
     {
         /// <summary>The town the server stand-in keeps for the run's new account (not the rival's).</summary>
@@ -41,6 +41,16 @@ namespace Game.Tests
             // The server started the mission it was sent (its reply built from the mission's data); the stamina cost (2) was paid.
             Assert.Equal(1, (int)StoredTown(data)["mission"]["MissionId"]);
             Assert.Equal(8, (int)StoredTown(data)["hero"]["stamina"]);
+        }
+
+        [Fact]
+        public void J17_TheHeroLeavesOverTheShutGateAndATapOpensItForTheSurvivors()
+        {
+            string output = HostRun.InTown("j17-defend.txt");
+            // The hero got out (jump point over the shut gate) and the survivors came back: the gate tap started the defence.
+            Assert.Contains("SERVER   TX MissionDispatch", output);
+            Assert.Contains("SERVER   TX MissionStarted", output);
+            Assert.Contains("[Host] message: The gate opened by itself.", output);
         }
 
         [Fact]

@@ -1,3 +1,6 @@
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -7,11 +10,22 @@ namespace Game.Tests
     public class BuildJobsTests
     {
         /// <summary>The output from the job's first input line on (the town's loading sends transactions of its own).</summary>
-        static string Job(string file)
+        static string Job(string file, string data = null)
         {
-            string output = HostRun.InTown(file);
+            string output = HostRun.InTown(file, data);
             Assert.DoesNotContain("[Exception]", output);
             return output.Substring(output.IndexOf("[Input] ", output.IndexOf("[Host] WorldLoaded")));
+        }
+
+        /// <summary>A new account reaches the town once; then its town as the server keeps it is changed (the data folder to run the job in).</summary>
+        static string StoredTown(System.Action<JsonObject> change)
+        {
+            string data = Directory.CreateTempSubdirectory("job").FullName, file = Path.Combine(data, "server-accounts.json");
+            HostRun.Run(HostRun.Job("town.txt"), data);
+            JsonArray accounts = JsonNode.Parse(File.ReadAllText(file)).AsArray();
+            change(accounts[accounts.Count - 1]["world"].AsObject());
+            File.WriteAllText(file, accounts.ToJsonString());
+            return data;
         }
 
         [Fact]
@@ -45,20 +59,41 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void J8_TownHallUpgradeStartsFromItsMenuAndPopup()
+        public void J8_TownHallAndWallSectionUpgradesStartFromTheirMenuAndPopup()
         {
             string output = Job("j08-upgrade.txt");
             Assert.Contains("[Host] screen PopupUpgradeInfoTownHall", output);
             Assert.Matches(@"TX BuildingUpgrade #\d+ entity 5001", output);
             Assert.DoesNotContain("TX BuildingComplete", output);
+            // A wall piece's upgrade upgrades its whole section at once (no build time): the perimeter wall is sent.
+            output = Job("j08-wall.txt");
+            Assert.Contains("[Host] screen PopupUpgradeInfoSupportBuilding", output);
+            Assert.Single(Regex.Matches(output, @"TX PerimeterWallUpdated #\d+"));
+            Assert.DoesNotContain("TX BuildingUpgrade", output);
         }
 
         [Fact]
-        public void J9_FinishNowAsksToSpendPremiumCurrencyThenHurriesAndCompletesTheUpgrade()
+        public void J9_FinishNowAsksToSpendPremiumCurrencyThenHurriesAndCompletesTheUpgradeWhichOpensARoad()
         {
-            string output = Job("j09-finish.txt");
+            string data = Directory.CreateTempSubdirectory("job").FullName;
+            string output = Job("j09-finish.txt", data);
             Assert.Contains("[Host] screen PopupSpendPremiumCurrencyConfirmation", output);
             Assert.Matches(@"TX BuildingHurry #\d+ entity 5001\s+(SERVER   TX \w+ #\d+\s+)?SERVER   TX BuildingComplete #\d+ entity 5001", output);
+            // J7's road: the town's first load placed the level 1 intersection; level 2 places a second one.
+            Assert.Matches(@"TX BuildingComplete #\d+ entity 5001[\s\S]*TX BuildingConstruct #\d+ entity", output);
+            JsonArray accounts = JsonNode.Parse(File.ReadAllText(Path.Combine(data, "server-accounts.json"))).AsArray();
+            Assert.Equal(2, accounts[accounts.Count - 1]["world"]["buildings"].AsArray().Count(b => (string)b["BuildingName"] == "Intersection"));
+        }
+
+        [Fact]
+        public void J9_BoostSpendsPremiumCurrencyAndThenFinishNowWithTooLittleSaysSo()
+        {
+            // The town has just the premium currency a boost costs (5).
+            string output = Job("j09-boost.txt", StoredTown(world => world["pc"] = 5));
+            Assert.Matches(@"TX BoostBuilding #\d+ entity 5004", output);
+            Assert.Matches(@"TX BuildingUpgrade #\d+ entity 5001", output);
+            Assert.Contains("[Host] screen PopupInsufficientPremiumCurrency", output);
+            Assert.DoesNotContain("TX BuildingHurry", output);
         }
 
         [Fact]
@@ -67,6 +102,35 @@ namespace Game.Tests
             string output = Job("j10-collect.txt");
             Assert.Single(Regex.Matches(output, @"TX ResourceCollect #\d+ entity 5004"));
             Assert.Contains("[Host] message: Ammo storage is full!", output);
+        }
+
+        [Fact]
+        public void J11_ASpentTrapIsRestockedFromItsMenuAndRestockAllRestocksTheOthers()
+        {
+            // Traps a defence has spent (as BuildingUnstock leaves them): the town's pit trap and a second one beside it.
+            string data = StoredTown(world =>
+            {
+                JsonArray buildings = world["buildings"].AsArray();
+                JsonObject trap = buildings.Single(b => (string)b["BuildingName"] == "PitTrap").AsObject(), second = (JsonObject)trap.DeepClone();
+                trap["IsStocked"] = false;
+                second["IsStocked"] = false;
+                second["ID"] = (long)world["nextId"];
+                second["CellX"] = (long)trap["CellX"] + 2;
+                world["nextId"] = (long)world["nextId"] + 1;
+                buildings.Add(second);
+            });
+            string output = Job("j11-restock.txt", data);
+            Assert.Equal(2, Regex.Matches(output, @"\[Host\] screen PopupSpendPremiumCurrencyConfirmation").Count);
+            Assert.Matches(@"TX BuildingRestock #\d+ entity 5010\s+SERVER   TX BuildingRestock #\d+ entity \d+", output);
+        }
+
+        [Fact]
+        public void J12_TheTownHallsMenuSwitchesToTheWeaponStackedOnItWhichOffersNoUnstack()
+        {
+            string output = Job("j12-stack.txt");
+            Assert.Contains("[Host] screen PopupUpgradeInfoWeapon", output);
+            Assert.Contains("[Host] no active object at SelectionContextMenuGo/ButtonPool/UnstackButton", output);
+            Assert.DoesNotMatch(@"TX BuildingMove #\d+ entity 5002", output);
         }
     }
 }

@@ -56,5 +56,43 @@ namespace Game.Tests
             Assert.DoesNotContain("/gamedata/raid ", fresh);
             Assert.DoesNotContain("PopupInsufficientResources", fresh);
         }
+    
+
+        [Fact]
+        public void J22_PlayNowAfterTheFirstSessionOpensTheIntroRaidOnTheStaticTownWhereLootersArePlaced()
+        {
+            string output = HostRun.InTown("j22-raid-tutorial.txt");
+            string play = output.Substring(output.IndexOf("[Input] send HeroHud OnMissionButtonPressed"));
+            Assert.Contains("[Host] screen PlayNowScreen", play);
+            Assert.Contains("SERVER GET /gamedata/static/RaidTutorial01 -> 200", play);
+            Assert.Contains("[Host] WorldLoaded in RaidTutorialIntro mode", play);
+            // A fixed town: no opponent search.
+            Assert.DoesNotContain("/gamedata/raid ", output);
+        }
+
+        [Fact]
+        public void J23_TheRaidedAccountSeesTheMissedAttackTheInboxAndReplaysTheStoredRaid()
+        {
+            string data = Directory.CreateTempSubdirectory("j23").FullName;
+            HostRun.InTown("j21-raid.txt", data);
+            string raidId = (string)JsonNode.Parse(File.ReadAllText(Path.Combine(data, "server-raids.json"))).AsArray().Single()["RaidId"];
+            // The device's prefs now hold the raided account (the rival), which logs in next.
+            UnityEngine.Player.PersistentDataPath = Path.Combine(data, "player");
+            UnityEngine.PlayerPrefs.Reload();
+            EncryptedPlayerPrefs<SundownEncryptionManager>.ClearCache();
+            SundownEncryptedPlayerPrefs.SetAccountId("900001");
+            SundownEncryptedPlayerPrefs.SetPassKey("rival-passkey");
+            UnityEngine.PlayerPrefs.Save();
+
+            string output = HostRun.Run(HostRun.Job("j23-inbox.txt"), data);
+            Assert.Contains("SERVER GET /gamedata/raid/log/account/900001 -> 200\nSERVER GET /user/name -> 200\nSERVER GET /gamedata/raid/replay/status -> 200", output);
+            Assert.DoesNotContain("no active object at MissedAttacks", output);
+            string inbox = output.Substring(output.IndexOf("[Host] screen InboxScreen"));
+            Assert.Contains("SERVER GET /gamedata/raid/results/" + raidId + " -> 200", inbox);
+            string replay = inbox.Substring(inbox.IndexOf("[Host] WorldLoaded in RaidReplay mode"));
+            Assert.Contains("[Host] screen RaidResults", replay);
+            Assert.Contains("[Host] WorldLoaded in Build mode", replay);
+            Assert.DoesNotContain("Exception", output);
+        }
     }
 }
