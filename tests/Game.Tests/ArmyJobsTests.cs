@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Step 6c, jobs from the start: army (J13), rescue mission (J16), defence (J17), hero (J19).
+    // Step 6c, jobs from the start: army (J13), research (J14), rescue mission (J16), defence (J17), hero (J19).
     public class ArmyJobsTests
     {
         /// <summary>The town the server stand-in keeps for the run's new account (not the rival's).</summary>
@@ -29,6 +29,23 @@ namespace Game.Tests
             // Ten of the eleven asked for were queued (and hurried into the army); the one asked for without ammo was refused.
             Assert.Equal(10, (int)StoredTown(data)["army"]["ZombieMale"]["1"]);
             Assert.Contains("[Host] message: You need more ammo.", output);
+        }
+
+        [Fact]
+        public void J14_ResearchAZombieUpgradeCancelItAndFinishItForPremiumCurrency()
+        {
+            // The starting town has no lab: the server's town gets a pharmacy (a level 1 research lab) after the first visit.
+            string data = Directory.CreateTempSubdirectory("j14").FullName, file = Path.Combine(data, "server-accounts.json");
+            HostRun.Run(HostRun.Job("town.txt"), data);
+            JsonArray accounts = JsonNode.Parse(File.ReadAllText(file)).AsArray();
+            accounts.Single(a => (string)a["name"] != "Rival")["world"]["buildings"].AsArray().Add(JsonNode.Parse(@"{""ID"": 9001, ""BuildingName"": ""Pharmacy"", ""Level"": 1, ""CellX"": 24, ""CellY"": 36, ""Active"": ""true""}"));
+            File.WriteAllText(file, accounts.ToJsonString());
+            string output = HostRun.InTown("j14-research.txt", data);
+            Assert.Contains("[Host] screen UnitResearchMenu", output);
+            foreach (string tx in new[] { "UnitResearchStart", "UnitResearchCancel", "UnitResearchComplete" })
+                Assert.Contains("SERVER   TX " + tx, output);
+            // The new level is kept: the server's town holds it.
+            Assert.Equal(2, (int)StoredTown(data)["unitlevels"]["ZombieMale"]);
         }
 
         [Fact]

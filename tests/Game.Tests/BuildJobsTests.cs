@@ -132,5 +132,29 @@ namespace Game.Tests
             Assert.Contains("[Host] no active object at SelectionContextMenuGo/ButtonPool/UnstackButton", output);
             Assert.DoesNotMatch(@"TX BuildingMove #\d+ entity 5002", output);
         }
+
+        [Fact]
+        public void J31_WhenTheCycleTurnsATownPastLevel1IsReloadedWithTheOtherTimeOfDaysSprites()
+        {
+            // Day or night at the start follows the real clock; an hour later it is the other one.
+            string output = HostRun.InTown("j31-daynight.txt");
+            string[] loads = Regex.Matches(output, @"WorldLoaded in Build mode: \d+ buildings by (\w+)").Select(m => m.Groups[1].Value).ToArray();
+            Assert.Equal(2, loads.Length);
+            Assert.NotEqual(loads[0], loads[1]);
+            Assert.True(output.LastIndexOf("WorldLoaded") > output.IndexOf("send PopupSpendPremiumCurrencyConfirmation OnOkButtonPressed"));
+        }
+
+        [Fact]
+        public void J15_AnUnhappyTownLosesPopulationToAttritionUntilItsBuildingsSupportIt()
+        {
+            // 20 people; the town's buildings support 15 (happiness -5, anarchy at -20).
+            string data = StoredTown(world => world["population"] = 20);
+            string output = HostRun.InTown("j15-attrition.txt", data);
+            Assert.DoesNotContain("[Exception]", output);
+            Assert.Equal(5, Regex.Matches(output, @"TX PopulationKilled #\d+").Count);
+            Assert.Single(Regex.Matches(output, @"TX AttritionIntervalStarted #\d+"));
+            JsonArray accounts = JsonNode.Parse(File.ReadAllText(Path.Combine(data, "server-accounts.json"))).AsArray();
+            Assert.Equal(15, (int)accounts[accounts.Count - 1]["world"]["population"]);
+        }
     }
 }

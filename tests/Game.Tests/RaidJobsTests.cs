@@ -59,15 +59,23 @@ namespace Game.Tests
     
 
         [Fact]
-        public void J22_PlayNowAfterTheFirstSessionOpensTheIntroRaidOnTheStaticTownWhereLootersArePlaced()
+        public void J22_PlayNowAfterTheFirstSessionRunsTheIntroThenTheMainTutorialRaidOnTheStaticTownsWithoutLoggingThem()
         {
-            string output = HostRun.InTown("j22-raid-tutorial.txt");
+            string data = Directory.CreateTempSubdirectory("j22").FullName;
+            string output = HostRun.InTown("j22-raid-tutorial.txt", data);
             string play = output.Substring(output.IndexOf("[Input] send HeroHud OnMissionButtonPressed"));
             Assert.Contains("[Host] screen PlayNowScreen", play);
             Assert.Contains("SERVER GET /gamedata/static/RaidTutorial01 -> 200", play);
-            Assert.Contains("[Host] WorldLoaded in RaidTutorialIntro mode", play);
-            // A fixed town: no opponent search.
+            // The looters wreck the factories and leave: the intro raid ends and posts its report (logRaid:false, so no raidee account is needed).
+            string intro = play.Substring(play.IndexOf("[Host] WorldLoaded in RaidTutorialIntro mode"));
+            Assert.Contains("[Host] screen RaidResults\nSERVER POST /gamedata/raid/results/account/RaidTutorial01 -> 200", intro);
+            // Back in build mode the script switches to the main tutorial raid, which ends the same way.
+            string main = intro.Substring(intro.IndexOf("[Host] WorldLoaded in Build mode"));
+            Assert.Contains("SERVER GET /gamedata/static/RaidTutorial02 -> 200\n[Host] WorldLoaded in RaidTutorialMain mode", main);
+            Assert.Contains("[Host] screen RaidResults\nSERVER POST /gamedata/raid/results/account/RaidTutorial02 -> 200", main);
+            // A fixed town: no opponent search; and neither raid is kept in the server's raid log.
             Assert.DoesNotContain("/gamedata/raid ", output);
+            Assert.Empty(JsonNode.Parse(File.ReadAllText(Path.Combine(data, "server-raids.json"))).AsArray());
         }
 
         [Fact]
