@@ -17,16 +17,6 @@ namespace Game.Tests
             return output.Substring(output.IndexOf("[Input] ", output.IndexOf("[Host] WorldLoaded")));
         }
 
-        /// <summary>A new account reaches the town once; then its town as the server keeps it is changed (the data folder to run the job in).</summary>
-        static string StoredTown(System.Action<JsonObject> change)
-        {
-            string data = Directory.CreateTempSubdirectory("job").FullName, file = Path.Combine(data, "server-accounts.json");
-            HostRun.Run(HostRun.Job("town.txt"), data);
-            JsonArray accounts = JsonNode.Parse(File.ReadAllText(file)).AsArray();
-            change(accounts[accounts.Count - 1]["world"].AsObject());
-            File.WriteAllText(file, accounts.ToJsonString());
-            return data;
-        }
 
         [Fact]
         public void J5_DragPansTheCameraAndATapSelectsTheTownHallAndOpensItsMenu()
@@ -89,7 +79,7 @@ namespace Game.Tests
         public void J9_BoostSpendsPremiumCurrencyAndThenFinishNowWithTooLittleSaysSo()
         {
             // The town has just the premium currency a boost costs (5).
-            string output = Job("j09-boost.txt", StoredTown(world => world["pc"] = 5));
+            string output = Job("j09-boost.txt", HostRun.SeededTown(world => world["pc"] = 5));
             Assert.Matches(@"TX BoostBuilding #\d+ entity 5004", output);
             Assert.Matches(@"TX BuildingUpgrade #\d+ entity 5001", output);
             Assert.Contains("[Host] screen PopupInsufficientPremiumCurrency", output);
@@ -108,7 +98,7 @@ namespace Game.Tests
         public void J11_ASpentTrapIsRestockedFromItsMenuAndRestockAllRestocksTheOthers()
         {
             // Traps a defence has spent (as BuildingUnstock leaves them): the town's pit trap and a second one beside it.
-            string data = StoredTown(world =>
+            string data = HostRun.SeededTown(world =>
             {
                 JsonArray buildings = world["buildings"].AsArray();
                 JsonObject trap = buildings.Single(b => (string)b["BuildingName"] == "PitTrap").AsObject(), second = (JsonObject)trap.DeepClone();
@@ -148,7 +138,7 @@ namespace Game.Tests
         public void J15_AnUnhappyTownLosesPopulationToAttritionUntilItsBuildingsSupportIt()
         {
             // 20 people; the town's buildings support 15 (happiness -5, anarchy at -20).
-            string data = StoredTown(world => world["population"] = 20);
+            string data = HostRun.SeededTown(world => world["population"] = 20);
             string output = HostRun.InTown("j15-attrition.txt", data);
             Assert.DoesNotContain("[Exception]", output);
             Assert.Equal(5, Regex.Matches(output, @"TX PopulationKilled #\d+").Count);

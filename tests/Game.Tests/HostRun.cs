@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Game.Tests
@@ -27,5 +30,18 @@ namespace Game.Tests
             Assert.Contains("[Host] WorldLoaded", output);
             return output;
         }
+
+        /// <summary>A new account reaches the town once; then its town as the server keeps it is changed (the data folder to run the job in).</summary>
+        public static string SeededTown(Action<JsonObject> change)
+        {
+            string data = Directory.CreateTempSubdirectory("job").FullName, file = Path.Combine(data, "server-accounts.json");
+            Run(Job("town.txt") + "quit\n", data);
+            JsonArray accounts = JsonNode.Parse(File.ReadAllText(file)).AsArray();
+            change(accounts.Single(a => (string)a["id"] != "900001")["world"].AsObject());
+            File.WriteAllText(file, accounts.ToJsonString());
+            return data;
+        }
+
+        public static int Count(string text, string part) => Regex.Matches(text, Regex.Escape(part)).Count;
     }
 }

@@ -8,17 +8,6 @@ namespace Game.Tests
     // Step 6d: jobs from the start — raid another town (J21), raid tutorials (J22), inbox and replays (J23).
     public class RaidJobsTests
     {
-        /// <summary>A new account reaches the town once; then its town on the server is changed as given.</summary>
-        static string Account(System.Action<JsonObject> change)
-        {
-            string data = Directory.CreateTempSubdirectory("j21").FullName;
-            HostRun.Run(HostRun.Job("town.txt") + "quit\n", data);
-            string file = Path.Combine(data, "server-accounts.json");
-            JsonArray accounts = JsonNode.Parse(File.ReadAllText(file)).AsArray();
-            change(accounts.Single(a => (string)a["id"] != "900001")["world"].AsObject());
-            File.WriteAllText(file, accounts.ToJsonString());
-            return data;
-        }
 
         [Fact]
         public void J21_RaidSearchesNextReleasesTheLockPlacesTroopsAndPostsTheReport()
@@ -46,12 +35,12 @@ namespace Game.Tests
         public void J21_TooLittleAmmoOrRaidsStillLockedMakeNoSearch()
         {
             const string raid = "send HeroHud OnMissionButtonPressed\nframes 10\nsend PlayNowScreen/RaidButton OnClick\nframes 60\nquit\n";
-            string poor = HostRun.Run(HostRun.Job("relogin.txt").Replace("quit\n", raid), Account(w => w["resources"][0] = 5));
+            string poor = HostRun.Run(HostRun.Job("relogin.txt").Replace("quit\n", raid), HostRun.SeededTown(w => w["resources"][0] = 5));
             Assert.Contains("[Host] screen PopupInsufficientResources", poor);
             Assert.DoesNotContain("/gamedata/raid ", poor);
 
             // Before the tutorial gives the raid hero: the play screen greys its raid button (showing what it requires), so the press does nothing.
-            string fresh = HostRun.Run(HostRun.Job("relogin.txt").Replace("quit\n", raid), Account(w => w["raidhero"]["level"] = 0));
+            string fresh = HostRun.Run(HostRun.Job("relogin.txt").Replace("quit\n", raid), HostRun.SeededTown(w => w["raidhero"]["level"] = 0));
             Assert.Contains("[Host] screen PlayNowScreen", fresh);
             Assert.DoesNotContain("/gamedata/raid ", fresh);
             Assert.DoesNotContain("PopupInsufficientResources", fresh);

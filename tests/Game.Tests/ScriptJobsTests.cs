@@ -12,8 +12,6 @@ namespace Game.Tests
     // (J27), Facebook (J28), notifications (J32), telemetry (J33).
     public class ScriptJobsTests
     {
-        static int Count(string text, string part) => Regex.Matches(text, Regex.Escape(part)).Count;
-
         [Fact]
         public void J4_TheFirstSessionTutorialWaitsOnTheGoalsListRunsInOrderAndKeepsItsVariables()
         {
@@ -41,7 +39,7 @@ namespace Game.Tests
             string output = HostRun.InTown("j20-name.txt", data);
             int good = output.IndexOf("[Input] text RenameBox Rosie");
             string refused = output.Substring(0, good);
-            Assert.Equal(2, Count(refused, "[Host] screen PopupGeneric"));  // the confirmation, then the refusal
+            Assert.Equal(2, HostRun.Count(refused, "[Host] screen PopupGeneric"));  // the confirmation, then the refusal
             Assert.DoesNotContain("/user/updatename", refused);
             string id = Regex.Match(output.Substring(good), @"SERVER POST /user/updatename/(\d+) -> 200").Groups[1].Value;
             JsonArray accounts = JsonNode.Parse(File.ReadAllText(Path.Combine(data, "server-accounts.json"))).AsArray();
@@ -52,8 +50,8 @@ namespace Game.Tests
         public void J26_TheTutorialsGoalIsCompletedAndItsRewardClaimedOnce()
         {
             string output = HostRun.InTown("j26-objectives.txt");
-            Assert.Equal(1, Count(output, "SERVER   TX AccountXpUpdated"));
-            Assert.Equal(1, Count(output, "SERVER   TX AccountLevelUp"));
+            Assert.Equal(1, HostRun.Count(output, "SERVER   TX AccountXpUpdated"));
+            Assert.Equal(1, HostRun.Count(output, "SERVER   TX AccountLevelUp"));
         }
 
         [Fact]

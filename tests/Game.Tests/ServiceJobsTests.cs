@@ -12,8 +12,6 @@ namespace Game.Tests
     // telemetry (J33).
     public class ServiceJobsTests
     {
-        static int Count(string text, string part) => Regex.Matches(text, Regex.Escape(part)).Count;
-
         [Fact]
         public void J28_FacebookLinksANewPersonaAndOnAnotherDeviceImportsItsAccountBackAtLogin()
         {
@@ -40,7 +38,7 @@ namespace Game.Tests
             string output = HostRun.InTown("j32-notify.txt");
             Assert.Contains("SERVER   TX BuildingUpgrade", output);
             int off = output.IndexOf("[Input] send Settings OnToggleNotificationsPressed");
-            Assert.Equal(1, Count(output.Substring(0, off), "Notification scheduled for"));
+            Assert.Equal(1, HostRun.Count(output.Substring(0, off), "Notification scheduled for"));
             Assert.Contains("Town Hall reached level 2", output.Substring(0, off));
             Assert.DoesNotContain("Notification scheduled", output.Substring(off));
         }
