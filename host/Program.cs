@@ -21,7 +21,7 @@ namespace Host
         public static int Main(string[] args) => Run(args, Console.Out);
 
         /// <summary>
-        /// Runs the start: `[--data DIR] [INPUT]`. DIR holds the device's player data (DIR/player) and the
+        /// Runs the start: `[--data DIR] [--development] [INPUT]` (--development: the player as a development build). DIR holds the device's player data (DIR/player) and the
         /// server's accounts and raid reports (DIR/server-accounts.json, server-raids.json), so a second run with the same DIR logs in to the
         /// same account; without it a fresh temp folder is used. INPUT is a command file (stdin when none).
         /// Everything printed goes to output. Returns 0, or 1 on bad arguments.
@@ -29,11 +29,13 @@ namespace Host
         public static int Run(string[] args, TextWriter output)
         {
             string dataDir = null, inputFile = null;
+            bool development = false;
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--data" && i + 1 < args.Length) dataDir = args[++i];
+                else if (args[i] == "--development") development = true;
                 else if (inputFile == null && !args[i].StartsWith("--")) inputFile = args[i];
-                else { output.WriteLine("usage: Host [--data DIR] [INPUT]"); return 1; }
+                else { output.WriteLine("usage: Host [--data DIR] [--development] [INPUT]"); return 1; }
             }
             dataDir = Path.GetFullPath(dataDir ?? Directory.CreateTempSubdirectory("town").FullName);
             TextWriter console = Console.Out;
@@ -44,6 +46,7 @@ namespace Host
             {
                 string root = RepoRoot();
                 Player.Reset();
+                Player.DevelopmentBuild = development;
                 Player.PersistentDataPath = Path.Combine(dataDir, "player");
                 Player.ResourcesPath = Path.Combine(root, "Resources");
                 Player.StreamingAssetsPath = Path.Combine(root, "StreamingAssets");

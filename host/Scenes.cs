@@ -47,7 +47,7 @@ namespace Host
             ["ButtonStore"] = T<StoreButton>(), ["Store.ButtonContainer"] = T<UIWidget>(), ["CategoryButtonPrefab"] = new[] { typeof(StoreCategoryButton), typeof(UIDragScrollView) },
             ["BuildingButtonPrefab"] = new[] { typeof(StoreBuildingButton), typeof(UIDragScrollView) },
             ["LockUiNorthWest"] = T<AnimateFadeOut>(), ["LockUiSouthWest"] = T<AnimateFadeOut>(),
-            ["UnlockItemPrefab"] = T<UiUnlockItem>(), ["ResourceCollectionAnim.Label"] = new[] { typeof(UILabel), typeof(TweenAlpha), typeof(TweenPosition) },
+            ["UnlockItemPrefab"] = T<UiUnlockItem>(), ["ResourceCollectionAnim.Label"] = new[] { typeof(UILabel), typeof(TweenAlpha), typeof(TweenPosition) }, ["PopulationRescueAnim.Label"] = new[] { typeof(UILabel), typeof(TweenAlpha), typeof(TweenPosition) },
             ["UiUpgradeTownHall.ScrollViewWidget"] = new[] { typeof(UIWidget), typeof(BoxCollider) },
             ["UiUpgradeTownHall.ScrollView"] = new[] { typeof(UIScrollView), typeof(UIPanel) }, ["PcButtonPrefab"] = new[] { typeof(StorePremiumCurrencyButton), typeof(UIDragScrollView) },
             ["MissedAttacks"] = T<UiMissedAttacks>(), ["ObjectivesList"] = T<UIObjectiveList>(), ["UIObjectiveList.ScrollView"] = new[] { typeof(UIScrollView), typeof(UIPanel) },
@@ -76,7 +76,8 @@ namespace Host
             ["HealthBarPrefab"] = T<UiHealthBar>(), ["TimerBarPrefab"] = T<UiTimerBar>(), ["ConstructionMeterPrefab"] = T<UiConstructionMeter>(),
             ["HeroLabelPrefab"] = T<UiHeroLabel>(), ["PropertyBarPrefab"] = T<UiPropertyBar>(), ["ExpendedUnitPrefab"] = T<UiExpendedUnit>(),
             ["ResultsListItemPrefab"] = T<UiRescueResultsListItem>(), ["KilledUnitItemPrefab"] = new[] { typeof(UI2DSprite), typeof(UILabel) },
-            ["VFX.SpeechBubblePrefab"] = T<SpeechBubbleVFX>(), ["GhostPrefab"] = E<GhostVFX>(), ["UiFloatingIconManager.SpeechBubblePrefab"] = T<UiFloatingSpeechBubble>(),
+            ["DefenseResults.AnimatedResultItemContainer"] = T<UIWidget>(), ["DefenseResults.ResultsListContainer"] = T<UIWidget>(),
+            ["VFX.SpeechBubblePrefab"] = T<SpeechBubbleVFX>(), ["GhostPrefab"] = E<GhostVFX>(), ["TombstonePrefab"] = new[] { typeof(SpriteFader), typeof(SpriteState), typeof(SpriteRenderer) }, ["UiFloatingIconManager.SpeechBubblePrefab"] = T<UiFloatingSpeechBubble>(),
             ["FloatingIconPrefab"] = T<UiFloatingIcon>(), ["UiMovementIndicator.Target"] = T<TweenPosition>(), ["UiMovementIndicator.UITarget"] = T<TweenPosition>(), ["SuperTraderVFXPrefab"] = T<EntityParticleLayerSetter>(), ["BunkerGunScorchMarkPrefab"] = T<SpriteFader>(),
             ["TroopToolButtonPrefab"] = T<TroopToolButton>(), ["UnitResearchMenuButtonPrefab"] = T<UiUnitResearchMenuButton>(),
             ["UnitTrainingMenuButtonPrefab"] = T<UiUnitTrainingMenuButton>(), ["UiRaidLogEntryPrefab"] = T<UiRaidLogEntry>(), ["UiInboxEntryPrefab"] = T<UiInboxEntry>(),
@@ -207,12 +208,20 @@ namespace Host
             goals.ScaleTween.SetOnFinished(goals.OnAnimateComplete);
             AdvisorPopup advisor = content.PopupLower.GetComponent<AdvisorPopup>();
             advisor.AdvisorScaleTween.SetOnFinished(advisor.OnAnimateComplete);
+            // The defence results show one rescued item after another: the item's scale tween ends each step.
+            DefenseResults results = content.DefenseResults.GetComponent<DefenseResults>();
+            results.AnimatedResultItemScaleTween.SetOnFinished(results.OnAnimateResultListItemComplete);
             advisor.AdvisorAlphaTween.SetOnFinished(advisor.OnAdvisorAlphaComplete);
             UiNameYourselfScreen naming = content.NameYourself.GetComponent<UiNameYourselfScreen>();
             EventDelegate.Add(naming.RenameBox.onChange, naming.OnRenameValueChanged);
             // A generic popup's option buttons (Button0, Button1), under its button grid.
             foreach (GenericPopup popup in new[] { content.PopupGeneric, content.PopupRateApp }.Select(g => g.GetComponent<GenericPopup>()))
                 popup.ButtonPool = new[] { 0, 1 }.Select(i => s.Child(popup.ButtonGrid.transform, "Button" + i, typeof(GenericPopupButton), typeof(UI2DSprite)).GetComponent<GenericPopupButton>()).ToArray();
+            // The spell HUD's pooled buttons, one per decoy slot (three, as "Slot Unlock Progression" unlocks); its tweens end its show and hide.
+            SpellHud spellHud = content.SpellHud.GetComponent<SpellHud>();
+            spellHud.ButtonPool = new[] { 0, 1, 2 }.Select(i => s.Child(spellHud.transform, "SpellButton" + i, typeof(SpellHudButton)).GetComponent<SpellHudButton>()).ToArray();
+            spellHud.IntroPositionAnim.SetOnFinished(spellHud.OnAnimationComplete);
+            spellHud.OutroPositionAnim.SetOnFinished(spellHud.OnAnimationComplete);
             // The context menu's pooled buttons are hidden until a populator shows them; each screen shown is printed.
             SelectionContextMenu menu = content.SelectionContextMenuGo.GetComponent<SelectionContextMenu>();
             SelectionContextMenuButtonPool pool = menu.ButtonPool;
@@ -230,9 +239,11 @@ namespace Host
             // The missed-attacks screen's fixed rows: three (the inbox loader shows at most three).
             UiMissedAttacks missed = content.MissedAttacks.GetComponent<UiMissedAttacks>();
             missed.MissedAttacks = Enumerable.Range(0, 3).Select(i => s.Child(missed.MissedAttacksGrid.transform, "MissedAttack" + i, typeof(UiMissedAttack)).GetComponent<UiMissedAttack>()).ToArray();
-            loader.UiNavigator.GetComponent<UiNavigator>().ScreenStackPushed += screen => { if (screen is GenericPopup g) Console.WriteLine("[Host] popup says: " + g.MessageLabel.text); };
+            loader.UiNavigator.GetComponent<UiNavigator>().ScreenStackPushed += screen => { if (screen is GenericPopup g) Console.WriteLine("[Host] popup says: " + g.MessageLabel.text); else if (screen is SpendPCConfirmationPopup p) Console.WriteLine("[Host] popup says: " + p.MessageLabel.text); };
             // Each non-interactive message (a notice such as "You need more ammo.") is printed.
             content.NonInteractiveMessaging.GetComponent<UiNonInteractiveMessaging>().TemplateMessage.AddComponent<MessagePrinter>();
+            // What the raid results screen shows (its counts finished by then) is printed when it is left.
+            content.RaidResults.AddComponent<ResultsPrinter>();
             // A popup window's ScreenContainer is the popup itself (a widget), shown and hidden by PopupWindow.
             foreach (PopupWindow w in ui.GetComponentsInChildren<PopupWindow>(true)) w.ScreenContainer = w.transform.parent.GetComponent<UIWidget>() != null ? w.transform.parent.gameObject : w.transform.parent.gameObject.AddComponent<UIWidget>().gameObject;
             // The play screen's raid button runs its handler (the prefab's click delegate; a greyed button does nothing).
@@ -296,8 +307,12 @@ namespace Host
                             .GetComponent<SpriteRenderer>().sprite = Resources.Load<Sprite>(prefab.name + "_" + layer);
             // Switched on once the town is loaded.
             BuildMode build = (BuildMode)modes.BuildMode;
+            // The bunker gun (with the gate opener under it) takes taps only while defending: it sits under the defending inputs.
+            build.FireDefense.transform.parent = build.DefendingInputs.transform;
             foreach (Component c in new Component[] { world.ScriptManager, build.AmbientZombieGenerator, build.TombstoneClearer }) c.gameObject.SetActive(false);
 
+            // Each spell cast (World.OnSpellCast) and the loaded town are printed.
+            world.SpellCastEvent += (sender, spell) => Console.WriteLine("[Host] spell cast: " + spell.SpellTemplate.Name);
             world.WorldLoaded += (sender, e) => Console.WriteLine("[Host] WorldLoaded in " + CurrentGameMode.Instance.GameMode.GetGameModeString() + " mode: "
                 + World.Instance.BuildingList.Buildings.Count + " buildings" + (SpriteManager.Instance.IsNightManager ? " by night" : " by day"));
         }
@@ -308,6 +323,18 @@ namespace Host
             TextAsset t = (TextAsset)Activator.CreateInstance(typeof(TextAsset), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { bytes }, null);
             t.name = name;
             return t;
+        }
+    }
+
+    /// <summary>Prints the raid results screen's labels when it closes: resources taken and left, and the bonus shown when the shield broke.</summary>
+    sealed class ResultsPrinter : MonoBehaviour
+    {
+        void OnDisable()
+        {
+            RaidResults r = GetComponent<RaidResults>();
+            Console.WriteLine("[Host] raid results: " + r.UserNameLabel.text + " raided " + r.OpponentNameLabel.text
+                + ": ammo +" + r.AmmoObtainedLabel.Label.text + " (" + r.AmmoAvailableLabel.Label.text + " left), steel +" + r.SteelObtainedLabel.Label.text + " (" + r.SteelAvailableLabel.Label.text + " left)"
+                + (r.BonusAmmoLabel.gameObject.activeSelf ? ", shield broken, bonus " + r.BonusAmmoLabel.text + " " + r.BonusSteelLabel.text : ", shield held"));
         }
     }
 

@@ -958,6 +958,7 @@ public class World : MonoBehaviour
         Vector2 entranceCell = BuildingList.FindBunker().EntityState.EntranceCell;
         LocalHero = UnitFactory.CreateHero(Hero.HeroType.Defender, stats, entranceCell, group);
         LocalHero.EntityState.Home = BuildingList.FindBunker();
+        LocalHero.TeamsAggressiveAgainst = EntityTeam.Horde;
         DefenderTroops.AddUnit(LocalHero);
 
         LocalHero.Stats.HeroLevelUp -= OnHeroLevelUp;

@@ -27,7 +27,7 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static bool isDebugBuild => false;
+        public static bool isDebugBuild => Player.DevelopmentBuild;
         public static void Log(object message) => Console.WriteLine("[Log] " + message);
         public static void LogWarning(object message) => Console.WriteLine("[Warning] " + message);
         public static void LogError(object message) => Console.WriteLine("[Error] " + message);

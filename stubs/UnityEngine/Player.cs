@@ -15,6 +15,8 @@ namespace UnityEngine
         public static string StreamingAssetsPath = "StreamingAssets";
         public static float FrameTime = 1f / 30f;
         public static bool QuitRequested;
+        /// <summary>The player was built as a development build (Debug.isDebugBuild).</summary>
+        public static bool DevelopmentBuild;
         public static string LastURL;
         public static string LoadedLevelName = "";
 
@@ -55,7 +57,7 @@ namespace UnityEngine
         {
             foreach (GameObject g in s_objects.ToArray()) if (g.transform.m_parent == null) DestroyNow(g);
             s_objects.Clear(); s_behaviours.Clear(); s_coroutines.Clear(); s_destroys.Clear(); s_loads.Clear(); s_scenes.Clear(); s_sceneNames.Clear();
-            QuitRequested = false; LastURL = null; LoadedLevelName = "";
+            QuitRequested = DevelopmentBuild = false; LastURL = null; LoadedLevelName = "";
             Time.s_frame = 0; Time.s_time = Time.s_delta = Time.s_real = s_levelLoadTime = 0;
             SetMouse(Vector3.zero, false); SetTouches(); Input.s_keys.Clear(); Input.s_axes.Clear(); Input.EndFrame();
             PlayerPrefs.Reload();

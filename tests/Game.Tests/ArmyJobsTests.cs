@@ -61,13 +61,53 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void J17_TheHeroLeavesOverTheShutGateAndATapOpensItForTheSurvivors()
+        public void J16_TooLittleStaminaOffersARefillAndDispatchesNothing()
         {
-            string output = HostRun.InTown("j17-defend.txt");
+            // The hero has 1 stamina, the mission costs 2: the poster press offers a refill for fuel instead of the countdown.
+            string data = HostRun.SeededTown(world => world["hero"]["stamina"] = 1);
+            string output = HostRun.InTown("j16-mission.txt", data);
+            Assert.Contains("[Host] popup says: Refill the hero's stamina for fuel?", output);
+            Assert.DoesNotContain("SERVER   TX MissionDispatch", output);
+            Assert.Equal(1, (int)StoredTown(data)["hero"]["stamina"]);
+        }
+
+        [Fact]
+        public void J17_ATapOpensTheGateAndTheDefenceRunsToItsResults()
+        {
+            string data = Directory.CreateTempSubdirectory("j17").FullName;
+            string output = HostRun.InTown("j17-defend.txt", data);
             // The hero got out (jump point over the shut gate) and the survivors came back: the gate tap started the defence.
             Assert.Contains("SERVER   TX MissionDispatch", output);
             Assert.Contains("SERVER   TX MissionStarted", output);
             Assert.Contains("[Host] message: The gate opened by itself.", output);
+            // Survivors in, zombies down, the hero home: the results, and the mission's end sent to the server.
+            Assert.Matches(@"\[Host\] screen DefenseResults[\s\S]*TX ZombieDestroyed[\s\S]*TX MissionCompleted[\s\S]*TX SurvivorRescued", output);
+            // The replay kept for the mission holds the bunker gun's shot and its reload.
+            string replay = File.ReadAllText(Directory.GetFiles(data, "mission_replay_1*.txt", SearchOption.AllDirectories).Single());
+            Assert.Contains("\"Type\":\"FireShot\"", replay);
+            Assert.Contains("\"Type\":\"ManualReload\"", replay);
+        }
+
+        [Fact]
+        public void J18_CastTheBarricadeOnTheGroundRestockItAndCastItAgain()
+        {
+            string data = Directory.CreateTempSubdirectory("j18").FullName;
+            string output = HostRun.InTown("j18-spell.txt", data);
+            // Three presses and taps, two casts: the used-up barricade casts again only after the restock, paid for (2 PC).
+            Assert.Equal(2, HostRun.Count(output, "[Host] spell cast: Barricade"));
+            Assert.Contains("SERVER   TX SpellRestock", output);
+            Assert.Equal(48, (int)StoredTown(data)["pc"]);
+        }
+
+        [Fact]
+        public void J18_TooLittlePremiumCurrencyRestocksNothing()
+        {
+            // One PC, the restock costs two: the press does nothing, and the used-up barricade stays used up.
+            string data = HostRun.SeededTown(world => world["pc"] = 1);
+            string output = HostRun.InTown("j18-spell.txt", data);
+            Assert.Equal(1, HostRun.Count(output, "[Host] spell cast: Barricade"));
+            Assert.DoesNotContain("SERVER   TX SpellRestock", output);
+            Assert.Equal(1, (int)StoredTown(data)["pc"]);
         }
 
         [Fact]

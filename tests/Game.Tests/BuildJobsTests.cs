@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -76,6 +78,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void J9_ADevelopmentBuildOffersCancelWhichRefundsHalfTheNewHousesCost()
+        {
+            // The cancel button is offered only in a development build; a new account's login differs there, so the account reaches the town first.
+            string data = Directory.CreateTempSubdirectory("job").FullName;
+            HostRun.Run(HostRun.Job("town.txt") + "quit\n", data);
+            Func<int> ammo = () => (int)JsonNode.Parse(File.ReadAllText(Path.Combine(data, "server-accounts.json"))).AsArray().Last()["world"]["resources"][0];
+            int before = ammo();
+            string output = HostRun.Run(HostRun.Job("j09-cancel.txt"), data, "--development");
+            Assert.Contains("[Host] popup says: Stop building? 50% of the cost comes back.", output);
+            Assert.Matches(@"TX BuildingConstruct #\d+ entity (\d+)\s[\s\S]*TX BuildingCancelConstruction #\d+ entity \1\s", output);
+            // The house cost 100 ammo ("Building Construction Refund Modifier" 0.5).
+            Assert.Equal(before - 50, ammo());
+        }
+
+        [Fact]
         public void J9_BoostSpendsPremiumCurrencyAndThenFinishNowWithTooLittleSaysSo()
         {
             // The town has just the premium currency a boost costs (5).
@@ -145,6 +162,42 @@ namespace Game.Tests
             Assert.Single(Regex.Matches(output, @"TX AttritionIntervalStarted #\d+"));
             JsonArray accounts = JsonNode.Parse(File.ReadAllText(Path.Combine(data, "server-accounts.json"))).AsArray();
             Assert.Equal(15, (int)accounts[accounts.Count - 1]["world"]["population"]);
+        }
+
+        [Fact]
+        public void J15_ATapOnTheDiscoStartsADanceTheTownsfolkVisitAndATapClearsATombstone()
+        {
+            string data = HostRun.SeededTown(world =>
+            {
+                long id = (long)world["nextId"];
+                world["nextId"] = id + 2;
+                world["population"] = 10;
+                world["buildings"].AsArray().Add(new JsonObject { ["ID"] = id, ["BuildingName"] = "Disco", ["Level"] = 1, ["CellX"] = 36, ["CellY"] = 36, ["Active"] = "true" });
+                world["buildings"].AsArray().Add(new JsonObject { ["ID"] = id + 1, ["BuildingName"] = "SniperChair", ["Level"] = 1, ["CellX"] = 39, ["CellY"] = 35, ["Active"] = "true", ["ActionEndTime"] = 1700000000 });
+            });
+            // At each "# check": the townsfolk's visits (their point of interest) and whether a tombstone is still shown.
+            List<(PointOfInterestBase.InteractionType[] visits, bool tombstone)> checks = new List<(PointOfInterestBase.InteractionType[], bool)>();
+            StringWriter output = new StringWriter();
+            TextReader stdin = Console.In;
+            Console.SetIn(new CheckedInput(HostRun.Job("town.txt") + HostRun.Job("j15-town-life.txt"), () => checks.Add((
+                World.Instance.Townsfolk.Units.SelectMany(u => u.EntityState.AgentStateStore.Values.OfType<PoiInteractionState>()).Select(v => v.Poi.Type).ToArray(),
+                World.Instance.VFX.GetTombstones().Any(t => t.activeSelf)))));
+            try { Assert.Equal(0, Host.Program.Run(new[] { "--data", data }, output)); }
+            finally { Console.SetIn(stdin); }
+            Assert.DoesNotContain("[Exception]", output.ToString());
+            Assert.Matches(@"TX SniperBuildingDelete #\d+ entity \d+", output.ToString());
+            Assert.Equal(2, checks.Count);
+            Assert.Contains(PointOfInterestBase.InteractionType.Dance, checks[0].visits);
+            Assert.True(checks[0].tombstone);
+            Assert.False(checks[1].tombstone);
+        }
+
+        /// <summary>The input as the host reads it (stdin); at each "# check" line the check runs, reading the town as it is then.</summary>
+        sealed class CheckedInput : StringReader
+        {
+            readonly Action mCheck;
+            public CheckedInput(string input, Action check) : base(input) { mCheck = check; }
+            public override string ReadLine() { string line = base.ReadLine(); if (line == "# check") mCheck(); return line; }
         }
     }
 }

@@ -12,14 +12,14 @@ namespace Game.Tests
     {
         public static string Job(string file) => File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "jobs", file));
 
-        /// <summary>Runs the given input; data keeps the player's data and the server's accounts between runs.</summary>
-        public static string Run(string input, string data = null)
+        /// <summary>Runs the given input; data keeps the player's data and the server's accounts between runs; options go to the host.</summary>
+        public static string Run(string input, string data = null, params string[] options)
         {
             data ??= Directory.CreateTempSubdirectory("job").FullName;
             string inputFile = Path.Combine(data, "input.txt");
             File.WriteAllText(inputFile, input);
             StringWriter output = new StringWriter();
-            Assert.Equal(0, Host.Program.Run(new[] { "--data", data, inputFile }, output));
+            Assert.Equal(0, Host.Program.Run(new[] { "--data", data }.Concat(options).Append(inputFile).ToArray(), output));
             return output.ToString();
         }
 

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Game.Tests
@@ -71,8 +72,9 @@ namespace Game.Tests
         public void J23_TheRaidedAccountSeesTheMissedAttackTheInboxAndReplaysTheStoredRaid()
         {
             string data = Directory.CreateTempSubdirectory("j23").FullName;
-            HostRun.InTown("j21-raid.txt", data);
-            string raidId = (string)JsonNode.Parse(File.ReadAllText(Path.Combine(data, "server-raids.json"))).AsArray().Single()["RaidId"];
+            string raided = HostRun.InTown("j21-raid.txt", data);
+            JsonNode raid = JsonNode.Parse(File.ReadAllText(Path.Combine(data, "server-raids.json"))).AsArray().Single();
+            string raidId = (string)raid["RaidId"];
             // The device's prefs now hold the raided account (the rival), which logs in next.
             UnityEngine.Player.PersistentDataPath = Path.Combine(data, "player");
             UnityEngine.PlayerPrefs.Reload();
@@ -90,6 +92,14 @@ namespace Game.Tests
             Assert.Contains("[Host] screen RaidResults", replay);
             Assert.Contains("[Host] WorldLoaded in Build mode", replay);
             Assert.DoesNotContain("Exception", output);
+
+            // Re-simulated from the recorded seed, frame and placements, the replay ends as the raid did: its results
+            // screen shows what the raider's showed, the resources the raid report posted (what the looters took
+            // varies with the seed and the frame count, as in the game).
+            string results = Regex.Match(raided, @"\[Host\] raid results: .*").Value;
+            Assert.Contains($": ammo +{raid["Raided"][0]} (", results);
+            Assert.Contains($", steel +{raid["Raided"][1]} (", results);
+            Assert.Contains(results + "\n", replay);
         }
     }
 }
