@@ -90,6 +90,8 @@ namespace Host
             ["UnstackButton"] = T<ScmUnstackButton>(), ["SwitchToStackedBuildingButton"] = T<ScmSwitchToStackedBuildingButton>(),
             // the terrain's roads
             ["Crossroad"] = Road, ["Crossroad2x2"] = Road, ["RoadEW"] = Road, ["RoadNS"] = Road, ["RoadTemplate"] = Road,
+            // the terrain's mover (read nowhere) is none of its own: a second mover in the terrain would take the drags too
+            ["Terrain.MoveBuilding"] = new Type[0],
             // screens' buttons named like the context menu's
             ["UiHeroScreen.UpgradeButton"] = T<UIButton>(), ["UnitTrainingQueueTilePrefab"] = T<UiUnitTrainingQueueTile>(),
             ["UiRescueMissionSelection.MissionButtonPrefab"] = new[] { typeof(RescueMissionButton), typeof(UIDragScrollView) }, ["UiRescueMissionSelection.ButtonContainer"] = T<UIWidget>(),
@@ -307,8 +309,10 @@ namespace Host
                             .GetComponent<SpriteRenderer>().sprite = Resources.Load<Sprite>(prefab.name + "_" + layer);
             // Switched on once the town is loaded.
             BuildMode build = (BuildMode)modes.BuildMode;
-            // The bunker gun (with the gate opener under it) takes taps only while defending: it sits under the defending inputs.
+            // The bunker gun (with the gate opener under it) takes taps only while defending: it sits under the defending inputs;
+            // the building selector (with the mover) only while building: under the building inputs.
             build.FireDefense.transform.parent = build.DefendingInputs.transform;
+            GameObject.Find("SelectBuilding").transform.parent = build.BuildingInputs.transform;
             foreach (Component c in new Component[] { world.ScriptManager, build.AmbientZombieGenerator, build.TombstoneClearer }) c.gameObject.SetActive(false);
 
             // Each spell cast (World.OnSpellCast) and the loaded town are printed.

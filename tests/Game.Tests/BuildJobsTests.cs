@@ -141,6 +141,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void J12_AMachineGunDroppedOnAHouseIsStackedAndItsMenusUnstackPutsItOnTheNearestFreeCell()
+        {
+            // The town's machine gun (5009, at 49,44) is dragged onto its house (5008, at 49,41); the next run loads
+            // the stack, switches from the house to the gun and unstacks it.
+            string data = Directory.CreateTempSubdirectory("job").FullName;
+            Func<long, string> cell = id => JsonNode.Parse(File.ReadAllText(Path.Combine(data, "server-accounts.json"))).AsArray().Last()["world"]["buildings"].AsArray()
+                .Where(b => (long)b["ID"] == id).Select(b => b["CellX"] + "," + b["CellY"]).Single();
+            Assert.Matches(@"TX BuildingMove #\d+ entity 5009", Job("j12-unstack.txt", data));
+            Assert.Equal("49,41", cell(5009));
+            string output = HostRun.Run(HostRun.Job("relogin.txt").Replace("quit\n", "") + HostRun.Job("j12-unstack.txt").Split("quit\n")[1], data);
+            Assert.DoesNotContain("[Exception]", output);
+            Assert.DoesNotContain("[Host] no active object", output);
+            Assert.Single(Regex.Matches(output, @"TX BuildingMove #\d+ entity 5009"));
+            Assert.Equal("49,44", cell(5009));
+            Assert.Equal("49,41", cell(5008));
+        }
+
+        [Fact]
         public void J31_WhenTheCycleTurnsATownPastLevel1IsReloadedWithTheOtherTimeOfDaysSprites()
         {
             // Day or night at the start follows the real clock; an hour later it is the other one.
