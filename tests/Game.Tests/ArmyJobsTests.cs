@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Step 6c, jobs from the start: army (J13), research (J14), rescue mission (J16), defence (J17), hero (J19).
+    // Step 6c, jobs from the start: army (J13), research (J14), rescue mission (J16), defence (J17), spells (J18), hero (J19).
     public class ArmyJobsTests
     {
         /// <summary>The town the server stand-in keeps for the run's new account (not the rival's).</summary>

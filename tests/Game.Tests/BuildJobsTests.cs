@@ -43,6 +43,14 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void J6_TooFewResourcesOfferFuelForTheMissingOnesAndBuildNothing()
+        {
+            string output = Job("j06-store.txt", HostRun.SeededTown(world => world["resources"] = new JsonArray(5, 5)));
+            Assert.Contains("[Host] popup says: Use fuel for the missing resources?", output);
+            Assert.DoesNotContain("TX BuildingConstruct", output);
+        }
+
+        [Fact]
         public void J7_DragFromTheSelectedTownHallMovesItWithTheWeaponStackedOnIt()
         {
             string output = Job("j07-move.txt");
