@@ -47,6 +47,7 @@ namespace Host
                 string root = RepoRoot();
                 Player.Reset();
                 Player.DevelopmentBuild = development;
+                World.FrameCount = World.RealFrameCount = 0; // a new process: the game's frame counters start at 0
                 Player.PersistentDataPath = Path.Combine(dataDir, "player");
                 Player.ResourcesPath = Path.Combine(root, "Resources");
                 Player.StreamingAssetsPath = Path.Combine(root, "StreamingAssets");

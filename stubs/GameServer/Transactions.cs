@@ -64,7 +64,7 @@ namespace GameServer
                     if (b != null) { b["BoostStartTime"] = ts; b["BoostDuration"] = L(d["duration"]); b["LastBoostAccumulationTime"] = L(d["lastacc"]); b["AccumulatedBoostDiscount"] = L(d["boostacc"]); }
                     break;
                 case "MissionDispatch":
-                    JsonObject mission = Dispatch(data, w, d, ts, L(t["ID"]));
+                    JsonObject mission = Dispatch(data, w, d, ts);
                     if (mission == null) return null;
                     Hero(w, "hero")["stamina"] = D(d["NewStamina"]);
                     w["mission"] = mission.DeepClone();
@@ -136,7 +136,7 @@ namespace GameServer
         }
 
         /// <summary>The mission the hero is sent on, from the stored mission list; null if it can't be started.</summary>
-        static JsonObject Dispatch(ServerData data, JsonObject w, JsonObject d, long ts, long transactionId)
+        static JsonObject Dispatch(ServerData data, JsonObject w, JsonObject d, long ts)
         {
             string missionId = S(d["MissionID"]);
             JsonObject info = data.Missions.OfType<JsonObject>().FirstOrDefault(m => S(m["Id"]) == missionId);
@@ -145,7 +145,8 @@ namespace GameServer
             if (info == null || L(info["Bunker"], 1) > level
                 || (done != null && L(done["lastCompletionTime"]) + L(info["CooldownPeriod"]) * 60 > ts))
                 return null;
-            Random rng = new Random((int)transactionId);
+            // The draw is the mission's own: the same for each of its dispatches until it is completed again.
+            Random rng = new Random((int)(L(info["Id"]) * 1000 + L(done?["count"])));
             string[] dirs = { "North", "East", "South", "West" };
             JsonObject units = Pick(info["Survivors"] as JsonArray, L(info["SGS"]?[level - 1]?["n"]), rng);
             JsonObject zombies = Pick(info["Zombies"] as JsonArray, L(info["ZombieCount"]?[level - 1]), rng);
