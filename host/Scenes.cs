@@ -241,7 +241,11 @@ namespace Host
             // The missed-attacks screen's fixed rows: three (the inbox loader shows at most three).
             UiMissedAttacks missed = content.MissedAttacks.GetComponent<UiMissedAttacks>();
             missed.MissedAttacks = Enumerable.Range(0, 3).Select(i => s.Child(missed.MissedAttacksGrid.transform, "MissedAttack" + i, typeof(UiMissedAttack)).GetComponent<UiMissedAttack>()).ToArray();
-            loader.UiNavigator.GetComponent<UiNavigator>().ScreenStackPushed += screen => { if (screen is GenericPopup g) Console.WriteLine("[Host] popup says: " + g.MessageLabel.text); else if (screen is SpendPCConfirmationPopup p) Console.WriteLine("[Host] popup says: " + p.MessageLabel.text); };
+            loader.UiNavigator.GetComponent<UiNavigator>().ScreenStackPushed += screen =>
+            {
+                UILabel says = (screen as GenericPopup)?.MessageLabel ?? (screen as SpendPCConfirmationPopup)?.MessageLabel;
+                if (says != null) Console.WriteLine("[Host] popup says: " + says.text);
+            };
             // Each non-interactive message (a notice such as "You need more ammo.") is printed.
             content.NonInteractiveMessaging.GetComponent<UiNonInteractiveMessaging>().TemplateMessage.AddComponent<MessagePrinter>();
             // What the raid results screen shows (its counts finished by then) is printed when it is left.

@@ -8,10 +8,6 @@ namespace Game.Tests
     // Step 6c, jobs from the start: army (J13), research (J14), rescue mission (J16), defence (J17), spells (J18), hero (J19).
     public class ArmyJobsTests
     {
-        /// <summary>The town the server stand-in keeps for the run's new account (not the rival's).</summary>
-        static JsonObject StoredTown(string data) =>
-            JsonNode.Parse(File.ReadAllText(Path.Combine(data, "server-accounts.json"))).AsArray().Single(a => (string)a["name"] != "Rival")["world"].AsObject();
-
         [Fact]
         public void J13_TrainHurryCompleteAndDiscardUnits()
         {
@@ -27,7 +23,7 @@ namespace Game.Tests
             string data = Directory.CreateTempSubdirectory("j13").FullName;
             string output = HostRun.InTown("j13-train-limits.txt", data);
             // Ten of the eleven asked for were queued (and hurried into the army); the one asked for without ammo was refused.
-            Assert.Equal(10, (int)StoredTown(data)["army"]["ZombieMale"]["1"]);
+            Assert.Equal(10, (int)HostRun.StoredTown(data)["army"]["ZombieMale"]["1"]);
             Assert.Contains("[Host] message: You need more ammo.", output);
         }
 
@@ -35,17 +31,13 @@ namespace Game.Tests
         public void J14_ResearchAZombieUpgradeCancelItAndFinishItForPremiumCurrency()
         {
             // The starting town has no lab: the server's town gets a pharmacy (a level 1 research lab) after the first visit.
-            string data = Directory.CreateTempSubdirectory("j14").FullName, file = Path.Combine(data, "server-accounts.json");
-            HostRun.Run(HostRun.Job("town.txt"), data);
-            JsonArray accounts = JsonNode.Parse(File.ReadAllText(file)).AsArray();
-            accounts.Single(a => (string)a["name"] != "Rival")["world"]["buildings"].AsArray().Add(JsonNode.Parse(@"{""ID"": 9001, ""BuildingName"": ""Pharmacy"", ""Level"": 1, ""CellX"": 24, ""CellY"": 36, ""Active"": ""true""}"));
-            File.WriteAllText(file, accounts.ToJsonString());
+            string data = HostRun.SeededTown(world => world["buildings"].AsArray().Add(JsonNode.Parse(@"{""ID"": 9001, ""BuildingName"": ""Pharmacy"", ""Level"": 1, ""CellX"": 24, ""CellY"": 36, ""Active"": ""true""}")));
             string output = HostRun.InTown("j14-research.txt", data);
             Assert.Contains("[Host] screen UnitResearchMenu", output);
             foreach (string tx in new[] { "UnitResearchStart", "UnitResearchCancel", "UnitResearchComplete" })
                 Assert.Contains("SERVER   TX " + tx, output);
             // The new level is kept: the server's town holds it.
-            Assert.Equal(2, (int)StoredTown(data)["unitlevels"]["ZombieMale"]);
+            Assert.Equal(2, (int)HostRun.StoredTown(data)["unitlevels"]["ZombieMale"]);
         }
 
         [Fact]
@@ -56,8 +48,8 @@ namespace Game.Tests
             Assert.Contains("SERVER GET /missions/1 -> 200", output);
             Assert.Contains("SERVER   TX MissionDispatch", output);
             // The server started the mission it was sent (its reply built from the mission's data); the stamina cost (2) was paid.
-            Assert.Equal(1, (int)StoredTown(data)["mission"]["MissionId"]);
-            Assert.Equal(8, (int)StoredTown(data)["hero"]["stamina"]);
+            Assert.Equal(1, (int)HostRun.StoredTown(data)["mission"]["MissionId"]);
+            Assert.Equal(8, (int)HostRun.StoredTown(data)["hero"]["stamina"]);
         }
 
         [Fact]
@@ -68,7 +60,7 @@ namespace Game.Tests
             string output = HostRun.InTown("j16-mission.txt", data);
             Assert.Contains("[Host] popup says: Refill the hero's stamina for fuel?", output);
             Assert.DoesNotContain("SERVER   TX MissionDispatch", output);
-            Assert.Equal(1, (int)StoredTown(data)["hero"]["stamina"]);
+            Assert.Equal(1, (int)HostRun.StoredTown(data)["hero"]["stamina"]);
         }
 
         [Fact]
@@ -96,7 +88,7 @@ namespace Game.Tests
             // Three presses and taps, two casts: the used-up barricade casts again only after the restock, paid for (2 PC).
             Assert.Equal(2, HostRun.Count(output, "[Host] spell cast: Barricade"));
             Assert.Contains("SERVER   TX SpellRestock", output);
-            Assert.Equal(48, (int)StoredTown(data)["pc"]);
+            Assert.Equal(48, (int)HostRun.StoredTown(data)["pc"]);
         }
 
         [Fact]
@@ -107,7 +99,7 @@ namespace Game.Tests
             string output = HostRun.InTown("j18-spell.txt", data);
             Assert.Equal(1, HostRun.Count(output, "[Host] spell cast: Barricade"));
             Assert.DoesNotContain("SERVER   TX SpellRestock", output);
-            Assert.Equal(1, (int)StoredTown(data)["pc"]);
+            Assert.Equal(1, (int)HostRun.StoredTown(data)["pc"]);
         }
 
         [Fact]
@@ -119,7 +111,7 @@ namespace Game.Tests
             Assert.Contains("SERVER   TX HeroStaminaRefilled", output);
             // The refused name says so in a popup; the good one is kept.
             Assert.Matches(@"\[Host\] popup says: (Pick another name|Crapface can't be used as a name\.)", output);
-            Assert.Equal("Rocky", (string)StoredTown(data)["hero"]["name"]);
+            Assert.Equal("Rocky", (string)HostRun.StoredTown(data)["hero"]["name"]);
         }
     }
 }

@@ -81,8 +81,7 @@ namespace Game.Tests
             Assert.Matches(@"TX BuildingHurry #\d+ entity 5001\s+(SERVER   TX \w+ #\d+\s+)?SERVER   TX BuildingComplete #\d+ entity 5001", output);
             // J7's road: the town's first load placed the level 1 intersection; level 2 places a second one.
             Assert.Matches(@"TX BuildingComplete #\d+ entity 5001[\s\S]*TX BuildingConstruct #\d+ entity", output);
-            JsonArray accounts = JsonNode.Parse(File.ReadAllText(Path.Combine(data, "server-accounts.json"))).AsArray();
-            Assert.Equal(2, accounts[accounts.Count - 1]["world"]["buildings"].AsArray().Count(b => (string)b["BuildingName"] == "Intersection"));
+            Assert.Equal(2, HostRun.StoredTown(data)["buildings"].AsArray().Count(b => (string)b["BuildingName"] == "Intersection"));
         }
 
         [Fact]
@@ -91,7 +90,7 @@ namespace Game.Tests
             // The cancel button is offered only in a development build; a new account's login differs there, so the account reaches the town first.
             string data = Directory.CreateTempSubdirectory("job").FullName;
             HostRun.Run(HostRun.Job("town.txt") + "quit\n", data);
-            Func<int> ammo = () => (int)JsonNode.Parse(File.ReadAllText(Path.Combine(data, "server-accounts.json"))).AsArray().Last()["world"]["resources"][0];
+            Func<int> ammo = () => (int)HostRun.StoredTown(data)["resources"][0];
             int before = ammo();
             string output = HostRun.Run(HostRun.Job("j09-cancel.txt"), data, "--development");
             Assert.Contains("[Host] popup says: Stop building? 50% of the cost comes back.", output);
@@ -154,7 +153,7 @@ namespace Game.Tests
             // The town's machine gun (5009, at 49,44) is dragged onto its house (5008, at 49,41); the next run loads
             // the stack, switches from the house to the gun and unstacks it.
             string data = Directory.CreateTempSubdirectory("job").FullName;
-            Func<long, string> cell = id => JsonNode.Parse(File.ReadAllText(Path.Combine(data, "server-accounts.json"))).AsArray().Last()["world"]["buildings"].AsArray()
+            Func<long, string> cell = id => HostRun.StoredTown(data)["buildings"].AsArray()
                 .Where(b => (long)b["ID"] == id).Select(b => b["CellX"] + "," + b["CellY"]).Single();
             Assert.Matches(@"TX BuildingMove #\d+ entity 5009", Job("j12-unstack.txt", data));
             Assert.Equal("49,41", cell(5009));
@@ -186,8 +185,7 @@ namespace Game.Tests
             Assert.DoesNotContain("[Exception]", output);
             Assert.Equal(5, Regex.Matches(output, @"TX PopulationKilled #\d+").Count);
             Assert.Single(Regex.Matches(output, @"TX AttritionIntervalStarted #\d+"));
-            JsonArray accounts = JsonNode.Parse(File.ReadAllText(Path.Combine(data, "server-accounts.json"))).AsArray();
-            Assert.Equal(15, (int)accounts[accounts.Count - 1]["world"]["population"]);
+            Assert.Equal(15, (int)HostRun.StoredTown(data)["population"]);
         }
 
         [Fact]

@@ -42,6 +42,10 @@ namespace Game.Tests
             return data;
         }
 
+        /// <summary>The town the server stand-in keeps for the run's account (not the rival's).</summary>
+        public static JsonObject StoredTown(string data) =>
+            JsonNode.Parse(File.ReadAllText(Path.Combine(data, "server-accounts.json"))).AsArray().Single(a => (string)a["id"] != "900001")["world"].AsObject();
+
         public static int Count(string text, string part) => Regex.Matches(text, Regex.Escape(part)).Count;
     }
 }
