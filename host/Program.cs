@@ -107,6 +107,7 @@ namespace Host
                 case "frames": Frames(int.Parse(p[1])); break;
                 case "tap": Touch(F(p[1]), F(p[2]), F(p[1]), F(p[2])); break;
                 case "drag": Touch(F(p[1]), F(p[2]), F(p[3]), F(p[4])); break;
+                case "pinch": Pinch(F(p[1]), F(p[2]), F(p[3]), F(p[4])); break;
                 case "send": Send(p[1], p[2], rest); break;
                 case "text": Text(p[1], string.Join(" ", p.Skip(2))); break;
                 case "pause": Pause(double.Parse(p[1], System.Globalization.CultureInfo.InvariantCulture)); break;
@@ -147,6 +148,26 @@ namespace Host
             }
             Player.SetTouches();
             Frames(1);
+        }
+
+        /// <summary>Two fingers about (x,y), moved from FROM to TO pixels apart, and lifted: a pinch. Prints the main camera's size before and after.</summary>
+        static void Pinch(float x, float y, float from, float to)
+        {
+            const int steps = 5;
+            float size = Camera.main.orthographicSize;
+            for (int i = 0; i <= steps; i++)
+            {
+                float half = (from + (to - from) * i / steps) / 2;
+                TouchPhase phase = i == 0 ? TouchPhase.Began : TouchPhase.Moved;
+                Player.SetTouches(new UnityEngine.Touch { position = new Vector2(x - half, y), phase = phase }, new UnityEngine.Touch { position = new Vector2(x + half, y), phase = phase });
+                if (i == 0) UICamera.Press(x - half, y); // the first finger's touch through UICamera
+                else UICamera.Move(x - half, y);
+                Frames(1);
+            }
+            UICamera.Release(x - to / 2, y);
+            Player.SetTouches();
+            Frames(1);
+            Console.WriteLine("[Host] camera size " + size.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture) + " -> " + Camera.main.orthographicSize.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture));
         }
 
         /// <summary>What a prefab's button or event delegate does: SendMessage to the object at path, the argument converted to the receiver's parameter type.</summary>

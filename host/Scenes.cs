@@ -191,7 +191,7 @@ namespace Host
             foreach (FieldInfo f in typeof(UiContentManager).GetFields().Where(f => f.FieldType == typeof(GameObject)))
             {
                 Type[] kinds = Kinds.TryGetValue("UiContentManager." + f.Name, out Type[] k) || Kinds.TryGetValue(f.Name, out k) ? k : new Type[0];
-                bool running = f.Name.StartsWith("World") || f.Name.EndsWith("Manager") || f.Name.EndsWith("Controller") || f.Name == "NonInteractiveMessaging";
+                bool running = f.Name.StartsWith("World") || f.Name.EndsWith("Manager") || f.Name.EndsWith("Controller") || f.Name == "NonInteractiveMessaging" || f.Name == "RaidHudSelection";
                 f.SetValue(content, s.Obj(f.Name, ui, running, kinds));
             }
             ModeTransitionOverlay overlay = content.ModeTransitionOverlay.GetComponent<ModeTransitionOverlay>();
@@ -205,6 +205,9 @@ namespace Host
             s.Obj("UnitIndicatorPool", ui, true, typeof(PrefabGameObjectPool));
             s.Obj("UiScaleController", ui, true, typeof(UiScaleController));
             s.Fill();
+            // The browse timer sits under the start button: it stops when StartRaiding hides that button.
+            RaidSelectionHud raidSelection = content.RaidHudSelection.GetComponent<RaidSelectionHud>();
+            raidSelection.StartTimer.transform.parent = raidSelection.StartButton.transform;
             UIObjectiveList goals = content.ObjectivesList.GetComponent<UIObjectiveList>();
             goals.ObjectiveListItemPool = new[] { s.Child(goals.transform, "ObjectiveListItem", ObjectiveItem).GetComponent<UIObjectiveListItem>() };
             goals.ScaleTween.SetOnFinished(goals.OnAnimateComplete);

@@ -105,6 +105,7 @@ public class FireDefense : ActivatedBehavior
         {
             mUiEventProxy.InputDisabled -= OnUiInputDisabled;
             mUiEventProxy.InputEnabled -= OnUiInputEnabled;
+            mUiEventProxy.BunkerReloadRequested -= OnBunkerReloadRequested;
         }
 
         if (mUiInputProxy != null)

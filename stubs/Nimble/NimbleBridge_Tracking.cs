@@ -1,5 +1,8 @@
-// Stand-in for the EA Nimble SDK's tracking (NimbleBridge_Tracking, TELEMETRY_PRIMITIVE_TYPES): logged events are kept in a list a test can read.
+// Stand-in for the EA Nimble SDK's tracking (NimbleBridge_Tracking, TELEMETRY_PRIMITIVE_TYPES): each event logged
+// while enabled is printed, one line each: `TRACKING <type> key=value; key=value ...`.
+using System;
 using System.Collections.Generic;
+using System.Linq;
 
 /// <summary>The string type is 15, as the game's own custom events write it.</summary>
 public enum TELEMETRY_PRIMITIVE_TYPES { TELEMETRY_TYPE_INT32, TELEMETRY_TYPE_SOFTFLOAT, TELEMETRY_TYPE_STRING = 15 }
@@ -8,8 +11,6 @@ public class NimbleBridge_Tracking
 {
     static readonly NimbleBridge_Tracking sInstance = new NimbleBridge_Tracking();
     bool mEnabled = true;
-    /// <summary>The last events logged while enabled (at most 100), oldest first; parameters are copied.</summary>
-    public static readonly List<KeyValuePair<string, Dictionary<string, string>>> Events = new List<KeyValuePair<string, Dictionary<string, string>>>();
 
     public static NimbleBridge_Tracking GetComponent() => sInstance;
 
@@ -17,8 +18,6 @@ public class NimbleBridge_Tracking
 
     public void LogEvent(string type, Dictionary<string, string> parameters)
     {
-        if (!mEnabled) return;
-        Events.Add(new KeyValuePair<string, Dictionary<string, string>>(type, new Dictionary<string, string>(parameters)));
-        if (Events.Count > 100) Events.RemoveAt(0);
+        if (mEnabled) Console.WriteLine("TRACKING " + type + " " + string.Join("; ", parameters.Select(p => p.Key + "=" + p.Value)));
     }
 }

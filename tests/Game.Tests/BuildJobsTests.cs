@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -21,13 +22,17 @@ namespace Game.Tests
 
 
         [Fact]
-        public void J5_DragPansTheCameraAndATapSelectsTheTownHallAndOpensItsMenu()
+        public void J5_DragPansTheCameraATapSelectsTheTownHallAndOpensItsMenuAndAPinchZooms()
         {
             // The town hall is off screen until the drag: the tap only hits it once the camera has moved;
             // its menu's info button is shown (active) and opens the town hall's info popup.
             string output = Job("j05-select.txt");
             Assert.DoesNotContain("[Host] no active object", output);
             Assert.Contains("[Host] screen PopupUpgradeInfoTownHall", output);
+            // The pinches: the camera's size shrinks as the fingers spread (zoom in) and grows as they close.
+            float[][] sizes = Regex.Matches(output, @"\[Host\] camera size ([\d.]+) -> ([\d.]+)").Select(m => new[] { float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture), float.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture) }).ToArray();
+            Assert.Equal(2, sizes.Length);
+            Assert.True(sizes[0][1] < sizes[0][0] && sizes[1][1] > sizes[1][0]);
         }
 
         [Fact]
@@ -79,7 +84,7 @@ namespace Game.Tests
             string output = Job("j09-finish.txt", data);
             Assert.Contains("[Host] screen PopupSpendPremiumCurrencyConfirmation", output);
             Assert.Matches(@"TX BuildingHurry #\d+ entity 5001\s+(SERVER   TX \w+ #\d+\s+)?SERVER   TX BuildingComplete #\d+ entity 5001", output);
-            // J7's road: the town's first load placed the level 1 intersection; level 2 places a second one.
+            // J7's road: the starting town has the level 1 intersection; level 2 places a second one.
             Assert.Matches(@"TX BuildingComplete #\d+ entity 5001[\s\S]*TX BuildingConstruct #\d+ entity", output);
             Assert.Equal(2, HostRun.StoredTown(data)["buildings"].AsArray().Count(b => (string)b["BuildingName"] == "Intersection"));
         }
@@ -111,11 +116,21 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void J10_TapOnAFactoryCollectsIntoStorageAndAFullStorageSaysSo()
+        public void J10_TapOnAFactoryCollectsIntoStorageAFullStorageSaysSoAndAGasStationYieldsPremiumCurrency()
         {
-            string output = Job("j10-collect.txt");
+            // A gas station above the ammo factory: it makes premium currency while time passes, up to its capacity (10).
+            long station = 0, pc = 0;
+            string data = HostRun.SeededTown(world =>
+            {
+                (station, pc) = ((long)world["nextId"], (long)world["pc"]);
+                world["nextId"] = station + 1;
+                world["buildings"].AsArray().Add(new JsonObject { ["ID"] = station, ["BuildingName"] = "Gas Station", ["Level"] = 1, ["CellX"] = 40, ["CellY"] = 49, ["Active"] = "true" });
+            });
+            string output = Job("j10-collect.txt", data);
             Assert.Single(Regex.Matches(output, @"TX ResourceCollect #\d+ entity 5004"));
             Assert.Contains("[Host] message: Ammo storage is full!", output);
+            Assert.Single(Regex.Matches(output, @"TX ResourceCollect #\d+ entity " + station + "\\s"));
+            Assert.Equal(pc + 10, (long)HostRun.StoredTown(data)["pc"]);
         }
 
         [Fact]

@@ -33,6 +33,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void J21_ARaidThatIsNotWonEndsWhenItsTimeRunsOut()
+        {
+            // One looter placed outside the east wall takes nothing; the raid's time ("Raid Time", 180 s: 5400 frames) ends it.
+            const string raid = "send HeroHud OnMissionButtonPressed\nframes 10\nsend PlayNowScreen/RaidButton OnClick\nframes 200\nsend UIEventProxy Dispatch_RaidStartRequested\nframes 30\n"
+                + "send UIEventProxy Dispatch_RaidTroopToolButtonSelected AmmoGuy\ntap 861 713\nframes 5000\nframes 2000\n";
+            string output = HostRun.Run(HostRun.Job("town.txt") + raid);
+            int late = output.IndexOf("[Input] frames 2000");
+            Assert.DoesNotContain("[Host] screen RaidResults", output.Substring(0, late));
+            Assert.Matches(@"\[Host\] screen RaidResults[\s\S]*SERVER POST /gamedata/raid/results/account/900001 -> 200", output.Substring(late));
+            Assert.Contains("ammo +0 (", output);
+        }
+
+        [Fact]
         public void J21_TooLittleAmmoOrRaidsStillLockedMakeNoSearch()
         {
             const string raid = "send HeroHud OnMissionButtonPressed\nframes 10\nsend PlayNowScreen/RaidButton OnClick\nframes 60\nquit\n";

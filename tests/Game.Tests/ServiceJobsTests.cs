@@ -47,11 +47,9 @@ namespace Game.Tests
         public void J33_LoginAndPlayEventsReachTrackingAndTheCachedEventsAreReadBack()
         {
             string data = Directory.CreateTempSubdirectory("j33").FullName;
-            NimbleBridge_Tracking.Events.Clear();
-            HostRun.InTown("j33-telemetry.txt", data);
-            List<Dictionary<string, string>> sent = NimbleBridge_Tracking.Events.Select(e => e.Value).ToList();
-            Assert.Contains(sent, p => p["eventType"] == "0" && p["keyValue02"].EndsWith(" - CreateAccount"));
-            Assert.Contains(sent, p => p["keyValue01"] == "PurchasePCButton" && p["keyValue03"] == "1");
+            string output = HostRun.InTown("j33-telemetry.txt", data);
+            Assert.Matches(@"TRACKING SYNERGYTRACKING::CUSTOM eventType=0;.* keyValue02=[^;]* - CreateAccount(;|\n)", output);
+            Assert.Matches(@"TRACKING SYNERGYTRACKING::CUSTOM .*keyValue01=PurchasePCButton;.* keyValue03=1(;|\n)", output);
             string cache = Path.Combine(data, "player", "telemetry", "telemetry.dat");
             Assert.True(File.Exists(cache));
 
@@ -61,9 +59,7 @@ namespace Game.Tests
 #pragma warning disable SYSLIB0011
             using (FileStream file = File.Create(cache)) new BinaryFormatter().Serialize(file, new List<TelemetryEvent> { left });
 #pragma warning restore SYSLIB0011
-            NimbleBridge_Tracking.Events.Clear();
-            HostRun.Run(HostRun.Job("relogin.txt"), data);
-            Assert.Contains(NimbleBridge_Tracking.Events, e => e.Value["eventType"] == "1014" && e.Value["keyValue01"] == "cached");
+            Assert.Matches(@"TRACKING SYNERGYTRACKING::CUSTOM eventType=1014;.* keyValue01=cached(;|\n)", HostRun.Run(HostRun.Job("relogin.txt"), data));
         }
     }
 }
