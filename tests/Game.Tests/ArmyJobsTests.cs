@@ -74,10 +74,10 @@ namespace Game.Tests
             Assert.Contains("[Host] message: The gate opened by itself.", output);
             // Survivors in, zombies down, the hero home: the results, and the mission's end sent to the server.
             Assert.Matches(@"\[Host\] screen DefenseResults[\s\S]*TX ZombieDestroyed[\s\S]*TX MissionCompleted[\s\S]*TX SurvivorRescued", output);
-            // The replay kept for the mission holds the bunker gun's shot and its reload.
+            // The replay kept for the mission holds the bunker gun's shot and its one reload (the press handled once).
             string replay = File.ReadAllText(Directory.GetFiles(data, "mission_replay_1*.txt", SearchOption.AllDirectories).Single());
             Assert.Contains("\"Type\":\"FireShot\"", replay);
-            Assert.Contains("\"Type\":\"ManualReload\"", replay);
+            Assert.Equal(1, HostRun.Count(replay, "\"Type\":\"ManualReload\""));
         }
 
         [Fact]
