@@ -17,7 +17,7 @@ public class ConstructionActive : ConstructionBase
 
     public override void Update (EntityBase entity, float deltatime)
     {
-        // The timer only advances in campaign mode.
+        // The timer only advances in build mode.
         if (entity.EntityState.ConstructionState == ConstructionState.State_InProgress &&
             CurrentGameMode.Instance.GameModeType == GameModeType.Build)
         {

@@ -19,11 +19,6 @@ namespace Notification
             public DateTime FireTime;
             public string Title;
             public string Message;
-            public string Sound;
-            public string Icon;
-            public string Action;
-            public Dictionary<string, object> UserData;
-            public bool Repeat;
         }
 
         private static NotificationManager sInstance;
@@ -108,11 +103,6 @@ namespace Notification
                 FireTime = DateTime.UtcNow.AddSeconds(secondsFromNow),
                 Title = title,
                 Message = message,
-                Sound = sound,
-                Icon = icon,
-                Action = action,
-                UserData = userData,
-                Repeat = repeat,
             };
             mScheduledNotifications.Add(notification);
             Debug.Log("Notification scheduled for " + notification.FireTime.ToString("u") + ": " + title + " - " + message);

@@ -1,6 +1,6 @@
 // Stand-in for the game's server. An HttpListener on 127.0.0.1 at the port of Resources/config.
 // ServerRequest sends every call as an HTTP POST to /get|/post|/put|/delete + path with a JSON body
-// and the session id in X-ETERNAL-SID; this answers each path src sends (data.md §0-§1) from what it
+// and the session id in X-ETERNAL-SID; this answers each path src sends from what it
 // holds and what it was sent, with the status codes src tells apart (200, 401, 403, 404, 409).
 using System;
 using System.Collections.Generic;
@@ -18,9 +18,6 @@ namespace GameServer
 {
     public class LocalGameServer
     {
-        /// <summary>One line per request ("SERVER GET /gameVersion -> 200") and per transaction.</summary>
-        public event Action<string> RequestLogged;
-        public bool LogToConsole = true;
         public ServerData Data { get; private set; }
 
         HttpListener mListener;
@@ -78,10 +75,10 @@ namespace GameServer
             }
         }
 
+        /// <summary>One line per request ("SERVER GET /gameVersion -> 200") and per transaction.</summary>
         void Log(string line)
         {
-            if (LogToConsole) Console.WriteLine(line);
-            RequestLogged?.Invoke(line);
+            Console.WriteLine(line);
         }
 
         void Serve(HttpListenerContext context)
@@ -170,8 +167,6 @@ namespace GameServer
             yield return r("GET", "/user/checkLinkedAccount/*", true, q => Json(new JsonObject { ["accountExisted"] = Data.Accounts.Any(a => a != q.Account && a.PersonaId != "" && a.PersonaId == q.Args[0]) }));
             yield return r("POST", "/user/linkAccount", true, LinkAccount);
             yield return r("POST", "/user/importAccount", true, ImportAccount);
-            yield return r("GET", "/admin/gamedata/account/*", true, q => Data.FindAccount(q.Args[0]) is Account a ? Json(GameData(a.Name, a.Id, a.World)) : Error(404, "no such account"));
-            yield return r("POST", "/admin/gamedata/account/*", true, AdminPostWorld);
         }
 
         /// <summary>True when the body's "crc" is the CRC-32 of the text as served (UTF-8), as LoginView computes it.</summary>
@@ -376,15 +371,6 @@ namespace GameServer
             if (linked == null) return Error(404, "no account is linked to this persona");
             foreach (string key in q.Account.Passkeys.Where(k => !linked.Passkeys.Contains(k)).ToList()) linked.Passkeys.Add(key);
             return Json(new JsonObject { ["accountId"] = linked.Id });
-        }
-
-        Reply AdminPostWorld(Request q)
-        {
-            Account a = Data.FindAccount(q.Args[0]);
-            if (a == null) return Error(404, "no such account");
-            if (!(q.Body["world"] is JsonObject world)) return Error(400, "no world");
-            a.World = world.DeepClone().AsObject();
-            return Json(new JsonObject());
         }
     }
 }

@@ -130,7 +130,7 @@ namespace GameServer
             return RaidLocks.TryGetValue(accountId, out l) && l.Until > Now ? l : null;
         }
 
-        /// <summary>The game-data document every town request answers with (data.md §4.1).</summary>
+        /// <summary>The game-data document every town request answers with: server time, owner and world.</summary>
         public static JsonObject GameData(string username, string accountId, JsonNode world)
         {
             long now = Now;

@@ -1,5 +1,5 @@
-// Stand-in for the game's server: how a posted transaction changes the stored town (data.md §5),
-// and the mission a MissionDispatch starts (data.md §6.3).
+// Stand-in for the game's server: how a posted transaction changes the stored town,
+// and the mission a MissionDispatch starts.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -47,7 +47,6 @@ namespace GameServer
                     break;
                 case "BuildingCancelConstruction":
                 case "SniperBuildingDelete":
-                case "DBG_BuildingDestroy":
                     Buildings(w).Remove(b);
                     break;
                 case "BuildingCancelUpgrade":

@@ -1,5 +1,5 @@
-// Stand-in for the NGUI UI toolkit: UICamera. The start delivers touches through the static Press/Move/Release,
-// Tap and TapObject; they become OnPress(bool), OnDrag(Vector2), OnClick() and OnDoubleClick() sent
+// Stand-in for the NGUI UI toolkit: UICamera. The start delivers touches through the static Press/Move/Release;
+// they become OnPress(bool), OnDrag(Vector2), OnClick() and OnDoubleClick() sent
 // (SendMessage) to the touched GameObject, or to fallThrough when no collider is hit. The start sets
 // UnityEngine's Input (mouse/touches) to the same point first: handlers read Input.mousePosition.
 // Hit test: each active BoxCollider (center/size in its own space; a size with x or y <= 0 uses the rectangle
@@ -65,18 +65,6 @@ public class UICamera : MonoBehaviour
         sPressed = null;
         Notify(go, "OnPress", false);
         if (!sDragged && go != null && Raycast(new Vector2(x, y)) == go) Click(go);
-    }
-
-    /// <summary>For the start: press and release at one point.</summary>
-    public static void Tap(float x, float y) { Press(x, y); Release(x, y); }
-
-    /// <summary>For the start: press, release and click straight on a GameObject, without a hit test.</summary>
-    public static void TapObject(GameObject go)
-    {
-        lastWorldPosition = go.transform.position;
-        Notify(go, "OnPress", true);
-        Notify(go, "OnPress", false);
-        Click(go);
     }
 
     private static void Click(GameObject go)

@@ -11,8 +11,6 @@ public delegate void NimbleBridge_NotificationListener(string name, Dictionary<s
 public static class NimbleBridge_NotificationCenter
 {
     static readonly List<KeyValuePair<string, NimbleBridge_NotificationListener>> sListeners = new List<KeyValuePair<string, NimbleBridge_NotificationListener>>();
-    /// <summary>The last notifications delivered (at most 100), oldest first.</summary>
-    public static readonly List<KeyValuePair<string, Dictionary<string, object>>> Delivered = new List<KeyValuePair<string, Dictionary<string, object>>>();
 
     public static void RegisterListener(string name, NimbleBridge_NotificationListener listener) =>
         sListeners.Add(new KeyValuePair<string, NimbleBridge_NotificationListener>(name, listener));
@@ -21,8 +19,6 @@ public static class NimbleBridge_NotificationCenter
 
     internal static void Post(string name, Dictionary<string, object> userData) => NimbleBridge_Pump.Post(() =>
     {
-        Delivered.Add(new KeyValuePair<string, Dictionary<string, object>>(name, userData));
-        if (Delivered.Count > 100) Delivered.RemoveAt(0);
         foreach (var l in sListeners.ToArray()) if (l.Key == name) l.Value(name, userData, l.Value);
     });
 }

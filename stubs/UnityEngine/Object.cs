@@ -228,6 +228,5 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine) => Player.StartCoroutine(this, routine);
         public void StopCoroutine(Coroutine routine) => routine?.Stop();
         public void StopCoroutine(IEnumerator routine) => Player.StopCoroutines(this, routine);
-        public void StopAllCoroutines() => Player.StopCoroutines(this, null);
     }
 }

@@ -45,8 +45,6 @@ namespace UnityEngine
         public static GameObject Prefab(string name) { GameObject g = new GameObject(name); g.m_asset = true; return g; }
         public static void SetMouse(Vector3 position, bool button0, bool button1 = false, bool button2 = false) { Input.s_mouse = position; Input.s_buttons = new[] { button0, button1, button2 }; }
         public static void SetTouches(params Touch[] touches) => Input.s_touches = touches.ToList();
-        public static void SetKey(KeyCode key, bool down) { if (down) Input.s_keys.Add(key); else Input.s_keys.Remove(key); }
-        public static void SetAxis(string name, float value) => Input.s_axes[name] = value;
         public static void Pause(bool paused) { foreach (MonoBehaviour b in Snapshot()) Call(b, "OnApplicationPause", paused, true); }
         /// <summary>Sends OnApplicationQuit to every behaviour and saves PlayerPrefs (call once at the end of a run).</summary>
         public static void Shutdown() { foreach (MonoBehaviour b in Snapshot()) Call(b, "OnApplicationQuit", null); PlayerPrefs.Save(); }

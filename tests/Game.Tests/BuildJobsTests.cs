@@ -196,8 +196,8 @@ namespace Game.Tests
                 long id = (long)world["nextId"];
                 world["nextId"] = id + 2;
                 world["population"] = 10;
-                world["buildings"].AsArray().Add(new JsonObject { ["ID"] = id, ["BuildingName"] = "Disco", ["Level"] = 1, ["CellX"] = 36, ["CellY"] = 36, ["Active"] = "true" });
-                world["buildings"].AsArray().Add(new JsonObject { ["ID"] = id + 1, ["BuildingName"] = "SniperChair", ["Level"] = 1, ["CellX"] = 39, ["CellY"] = 35, ["Active"] = "true", ["ActionEndTime"] = 1700000000 });
+                world["buildings"].AsArray().Add(new JsonObject { ["ID"] = id, ["BuildingName"] = "Disco", ["Level"] = 1, ["CellX"] = 54, ["CellY"] = 40, ["Active"] = "true" });
+                world["buildings"].AsArray().Add(new JsonObject { ["ID"] = id + 1, ["BuildingName"] = "SniperChair", ["Level"] = 1, ["CellX"] = 56, ["CellY"] = 44, ["Active"] = "true", ["ActionEndTime"] = 1700000000 });
             });
             // At each "# check": the townsfolk's visits (their point of interest) and whether a tombstone is still shown.
             List<(PointOfInterestBase.InteractionType[] visits, bool tombstone)> checks = new List<(PointOfInterestBase.InteractionType[], bool)>();

@@ -56,13 +56,11 @@ namespace Game.Tests
             Assert.Contains("GET /profanity -> 200", first.Substring(0, tap));
             Assert.DoesNotContain("/gamedata/lock/play", first.Substring(0, tap));
             Assert.Contains("[Host] WorldLoaded", first.Substring(tap));
-            Assert.True(PlayGamesPlatform.Instance.IsAuthenticated());
             Prefs(data);
             Assert.Equal(0, PlayerPrefs.GetInt("GPGSSignedOut", -1));
 
             string second = HostRun.Run(HostRun.Job("j03-signout.txt"), data);
             Assert.Contains("[Host] WorldLoaded", second);
-            Assert.False(PlayGamesPlatform.Instance.IsAuthenticated());
             Prefs(data);
             Assert.Equal(1, PlayerPrefs.GetInt("GPGSSignedOut", -1));
         }

@@ -1,12 +1,10 @@
 namespace Assets.Scripts.AutomationServer
 {
     /// <summary>
-    /// The kinds of automation request, one for each request class.
+    /// The kinds of automation request.
     /// </summary>
     public enum AutomationRequestType
     {
-        GetGameHierarchy,
-        KeepAlive,
         Quit,
         Error,
         Screenshot,
