@@ -674,7 +674,7 @@ public class BuildingList : MonoBehaviour {
 						}
 					}
 					
-					if(((navigationType & EntityType.LotCornerOuter) != 0) || ((navigationType & EntityType.LotCornerInner) != 0) || ((navigationType & EntityType.RoadPlaceable) != 0)){
+					if(((navigationType & EntityType.LotCornerOuter) != 0) || ((navigationType & EntityType.LotCornerInner) != 0) || ((navigationType & EntityType.RoadPlaceable) != 0) || ((navigationType & (EntityType.SecondaryRoad | EntityType.TertiaryRoad)) != 0)){
 						validCells++;
 					}
 				}

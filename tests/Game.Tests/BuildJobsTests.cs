@@ -51,6 +51,17 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void J6_ABarricadeFromTheStoreIsBuiltOnARoadAndDraggedOntoGrassIsKeptOnTheRoad()
+        {
+            // Bought, it takes the road before the steel factory (44,44); dragged onto the grass at 43,45, the road beside it.
+            string data = Directory.CreateTempSubdirectory("job").FullName;
+            string output = Job("j06-barricade.txt", data);
+            Assert.Matches(@"TX BuildingConstruct #\d+ entity (\d+)\s[\s\S]*TX BuildingMove #\d+ entity \1\s", output);
+            JsonObject stored = HostRun.StoredTown(data)["buildings"].AsArray().Single(b => (string)b["BuildingName"] == "Barricade").AsObject();
+            Assert.Equal("43,44", stored["CellX"] + "," + stored["CellY"]);
+        }
+
+        [Fact]
         public void J7_DragFromTheSelectedTownHallMovesItWithTheWeaponStackedOnIt()
         {
             string output = Job("j07-move.txt");
