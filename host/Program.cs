@@ -173,7 +173,7 @@ namespace Host
         /// <summary>What a prefab's button or event delegate does: SendMessage to the object at path, the argument converted to the receiver's parameter type.</summary>
         static void Send(string path, string method, string arg)
         {
-            GameObject go = GameObject.Find(path);
+            GameObject go = Find(path);
             if (go == null) { Console.WriteLine("[Host] no active object at " + path); return; }
             object value = arg;
             MethodInfo m = go.GetComponents<MonoBehaviour>().SelectMany(c => c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
@@ -184,10 +184,25 @@ namespace Host
             Frames(1);
         }
 
+        /// <summary>GameObject.Find, or with a last part ending in [N] the N-th (from 1) active object the path without it matches, in the order they were made.</summary>
+        static GameObject Find(string path)
+        {
+            Match m = Regex.Match(path, @"^(.*)\[(\d+)\]$");
+            if (!m.Success) return GameObject.Find(path);
+            string[] parts = m.Groups[1].Value.Split('/');
+            return UnityEngine.Object.FindObjectsOfType<Transform>().Where(t =>
+            {
+                for (int i = parts.Length - 1; i >= 0; i--, t = t.parent)
+                    if (parts[i].Length == 0 && i == 0) return t == null;
+                    else if (t == null || t.name != parts[i]) return false;
+                return true;
+            }).Skip(int.Parse(m.Groups[2].Value) - 1).FirstOrDefault()?.gameObject;
+        }
+
         /// <summary>Types into the UIInput at path and ends the typing (the keyboard's Done).</summary>
         static void Text(string path, string text)
         {
-            UIInput input = GameObject.Find(path)?.GetComponent<UIInput>();
+            UIInput input = Find(path)?.GetComponent<UIInput>();
             if (input == null) { Console.WriteLine("[Host] no UIInput at " + path); return; }
             input.isSelected = true;
             input.value = text;

@@ -67,6 +67,16 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void J6_TheThirdButtonOfTheDefenceCategoryBuysAMachineGun()
+        {
+            // The input's [3] reaches past the category's first button (the barricade).
+            string data = Directory.CreateTempSubdirectory("job").FullName;
+            string output = Job("j06-machine-gun.txt", data);
+            Assert.Matches(@"TX BuildingConstruct #\d+ entity \d+", output);
+            Assert.Equal(2, HostRun.StoredTown(data)["buildings"].AsArray().Count(b => (string)b["BuildingName"] == "Machine Gun"));
+        }
+
+        [Fact]
         public void J7_DragFromTheSelectedTownHallMovesItWithTheWeaponStackedOnIt()
         {
             string output = Job("j07-move.txt");
