@@ -69,6 +69,7 @@ public class AdvisorPopup : UiScreenBase
         // MaxValue marks "no timeout", so the auto-hide only fires when a timeout was given.
         if (mTimerFinished < DateTime.MaxValue && ServerClock.Now > mTimerFinished)
         {
+            mTimerFinished = DateTime.MaxValue;
             Hide();   
         }
 
