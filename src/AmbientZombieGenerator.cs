@@ -226,9 +226,9 @@ public class AmbientZombieGenerator : ActivatedBehavior
         foreach (UnitDefinition unitDefinition in spawnableUnitDefinition)
         {
             num2 += isNight ? unitDefinition.NightSpawnChance : unitDefinition.DaySpawnChance;
-            // Returns the first unit whose running weight reaches the roll. Returns null if the
+            // Returns the first unit whose running weight exceeds the roll. Returns null if the
             // pool for this level is empty.
-            if (num2 >= num1)
+            if (num2 > num1)
                 return unitDefinition;
         }
         return null;
