@@ -285,7 +285,7 @@ public class Barracks : BuildingBase
 					// One unit leaves the group per completion; the group leaves the queue when
 					// its count reaches zero, before the next unit's timing is set up.
 					trainingGroup.Count--;
-					this.mWorld.AttackerReserves.AddUnits(unitDefinition.Name, 1, 1);
+					this.mWorld.AttackerReserves.AddUnits(unitDefinition.Name, 1, this.GetUnitLevel(trainingGroup.Template));
 					if (trainingGroup.Count <= 0)
 					{
 						this.mBuildQueue.RemoveAt(0);
