@@ -65,7 +65,7 @@ public class DebugOverrideRaidOpponent : MonoBehaviour
     public void OnButtonPressed()
     {
         // Stores the cleaned name, then asks for confirmation. Only the OK option commits it.
-        string name = this.CleanString(mCachedName);
+        string name = this.CleanString(mCachedName ?? string.Empty);
         name = String.IsNullOrEmpty(name) ? string.Empty : name;
         
         mCachedName = name;
