@@ -50,6 +50,19 @@ public class DialogBox : MonoBehaviour {
 				else // If it's not a space, move back a character until we find one, then break
 				{
 					lineIndex--;
+					if( lineIndex < lineStart )
+					{
+						// No space in this window, so break at the next space after it instead
+						int nextSpace = output.IndexOf(' ', lineStart + charsPerLine);
+						if( nextSpace == -1 )
+						{
+							complete = true;
+						}
+						else
+						{
+							lineIndex = nextSpace;
+						}
+					}
 				}
 			}
 		}
