@@ -301,11 +301,17 @@ public class DiscoBuilding : RangeIndicatedBuilding
 	{
 		if(mDanceFieldWorldEffect != null)
 		{
-			// Unsubscribing before removal keeps OnDanceWorldEffectEnded from running, so its
-			// music pop does not happen on this path.
+			// Unsubscribing before removal keeps OnDanceWorldEffectEnded from running, so the
+			// music pop is done here instead.
 			mDanceFieldWorldEffect.EffectEnded -= OnDanceWorldEffectEnded;
 			mWorldEffectManager.RemoveEffect(mDanceFieldWorldEffect);
 			mDanceFieldWorldEffect = null;
+			
+			// stop disco music, unless a new town is loading: its mode has set its own music
+			if(!mWorld.IsDeserializing)
+			{
+				SundownAudioManager.Instance.PopMusicState();
+			}
 		}
 	}
 	
