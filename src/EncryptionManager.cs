@@ -47,7 +47,16 @@ public abstract class EncryptionManager<T> where T : EncryptionManager<T>, new()
         string decryptedText;
 
         long offset;
-        byte[] encryptedBytes = Convert.FromBase64String(encryptedText);
+        byte[] encryptedBytes;
+
+        try
+        {
+            encryptedBytes = Convert.FromBase64String(encryptedText);
+        }
+        catch (FormatException)
+        {
+            return encryptedText;
+        }
 
         EncryptionHeader header = DeserializeEncryptionHeader(encryptedBytes, out offset);
 
