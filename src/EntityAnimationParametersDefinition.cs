@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -46,7 +47,7 @@ public class EntityAnimationParametersDefinition {
 				List<float> t = new List<float>();
 				foreach(string time in timings)
 				{
-					t.Add(Convert.ToSingle(time));
+					t.Add(Convert.ToSingle(time, CultureInfo.InvariantCulture));
 				}
 				
 				AttackTimings = t.ToArray();
@@ -160,7 +161,7 @@ public class EntityAnimationParametersDefinition {
 		// Expects only X,Y,Z
 		if (offsets.Length==3)
 		{
-			return new Vector3(Convert.ToSingle(offsets[0]), Convert.ToSingle(offsets[1]), Convert.ToSingle(offsets[2] ));
+			return new Vector3(Convert.ToSingle(offsets[0], CultureInfo.InvariantCulture), Convert.ToSingle(offsets[1], CultureInfo.InvariantCulture), Convert.ToSingle(offsets[2], CultureInfo.InvariantCulture));
 		}
 		
 		return Vector3.zero;
