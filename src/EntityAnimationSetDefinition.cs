@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -114,12 +115,12 @@ public class EntityAnimationSetDefinition {
             string offsetString = Convert.ToString(value);
             // The offset text must be "x,y". For example, "1.5,-2" gives (1.5, -2). A string with
             // one part or with three or more parts is skipped and leaves (0,0). Parsing goes
-            // through Convert.ToSingle with the current culture, so the decimal separator follows
-            // that culture.
+            // through Convert.ToSingle with the invariant culture, so the decimal separator is
+            // always a dot.
             string[] offsets = offsetString.Split(new char[] { ',' });
             if (offsets.Length == 2) {
-                MainOffsets[(int)EntityAnimationType.Attack] = new Vector2(Convert.ToSingle(offsets[0]),
-                    Convert.ToSingle(offsets[1]));
+                MainOffsets[(int)EntityAnimationType.Attack] = new Vector2(Convert.ToSingle(offsets[0], CultureInfo.InvariantCulture),
+                    Convert.ToSingle(offsets[1], CultureInfo.InvariantCulture));
             }
         }
         if (definition.TryGetValue("baseAttack", out value)) {
@@ -132,8 +133,8 @@ public class EntityAnimationSetDefinition {
             string offsetString = Convert.ToString(value);
             string[] offsets = offsetString.Split(new char[] { ',' });
             if (offsets.Length == 2) {
-                BaseOffsets[(int)EntityAnimationType.Attack] = new Vector2(Convert.ToSingle(offsets[0]),
-                    Convert.ToSingle(offsets[1]));
+                BaseOffsets[(int)EntityAnimationType.Attack] = new Vector2(Convert.ToSingle(offsets[0], CultureInfo.InvariantCulture),
+                    Convert.ToSingle(offsets[1], CultureInfo.InvariantCulture));
             }
         }
         if (definition.TryGetValue("shadowAttack", out value)) {
@@ -146,8 +147,8 @@ public class EntityAnimationSetDefinition {
             string offsetString = Convert.ToString(value);
             string[] offsets = offsetString.Split(new char[] { ',' });
             if (offsets.Length == 2) {
-                ShadowOffsets[(int)EntityAnimationType.Attack] = new Vector2(Convert.ToSingle(offsets[0]),
-                    Convert.ToSingle(offsets[1]));
+                ShadowOffsets[(int)EntityAnimationType.Attack] = new Vector2(Convert.ToSingle(offsets[0], CultureInfo.InvariantCulture),
+                    Convert.ToSingle(offsets[1], CultureInfo.InvariantCulture));
             }
         }
 
@@ -162,8 +163,8 @@ public class EntityAnimationSetDefinition {
             string offsetString = Convert.ToString(value);
             string[] offsets = offsetString.Split(new char[] { ',' });
             if (offsets.Length == 2) {
-                MainOffsets[(int)EntityAnimationType.Idle] = new Vector2(Convert.ToSingle(offsets[0]),
-                    Convert.ToSingle(offsets[1]));
+                MainOffsets[(int)EntityAnimationType.Idle] = new Vector2(Convert.ToSingle(offsets[0], CultureInfo.InvariantCulture),
+                    Convert.ToSingle(offsets[1], CultureInfo.InvariantCulture));
             }
         }
         if (definition.TryGetValue("baseIdle", out value)) {
@@ -176,8 +177,8 @@ public class EntityAnimationSetDefinition {
             string offsetString = Convert.ToString(value);
             string[] offsets = offsetString.Split(new char[] { ',' });
             if (offsets.Length == 2) {
-                BaseOffsets[(int)EntityAnimationType.Idle] = new Vector2(Convert.ToSingle(offsets[0]),
-                    Convert.ToSingle(offsets[1]));
+                BaseOffsets[(int)EntityAnimationType.Idle] = new Vector2(Convert.ToSingle(offsets[0], CultureInfo.InvariantCulture),
+                    Convert.ToSingle(offsets[1], CultureInfo.InvariantCulture));
             }
         }
         if (definition.TryGetValue("shadowIdle", out value)) {
@@ -190,8 +191,8 @@ public class EntityAnimationSetDefinition {
             string offsetString = Convert.ToString(value);
             string[] offsets = offsetString.Split(new char[] { ',' });
             if (offsets.Length == 2) {
-                ShadowOffsets[(int)EntityAnimationType.Idle] = new Vector2(Convert.ToSingle(offsets[0]),
-                    Convert.ToSingle(offsets[1]));
+                ShadowOffsets[(int)EntityAnimationType.Idle] = new Vector2(Convert.ToSingle(offsets[0], CultureInfo.InvariantCulture),
+                    Convert.ToSingle(offsets[1], CultureInfo.InvariantCulture));
             }
         }
 
@@ -206,8 +207,8 @@ public class EntityAnimationSetDefinition {
             string offsetString = Convert.ToString(value);
             string[] offsets = offsetString.Split(new char[] { ',' });
             if (offsets.Length == 2) {
-                MainOffsets[(int)EntityAnimationType.Dance] = new Vector2(Convert.ToSingle(offsets[0]),
-                    Convert.ToSingle(offsets[1]));
+                MainOffsets[(int)EntityAnimationType.Dance] = new Vector2(Convert.ToSingle(offsets[0], CultureInfo.InvariantCulture),
+                    Convert.ToSingle(offsets[1], CultureInfo.InvariantCulture));
             }
         }
         if (definition.TryGetValue("baseDance", out value)) {
@@ -220,8 +221,8 @@ public class EntityAnimationSetDefinition {
             string offsetString = Convert.ToString(value);
             string[] offsets = offsetString.Split(new char[] { ',' });
             if (offsets.Length == 2) {
-                BaseOffsets[(int)EntityAnimationType.Dance] = new Vector2(Convert.ToSingle(offsets[0]),
-                    Convert.ToSingle(offsets[1]));
+                BaseOffsets[(int)EntityAnimationType.Dance] = new Vector2(Convert.ToSingle(offsets[0], CultureInfo.InvariantCulture),
+                    Convert.ToSingle(offsets[1], CultureInfo.InvariantCulture));
             }
         }
         if (definition.TryGetValue("shadowDance", out value)) {
@@ -234,8 +235,8 @@ public class EntityAnimationSetDefinition {
             string offsetString = Convert.ToString(value);
             string[] offsets = offsetString.Split(new char[] { ',' });
             if (offsets.Length == 2) {
-                ShadowOffsets[(int)EntityAnimationType.Dance] = new Vector2(Convert.ToSingle(offsets[0]),
-                    Convert.ToSingle(offsets[1]));
+                ShadowOffsets[(int)EntityAnimationType.Dance] = new Vector2(Convert.ToSingle(offsets[0], CultureInfo.InvariantCulture),
+                    Convert.ToSingle(offsets[1], CultureInfo.InvariantCulture));
             }
         }
 
@@ -250,8 +251,8 @@ public class EntityAnimationSetDefinition {
             string offsetString = Convert.ToString(value);
             string[] offsets = offsetString.Split(new char[] { ',' });
             if (offsets.Length == 2) {
-                MainOffsets[(int)EntityAnimationType.Run] = new Vector2(Convert.ToSingle(offsets[0]),
-                    Convert.ToSingle(offsets[1]));
+                MainOffsets[(int)EntityAnimationType.Run] = new Vector2(Convert.ToSingle(offsets[0], CultureInfo.InvariantCulture),
+                    Convert.ToSingle(offsets[1], CultureInfo.InvariantCulture));
             }
         }
         if (definition.TryGetValue("baseRun", out value)) {
@@ -264,8 +265,8 @@ public class EntityAnimationSetDefinition {
             string offsetString = Convert.ToString(value);
             string[] offsets = offsetString.Split(new char[] { ',' });
             if (offsets.Length == 2) {
-                BaseOffsets[(int)EntityAnimationType.Run] = new Vector2(Convert.ToSingle(offsets[0]),
-                    Convert.ToSingle(offsets[1]));
+                BaseOffsets[(int)EntityAnimationType.Run] = new Vector2(Convert.ToSingle(offsets[0], CultureInfo.InvariantCulture),
+                    Convert.ToSingle(offsets[1], CultureInfo.InvariantCulture));
             }
         }
         if (definition.TryGetValue("shadowRun", out value)) {
@@ -278,8 +279,8 @@ public class EntityAnimationSetDefinition {
             string offsetString = Convert.ToString(value);
             string[] offsets = offsetString.Split(new char[] { ',' });
             if (offsets.Length == 2) {
-                ShadowOffsets[(int)EntityAnimationType.Run] = new Vector2(Convert.ToSingle(offsets[0]),
-                    Convert.ToSingle(offsets[1]));
+                ShadowOffsets[(int)EntityAnimationType.Run] = new Vector2(Convert.ToSingle(offsets[0], CultureInfo.InvariantCulture),
+                    Convert.ToSingle(offsets[1], CultureInfo.InvariantCulture));
             }
         }
 
@@ -295,8 +296,8 @@ public class EntityAnimationSetDefinition {
             string offsetString = Convert.ToString(value);
             string[] offsets = offsetString.Split(new char[] { ',' });
             if (offsets.Length == 2) {
-                MainOffsets[(int)EntityAnimationType.Walk] = new Vector2(Convert.ToSingle(offsets[0]),
-                    Convert.ToSingle(offsets[1]));
+                MainOffsets[(int)EntityAnimationType.Walk] = new Vector2(Convert.ToSingle(offsets[0], CultureInfo.InvariantCulture),
+                    Convert.ToSingle(offsets[1], CultureInfo.InvariantCulture));
             }
         }
         if (definition.TryGetValue("baseWalk", out value)) {
@@ -309,8 +310,8 @@ public class EntityAnimationSetDefinition {
             string offsetString = Convert.ToString(value);
             string[] offsets = offsetString.Split(new char[] { ',' });
             if (offsets.Length == 2) {
-                BaseOffsets[(int)EntityAnimationType.Walk] = new Vector2(Convert.ToSingle(offsets[0]),
-                    Convert.ToSingle(offsets[1]));
+                BaseOffsets[(int)EntityAnimationType.Walk] = new Vector2(Convert.ToSingle(offsets[0], CultureInfo.InvariantCulture),
+                    Convert.ToSingle(offsets[1], CultureInfo.InvariantCulture));
             }
         }
         if (definition.TryGetValue("shadowWalk", out value)) {
@@ -323,8 +324,8 @@ public class EntityAnimationSetDefinition {
             string offsetString = Convert.ToString(value);
             string[] offsets = offsetString.Split(new char[] { ',' });
             if (offsets.Length == 2) {
-                ShadowOffsets[(int)EntityAnimationType.Walk] = new Vector2(Convert.ToSingle(offsets[0]),
-                    Convert.ToSingle(offsets[1]));
+                ShadowOffsets[(int)EntityAnimationType.Walk] = new Vector2(Convert.ToSingle(offsets[0], CultureInfo.InvariantCulture),
+                    Convert.ToSingle(offsets[1], CultureInfo.InvariantCulture));
             }
         }
 
@@ -338,8 +339,8 @@ public class EntityAnimationSetDefinition {
             string offsetString = Convert.ToString(value);
             string[] offsets = offsetString.Split(new char[] { ',' });
             if (offsets.Length == 2) {
-                MainOffsets[(int)EntityAnimationType.WalkHappy] = new Vector2(Convert.ToSingle(offsets[0]),
-                    Convert.ToSingle(offsets[1]));
+                MainOffsets[(int)EntityAnimationType.WalkHappy] = new Vector2(Convert.ToSingle(offsets[0], CultureInfo.InvariantCulture),
+                    Convert.ToSingle(offsets[1], CultureInfo.InvariantCulture));
             }
         }
         if (definition.TryGetValue("baseWalkHappy", out value)) {
@@ -352,8 +353,8 @@ public class EntityAnimationSetDefinition {
             string offsetString = Convert.ToString(value);
             string[] offsets = offsetString.Split(new char[] { ',' });
             if (offsets.Length == 2) {
-                BaseOffsets[(int)EntityAnimationType.WalkHappy] = new Vector2(Convert.ToSingle(offsets[0]),
-                    Convert.ToSingle(offsets[1]));
+                BaseOffsets[(int)EntityAnimationType.WalkHappy] = new Vector2(Convert.ToSingle(offsets[0], CultureInfo.InvariantCulture),
+                    Convert.ToSingle(offsets[1], CultureInfo.InvariantCulture));
             }
         }
         if (definition.TryGetValue("shadowWalkHappy", out value)) {
@@ -366,8 +367,8 @@ public class EntityAnimationSetDefinition {
             string offsetString = Convert.ToString(value);
             string[] offsets = offsetString.Split(new char[] { ',' });
             if (offsets.Length == 2) {
-                ShadowOffsets[(int)EntityAnimationType.WalkHappy] = new Vector2(Convert.ToSingle(offsets[0]),
-                    Convert.ToSingle(offsets[1]));
+                ShadowOffsets[(int)EntityAnimationType.WalkHappy] = new Vector2(Convert.ToSingle(offsets[0], CultureInfo.InvariantCulture),
+                    Convert.ToSingle(offsets[1], CultureInfo.InvariantCulture));
             }
         }
 
@@ -381,8 +382,8 @@ public class EntityAnimationSetDefinition {
             string offsetString = Convert.ToString(value);
             string[] offsets = offsetString.Split(new char[] { ',' });
             if (offsets.Length == 2) {
-                MainOffsets[(int)EntityAnimationType.WalkSad] = new Vector2(Convert.ToSingle(offsets[0]),
-                    Convert.ToSingle(offsets[1]));
+                MainOffsets[(int)EntityAnimationType.WalkSad] = new Vector2(Convert.ToSingle(offsets[0], CultureInfo.InvariantCulture),
+                    Convert.ToSingle(offsets[1], CultureInfo.InvariantCulture));
             }
         }
         if (definition.TryGetValue("baseWalkSad", out value)) {
@@ -395,8 +396,8 @@ public class EntityAnimationSetDefinition {
             string offsetString = Convert.ToString(value);
             string[] offsets = offsetString.Split(new char[] { ',' });
             if (offsets.Length == 2) {
-                BaseOffsets[(int)EntityAnimationType.WalkSad] = new Vector2(Convert.ToSingle(offsets[0]),
-                    Convert.ToSingle(offsets[1]));
+                BaseOffsets[(int)EntityAnimationType.WalkSad] = new Vector2(Convert.ToSingle(offsets[0], CultureInfo.InvariantCulture),
+                    Convert.ToSingle(offsets[1], CultureInfo.InvariantCulture));
             }
         }
         if (definition.TryGetValue("shadowWalkSad", out value)) {
@@ -409,8 +410,8 @@ public class EntityAnimationSetDefinition {
             string offsetString = Convert.ToString(value);
             string[] offsets = offsetString.Split(new char[] { ',' });
             if (offsets.Length == 2) {
-                ShadowOffsets[(int)EntityAnimationType.WalkSad] = new Vector2(Convert.ToSingle(offsets[0]),
-                    Convert.ToSingle(offsets[1]));
+                ShadowOffsets[(int)EntityAnimationType.WalkSad] = new Vector2(Convert.ToSingle(offsets[0], CultureInfo.InvariantCulture),
+                    Convert.ToSingle(offsets[1], CultureInfo.InvariantCulture));
             }
         }
 
@@ -425,8 +426,8 @@ public class EntityAnimationSetDefinition {
             string offsetString = Convert.ToString(value);
             string[] offsets = offsetString.Split(new char[] { ',' });
             if (offsets.Length == 2) {
-                MainOffsets[(int)EntityAnimationType.Jump] = new Vector2(Convert.ToSingle(offsets[0]),
-                    Convert.ToSingle(offsets[1]));
+                MainOffsets[(int)EntityAnimationType.Jump] = new Vector2(Convert.ToSingle(offsets[0], CultureInfo.InvariantCulture),
+                    Convert.ToSingle(offsets[1], CultureInfo.InvariantCulture));
             }
         }
         if (definition.TryGetValue("baseJump", out value)) {
@@ -439,8 +440,8 @@ public class EntityAnimationSetDefinition {
             string offsetString = Convert.ToString(value);
             string[] offsets = offsetString.Split(new char[] { ',' });
             if (offsets.Length == 2) {
-                BaseOffsets[(int)EntityAnimationType.Jump] = new Vector2(Convert.ToSingle(offsets[0]),
-                    Convert.ToSingle(offsets[1]));
+                BaseOffsets[(int)EntityAnimationType.Jump] = new Vector2(Convert.ToSingle(offsets[0], CultureInfo.InvariantCulture),
+                    Convert.ToSingle(offsets[1], CultureInfo.InvariantCulture));
             }
         }
         if (definition.TryGetValue("shadowJump", out value)) {
@@ -453,8 +454,8 @@ public class EntityAnimationSetDefinition {
             string offsetString = Convert.ToString(value);
             string[] offsets = offsetString.Split(new char[] { ',' });
             if (offsets.Length == 2) {
-                ShadowOffsets[(int)EntityAnimationType.Jump] = new Vector2(Convert.ToSingle(offsets[0]),
-                    Convert.ToSingle(offsets[1]));
+                ShadowOffsets[(int)EntityAnimationType.Jump] = new Vector2(Convert.ToSingle(offsets[0], CultureInfo.InvariantCulture),
+                    Convert.ToSingle(offsets[1], CultureInfo.InvariantCulture));
             }
         }
 
@@ -509,8 +510,8 @@ public class EntityAnimationSetDefinition {
             string offsetString = Convert.ToString(value);
             string[] offsets = offsetString.Split(new char[] { ',' });
             if (offsets.Length == 2) {
-                offsetsArray[(int)type] = new Vector2(Convert.ToSingle(offsets[0]),
-                    Convert.ToSingle(offsets[1]));
+                offsetsArray[(int)type] = new Vector2(Convert.ToSingle(offsets[0], CultureInfo.InvariantCulture),
+                    Convert.ToSingle(offsets[1], CultureInfo.InvariantCulture));
             }
         }
     }
