@@ -407,7 +407,7 @@ public class EntityState
         }
 
         // Track the entity that did this damage to us
-        if (null != source.Entity)
+        if (null != source && null != source.Entity)
         {
             EntityBase damager = source.Entity;
                     
