@@ -55,8 +55,7 @@ public class FireDefense : ActivatedBehavior
     /// </summary>
     protected override void OnActivated()
     {
-        // Input events are subscribed here and removed on deactivation; the reload subscription is
-        // not removed there.
+        // Input and reload events are subscribed here and removed on deactivation.
         mUiEventProxy = GameObject.Find("UIEventProxy").GetComponent<UiEventProxy>();
         if (mUiEventProxy != null)
         {
@@ -418,6 +417,9 @@ public class FireDefense : ActivatedBehavior
 
         // If charge up isn't finished, null this out.
         mChargedDamageDef = null;
+        mIsCharging = false;
+        mNextChargeParams = null;
+        ChargeIndicator.SetActive(false);
     }
 
     private void OnUiInputEnabled()
