@@ -39,7 +39,7 @@ public class GridUtils
 		if (A.x == B.x)
 			return float.NaN;
 
-		float num = ((A.x * B.y) - (A.y * B.x) - (A.y - B.y) * x) / (A.x - B.x);
+		float num = ((A.x * B.y) - (A.y * B.x) + (A.y - B.y) * x) / (A.x - B.x);
 
 		if (Mathf.Clamp(num, Mathf.Min(y1, y2), Mathf.Max(y1, y2)) == num)
 			return (A - new Vector2(x, num)).magnitude;
