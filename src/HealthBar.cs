@@ -41,7 +41,7 @@ public class HealthBar : ProgressBar
 			if (value != this.Value)
 			{
 				this.Value = value;
-				this.mLastUpdateTime = DateTime.UtcNow;
+				this.mLastUpdateTime = ServerClock.Now;
 				this.mFadeState = FadeState.Visible;
 			}
 		}
@@ -65,7 +65,7 @@ public class HealthBar : ProgressBar
 		if (this.mRenderer != null)
 		{
 			// The elapsed-time checks compare ServerClock.Now against timestamps taken with
-			// DateTime.UtcNow.
+			// ServerClock.Now.
 			DateTime serverTime = ServerClock.Now;
 			
 			if (this.mFadeState == FadeState.Visible)
