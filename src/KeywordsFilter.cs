@@ -75,7 +75,7 @@ class KeywordsFilter
                     // "#*" must be replaced before "*", otherwise its asterisk would first turn
                     // into "\w*". "#*" matches any run of consonant letters, e.g. "b#*d" matches
                     // "bxd".
-                    line = line.Replace("#*","[b-df-hj-np-tv-z]*");
+                    line = line.Replace("#*","[b-df-hj-np-tv-z]{0,}");
                     line = line.Replace("*","\\w*");
                     // A trailing dot marks an allowed word; the dot is stripped before it is
                     // stored.
