@@ -1473,6 +1473,11 @@ public class LoginView : MonoBehaviour
 
     private bool CheckFreeDiskSpace()
     {
+        if (Application.platform != RuntimePlatform.Android)
+        {
+            return true;
+        }
+
         // See http://developer.android.com/reference/android/os/Environment.html
 
         AndroidJavaClass Environment = new AndroidJavaClass("android.os.Environment");
