@@ -131,6 +131,10 @@ public class MoveAggressive : MoveBase
             var vel = -0.5f * mJumpGravity * state.JumpDuration;
             state.Altitude = vel * state.JumpTimer + 0.5f * mJumpGravity * state.JumpTimer * state.JumpTimer;
         }
+        else
+        {
+            state.Altitude = 0.0f;
+        }
     }
 
     private float mJumpGravity = -50.0f;
