@@ -317,9 +317,9 @@ public class MoveBuilding : ActivatedBehavior
             mSelectBuilding.CurrentSelection.UpdateMoved();
             mSelectBuilding.ShowContextMenu();
                 
-            // Delta reported below is measured from the start cell, so a failed drop back to it
-            // reports (0,0).
-            Vector2 canceledOldCell = initialCell;
+            // Delta reported below is measured from the cell the building was dragged to, since
+            // OnDrag already reported the moves up to that cell.
+            Vector2 canceledOldCell = newGridPosition;
             
             // don't record when snapping to original cell because of failed drop
             if(mSelectBuilding.CurrentSelection.EntityState.CurrentCell != initialCell)
