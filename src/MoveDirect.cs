@@ -39,7 +39,7 @@ public class MoveDirect : MoveBase
             {
                 // Altitude closes the same fraction of the gap as the step covers of the remaining
                 // distance, reaching the target's altitude on arrival.
-                state.Altitude += ( state.TargetEntity.EntityState.Altitude - state.Altitude ) * ( distanceToTravel / toDest.magnitude );
+                state.Altitude += ( state.TargetEntity.EntityState.Altitude - state.Altitude ) * Mathf.Min( 1.0f, distanceToTravel / toDest.magnitude );
             }
 
             UpdateFacingDirectionFromPositionChange( state.AnimationState, state.Previous2Cell, state.CurrentCell );
