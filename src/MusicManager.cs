@@ -181,10 +181,10 @@ public class MusicManager : MonoBehaviour {
         while (j < 128) {
             for (int x = 0; x < scaleArray.Length; x++) {
                 j += scaleArray[x];
-                // A note outside the range only restarts the interval pattern; j keeps growing
-                // until it reaches 128.
+                // A note outside the range is skipped without restarting the interval pattern; j keeps
+                // growing until it reaches 128.
                 if (j > higestNote || j < lowestNote) {
-                    break;
+                    continue;
                 }
                 currentScale.Add(j);
             }
