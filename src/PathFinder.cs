@@ -387,6 +387,8 @@ public class PathFinder
         // If both waypoints are in the same cell, don't bother pathfinding, simply move on to the next waypoint.
         if( GridUtils.AreCellsEquivalent(firstWayPoint, secondWayPoint) )
         {
+            if( mSolution.Count == 0 )
+                mSolution.Add(new PathNode(mNavigationGrid, secondWayPoint, null, null, 0.0f, mPathfindingQuality, mEntityState.Parent));
             ++mWaypointPathed;
             return;
         }
@@ -763,9 +765,9 @@ public class PathFinder
 
         for( int i = 0; i <= longest; ++i )
         {
-            // result holds only the current cell's flags, so the value returned is that of the
-            // cell where the scan stopped, or of the last cell on the line.
-            result = FindObstaclesInCell(x, y, ref prevCost, earlyExitFilter, out earlyExit);
+            // result gathers the flags of every cell scanned so far, up to the cell where the scan
+            // stopped, or the last cell on the line.
+            result |= FindObstaclesInCell(x, y, ref prevCost, earlyExitFilter, out earlyExit);
 
             if( earlyExit )
                 return result;
@@ -839,7 +841,7 @@ public class PathFinder
         {
             for( int y = minY; y <= maxY; ++y )
             {
-                result = FindObstaclesInCell(x, y, ref prevCost, earlyExitFilter, out earlyExit);
+                result |= FindObstaclesInCell(x, y, ref prevCost, earlyExitFilter, out earlyExit);
 
                 if( earlyExit )
                     return result;
