@@ -146,7 +146,7 @@ public class PerimeterWall : MonoBehaviour
                 // The level of each piece comes from mWallDictionary, so InitializeWallData or
                 // Deserialize must have filled every section first. A missing section throws
                 // KeyNotFoundException.
-                BuildingBase building = mFactory.CreateCompletedBuilding("WallX", mWallDictionary[northsection], new Vector2(8 + x, 8), group, idManager.AssignVolatileId());
+                BuildingBase building = mFactory.CreateCompletedBuilding("WallX", mWallDictionary[northsection], new Vector2(8 + x, 75), group, idManager.AssignVolatileId());
                 building.EntityState.Active = true;
                 buildings.AddBuilding(building);
                 Wall northWall = (Wall)building;
@@ -154,7 +154,7 @@ public class PerimeterWall : MonoBehaviour
                 northWall.Direction = Direction.North;
                 mWalls.Add(northWall);
 
-                building = mFactory.CreateCompletedBuilding("WallX", mWallDictionary[southsection], new Vector2(8 + x, 75), group, idManager.AssignVolatileId());
+                building = mFactory.CreateCompletedBuilding("WallX", mWallDictionary[southsection], new Vector2(8 + x, 8), group, idManager.AssignVolatileId());
                 building.EntityState.Active = true;
                 buildings.AddBuilding(building);
                 Wall southwall = (Wall)building;
