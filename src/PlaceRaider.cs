@@ -211,6 +211,10 @@ public class PlaceRaider : ActivatedBehavior
 
 		if(mPendingUnit != null)
 		{
+			if(RaidMode.State != RaidState.State_Raiding)
+			{
+				return false;
+			}
 			PlaceTroop(mPendingUnit, mPendingCell);
 			mPendingUnit = null;
 			return true;
@@ -391,6 +395,7 @@ public class PlaceRaider : ActivatedBehavior
 	private void OnUiInputDisabled()
 	{
 		mInputEnabled = false;
+		WhenInputDisabled();
 	}
 
 	private void OnUiInputEnabled()
