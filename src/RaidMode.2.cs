@@ -241,11 +241,11 @@ public class RaiderPlacementArea : MonoBehaviour {
 
     /// <summary>
     /// The quadrant sprites are refreshed on every call, even when the area is already showing. The
-    /// fade in only restarts after a hide.
+    /// fade in only restarts after a hide or while a fade out is running.
     /// </summary>
     public void Show() {
         RefreshPlacementAreas();
-        if (!mIsShowing) {
+        if (!mIsShowing || AnimateFadeOut.IsAnimating) {
             mIsShowing = true;
 
             // A running fade out is stopped first, so it cannot hide the area again right after it
