@@ -493,10 +493,10 @@ public class RaidReplay : ReplayBase
 
     private bool DeserializeNameData(string data)
     {
-        // Both names are cleared first, so any name the response leaves out stays null and causes
-        // a false return.
-        mRaiderName = null;
-        mRaideeName = null;
+        // Both names start from the cache, so any name that neither the cache nor the response
+        // supplies stays null and causes a false return.
+        mRaiderName = World.UserNameCache.GetName(mRaiderId);
+        mRaideeName = World.UserNameCache.GetName(mRaideeId);
 
         Dictionary<string, object> nameResponse = Json.Deserialize(data) as Dictionary<string, object>;
 
