@@ -22,12 +22,12 @@ public class ResearchInfo
 
     public bool Initialize(ResearchBuilding building, string unitName, DateTime startTime)
     {
+        Clear();
         UnitTemplate unitTemplate = UnitTemplateModel.Instance().GetTemplateByName(unitName);
         if (unitTemplate != null)
         {
             UnitDefinition unitDefinition = unitTemplate.FindDefinitionByLevel(building.GetUnitLevel(unitName));
-            // Null when the unit is already at its top level, which leaves the fields unchanged
-            // and makes the result depend on earlier state.
+            // Null when the unit is already at its top level, which leaves the fields cleared.
             UnitDefinition newUnitDefinition = unitTemplate.FindDefinitionByLevel(building.GetUnitLevel(unitName) + 1);
             if (newUnitDefinition != null)
             {
@@ -41,7 +41,7 @@ public class ResearchInfo
             }
         }
 
-        // Returns whatever state exists; a failed lookup does not clear a prior valid research.
+        // Returns whether the requested research was set up; a failed lookup leaves the slot cleared.
         return IsValid();
     }
 
