@@ -420,7 +420,7 @@ public class ResourceManager : MonoBehaviour
 				result = boostedTime + normalTime;
 			} else {
 				boostedTime = boostEndTime - boostStartTime;
-				amount -= (float)boostedTime.TotalMinutes * building.EntityDefinition.LootRate[resourceType];
+				amount -= (float)boostedTime.TotalMinutes * building.EntityDefinition.LootRate[resourceType] * building.EntityDefinition.BoostMultiplier;
 				timeTaken = amount / building.EntityDefinition.LootRate[resourceType];
 				previousTime = new TimeSpan(0, 0, (int)(timeTaken * 60));
 				if (previousTime > (boostStartTime - building.EntityState.ActionTime)) {
@@ -845,12 +845,12 @@ class StoreRewardManager
 		int tiersUnlocked = 0;
 		
 		// Dry run of AwardPoints: it counts the tiers that amount would unlock without changing
-		// any state. It subtracts CurrentRewardPoints from every tier, which fits PointsNeeded
-		// values that count up.
+		// any state. It subtracts CurrentRewardPoints plus the points already counted from every
+		// tier, which fits PointsNeeded values that count up.
 		while(amountRemaining > 0 && (CurrentRewardTier + tiersUnlocked) < totalTiers)
 		{
 			StoreRewardTier tier = RewardTiers[CurrentRewardTier + tiersUnlocked]; 
-			int pointsToTierUp = Math.Max(0, tier.PointsNeeded - CurrentRewardPoints);
+			int pointsToTierUp = Math.Max(0, tier.PointsNeeded - (CurrentRewardPoints + amount - amountRemaining));
 			int pointsToAward = Math.Min(amountRemaining, pointsToTierUp);
 			
 			if(amountRemaining >= pointsToTierUp)
