@@ -23,7 +23,7 @@ public class RestockBuilding : RestockBuildingBase
     {
         GameObject selectBuildingObj = GameObject.Find("SelectBuilding");
         // SelectBuilding may be absent at level load; mSelectBuilding then stays null and
-        // RestockBuildingNow and DoRestock would throw.
+        // RestockBuildingNow does nothing.
         if(selectBuildingObj)
             mSelectBuilding = GameObject.Find("SelectBuilding").GetComponent<SelectBuilding>();  //Be safe when restocking via update cycle at level load
         
@@ -89,6 +89,13 @@ public class RestockBuilding : RestockBuildingBase
         {
             //Check total restock cost 1 more time, just in case buildings were sold off after
             //    the confirmation dialog was presented.
+            List<BuildingBase> restockable = World.GetInstance().BuildingList.FindRestockableBuildings();
+            mBuildingsToRestock.RemoveAll(b => !restockable.Contains(b));
+            mMultiBuildingRestockCost = new ResourceCount();
+            foreach (BuildingBase entity in mBuildingsToRestock)
+            {
+                mMultiBuildingRestockCost.Add(entity.EntityDefinition.LoadCost);
+            }
             ResourceManager resourceManager = World.GetInstance().ResourceManager;
             if (resourceManager.CanSpendResources(mMultiBuildingRestockCost))
             {
@@ -110,7 +117,7 @@ public class RestockBuilding : RestockBuildingBase
     //Call this method to restock the building currently selected by the player
     public void RestockBuildingNow()
     {
-        if (mSelectBuilding.CurrentSelection != null && 
+        if (mSelectBuilding != null && mSelectBuilding.CurrentSelection != null && 
             mSelectBuilding.CurrentSelection.EntityState.ConstructionState == ConstructionState.State_Complete &&
             !mSelectBuilding.CurrentSelection.EntityState.IsStocked)
         {
