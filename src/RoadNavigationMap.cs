@@ -145,14 +145,14 @@ public class RoadNavigationMap
 		else
 		{
 			// A side road is matched by its own position range. Its intersection with the main
-			// road is found at the cell's floored coordinate.
+			// road is found at the side road's centre coordinate.
 			Quadrant quadrant = mTerrain.GetQuadrant(roadLocation, false);
 			
 			// Is it on the quadrant NS road.
 			if (quadrant.HasNSRoad && roadLocation.x >= quadrant.CurrentNSRoadPos && roadLocation.x <= quadrant.CurrentNSRoadPos + mTerrain.MainRoadWidth)
 			{
 				// Find the EW intersection road on the main road where this road is either Max+1 or Min-1.
-				RoadNavigationPoint searchStartPoint = GetMainRoadEWIntersectionAt((int)roadLocation.x);
+				RoadNavigationPoint searchStartPoint = GetMainRoadEWIntersectionAt(quadrant.CurrentNSRoadPos + mHalfRoadWidth);
 				if (searchStartPoint == null)
 				{
 					return result;
@@ -162,7 +162,7 @@ public class RoadNavigationMap
 			else if (quadrant.HasEWRoad && roadLocation.y >= quadrant.CurrentEWRoadPos && roadLocation.y <= quadrant.CurrentEWRoadPos + mTerrain.MainRoadHeight)
 			{
 				// Find the NS intersection road on the main road where this road is either Max+1 or Min-1.
-				RoadNavigationPoint searchStartPoint = GetMainRoadNSIntersectionAt((int)roadLocation.y);
+				RoadNavigationPoint searchStartPoint = GetMainRoadNSIntersectionAt(quadrant.CurrentEWRoadPos + mHalfRoadWidth);
 				if (searchStartPoint == null)
 				{
 					return result;
