@@ -215,11 +215,12 @@ public class ScriptFocusCameraComponent : ScriptFocusCameraPointComponent
         //  go through all possible targets save the closest to the current camera location
         if (mTarget != null && potentialTargets.Count > 0)
         {
-            EntityBase   target = potentialTargets[0];
+            EntityBase   target = mTarget;
             float	closestSquared = (mCameraClickAndDrag.Position - target.gameObject.transform.position).sqrMagnitude;
             foreach (EntityBase t in potentialTargets)
             {
-                if ((mCameraClickAndDrag.Position - t.gameObject.transform.position).sqrMagnitude < closestSquared)
+                if ((!mWaitForInsideWalls || ScriptManager.World.PerimeterWall.IsPointInsideWall(t.EntityState.CurrentCell)) &&
+                    (mCameraClickAndDrag.Position - t.gameObject.transform.position).sqrMagnitude < closestSquared)
                 {
                     target = t;
                     closestSquared = (mCameraClickAndDrag.Position - t.gameObject.transform.position).sqrMagnitude;
