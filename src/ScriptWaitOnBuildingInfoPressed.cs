@@ -50,10 +50,19 @@ public class ScriptWaitOnBuildingInfoPressed : ScriptComponent
 	/// </summary>
 	public override void Evaluate()
 	{
+		if(mSelectBuilding == null)
+		{
+			GameObject o = GameObject.Find("SelectBuilding");
+			if(o)
+			{
+				mSelectBuilding = o.GetComponent<SelectBuilding>();
+			}
+		}
+
 		if(mBuildings != null && mBuildings.Count > 0)
 		{
 			// there should only ever be on building of this type...
-			if(mSelectBuilding.CurrentSelection != null && mSelectBuilding.CurrentSelection.EntityDefinition.Name == mBuildingType)
+			if(mSelectBuilding != null && mSelectBuilding.CurrentSelection != null && mSelectBuilding.CurrentSelection.EntityDefinition.Name == mBuildingType)
 			{
 				var button = mSelectBuilding.SelectionContextMenu.GetComponentInChildren<ScmInfoButton>();
 				if(button != null)
