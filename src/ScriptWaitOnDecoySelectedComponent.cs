@@ -48,13 +48,18 @@ public class ScriptWaitOnDecoySelectedComponent : ScriptComponent
 	{
 		if(!EvalutionCondition)
 		{
+			if(mDecoySelectionScreen == null)
+			{
+				mDecoySelectionScreen = UnityEngine.Object.FindObjectOfType<UiDecoySelectionScreen>();
+			}
+
 			if(ConditionComplete())
 			{
 				EvalutionCondition = true;
 				mObjectiveIndicator.TargetObject = null;
 				Complete = true;
 			}
-			else if(!mDecoySelectionScreen.gameObject.activeSelf)
+			else if(mDecoySelectionScreen == null || !mDecoySelectionScreen.gameObject.activeSelf)
 			{
 				mObjectiveIndicator.TargetObject = null;
 				ScriptManager.HideIndicator();
