@@ -63,6 +63,7 @@ public class ScriptWaitOnMainWeaponComponent : ScriptComponent
 
 		if(mBunkerTurret != null)
 		{
+			mBunkerTurret = World.Instance.Bunker.StackTop;
 			if(!EvalutionCondition && ConditionComplete())
 			{
 				Complete = true;
@@ -72,7 +73,7 @@ public class ScriptWaitOnMainWeaponComponent : ScriptComponent
 		}
 		else
 		{
-			// The turret is fetched here only while none is cached, so completion is checked from
+			// The turret is first fetched here while none is cached, so completion is checked from
 			// the next frame.
 			mBunkerTurret = World.Instance.Bunker.StackTop;
 		}
