@@ -36,8 +36,7 @@ public class ScriptWaitOnTroopsInReserveComponent : ScriptComponent
         mObjectiveIndicator = ScriptManager.GetObjectiveIndicator(this);
         mObjective = ScriptManager.ObjectiveManager.FindObjectiveByThread(Args.ScriptThread);
 
-        // The selection object may be missing; Evaluate then uses mSelectBuilding without checking
-        // it.
+        // The selection object may be missing; Evaluate then looks for it again.
         GameObject graveyardSelect = GameObject.Find("SelectBuilding");
         if (graveyardSelect)
         {
@@ -55,6 +54,15 @@ public class ScriptWaitOnTroopsInReserveComponent : ScriptComponent
 
     public override void Evaluate()
     {
+        if (mSelectBuilding == null)
+        {
+            GameObject graveyardSelect = GameObject.Find("SelectBuilding");
+            if (graveyardSelect)
+            {
+                mSelectBuilding = graveyardSelect.GetComponent<SelectBuilding>();
+            }
+        }
+
         // Only the first graveyard is used; with none, the step only redraws the arrow.
         List<BuildingBase> graveyards = ScriptManager.BuildingList.GetBuildingInstances("Graveyard");
         if (graveyards.Count > 0)
@@ -68,7 +76,7 @@ public class ScriptWaitOnTroopsInReserveComponent : ScriptComponent
                     Complete = true;
                     mObjectiveIndicator.TargetObject = null;
                 }
-                else if (mSelectBuilding.CurrentSelection != graveyard)
+                else if (mSelectBuilding == null || mSelectBuilding.CurrentSelection != graveyard)
                 {
                     mObjectiveIndicator.TargetObject = graveyard.gameObject;
 
