@@ -253,6 +253,10 @@ public class ServerRequest
         {
             request.AddHeader( "Accept", "application/json" );
         }
+        foreach ( KeyValuePair< string, string > header in Headers )
+        {
+            request.AddHeader( header.Key, header.Value );
+        }
 
         request.Send();
     }
