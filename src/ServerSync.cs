@@ -263,15 +263,17 @@ public class ServerSync : MonoBehaviour
 	{
 		mPostTransactionCounter = 0;
 		
-		mDispatchedTransactions.AddRange( mQueuedTransactions );
+		// Each request reports only the transactions it carries.
+		List< Transaction > dispatched = new List< Transaction >( mQueuedTransactions );
+		mDispatchedTransactions.AddRange( dispatched );
 
         // No point in dispatching empty transactions lists.
         if ( mQueuedTransactions.Count > 0 )
         {
 		    // The request receives the live queue list, which is cleared just below.
 		    EternalRequestPostTransactions request = new EternalRequestPostTransactions( mLocalAccountId, World.GetInstance().IdManager.NextId, mQueuedTransactions );
-		    request.RequestSucceeded += PostTransactions_RequestSucceeded;
-		    request.RequestFailed += PostTransactions_RequestFailed;
+		    request.RequestSucceeded += ( sender, e ) => PostTransactions_RequestSucceeded( dispatched, e );
+		    request.RequestFailed += ( sender, e ) => PostTransactions_RequestFailed( dispatched, e );
 		
 		    ServerRequestManager.Instance.Enqueue( request );
         }
@@ -279,13 +281,13 @@ public class ServerSync : MonoBehaviour
 		mQueuedTransactions.Clear();
 	}
 
-	private void PostTransactions_RequestSucceeded( ServerRequest sender, RequestResultEventArgs e )
+	private void PostTransactions_RequestSucceeded( List< Transaction > dispatched, RequestResultEventArgs e )
 	{
 		// Throws if the body lacks "responses"; a non-dictionary value only means no
 		// per-transaction data.
 		Dictionary< string, object > transactionResponses = e.ParsedResponse[ "responses" ] as Dictionary< string, object >;
 
-		foreach ( Transaction t in mDispatchedTransactions )
+		foreach ( Transaction t in dispatched )
 		{
 			TransactionResultEventArgs transactionEventArgs = new TransactionResultEventArgs();
 			
@@ -302,20 +304,20 @@ public class ServerSync : MonoBehaviour
 			t.OnTransactionSucceeded( transactionEventArgs );
 		}
 		
-		mDispatchedTransactions.Clear();
+		mDispatchedTransactions.RemoveAll( dispatched.Contains );
 	}
 
-	private void PostTransactions_RequestFailed( ServerRequest sender, RequestResultEventArgs e )
+	private void PostTransactions_RequestFailed( List< Transaction > dispatched, RequestResultEventArgs e )
 	{	
 		// Failed transactions are not queued again; each one's own handler has to re-enqueue it.
-		foreach ( Transaction t in mDispatchedTransactions )
+		foreach ( Transaction t in dispatched )
 		{
 			t.OnTransactionFailed( new TransactionResultEventArgs() );
 		}
 		
 		// Just dump them and try again next interval as the population of queued
 		// transactions may have updated.
-		mDispatchedTransactions.Clear();
+		mDispatchedTransactions.RemoveAll( dispatched.Contains );
         
         OnServerError( e.HttpCode, e.HttpCode + " " + e.ErrorMessage );
 	}
