@@ -456,12 +456,16 @@ public class SpriteManager : IAsyncLoad
 
             if (spriterenderer.sprite != null)
             {
-                // One material per source texture, with a separate "GrayScale" variant, shared by
-                // every renderer using that texture.
+                // One material per source texture, with separate "GrayScale" and "NightTint" variants,
+                // shared by every renderer using that texture.
                 string materialKey = spriterenderer.sprite.texture.name;
                 if (isGrayScale)
                 {
                     materialKey += "GrayScale";
+                }
+                if (IsNightManager && spriteState != null && spriteState.IsNightTintableSprite)
+                {
+                    materialKey += "NightTint";
                 }
 
                 if (!mAlphaMaterialCache.ContainsKey(materialKey))
