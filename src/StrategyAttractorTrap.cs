@@ -40,10 +40,12 @@ public class StrategyAttractorTrap : StrategyBase {
 
 		if(entity.EntityState.IsStocked 
 		&& entity.EntityState.IsConstructionComplete) {
-			// While stocked and built, aggro that is already on is switched off again, so an
-			// active attractor goes back to waiting on the next frame.
+			// While stocked and built, aggro that is already on is switched off again for traps
+			// with a primary load cost, so a restocked attractor goes back to waiting.
 			if(entity.EntityState.IsAggroEnabled) {
-				entity.EntityState.IsAggroEnabled = false;
+				if(entity.EntityDefinition.LoadCost.PrimaryResourceCount > 0) {
+					entity.EntityState.IsAggroEnabled = false;
+				}
 			}
 			else {
 				if(IsActivationFrame(entity.EntityState)) {
