@@ -92,7 +92,7 @@ public class StrategySniperChairStand : StrategyBase
 		else if (state.AgentStateStore.ContainsKey(KEY_LASERSIGHT))
 		{
 			LineRenderer laserSight = state.AgentStateStore[KEY_LASERSIGHT] as LineRenderer;
-			if (laserSight.gameObject.activeSelf)
+			if (laserSight != null && laserSight.gameObject.activeSelf)
 			{
 				laserSight.gameObject.SetActive(false);
 			}
