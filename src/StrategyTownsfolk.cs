@@ -309,6 +309,10 @@ public class StrategyTownsfolk : StrategyBase
 		entity.Show();
 
 		// We break being in any Point of Interest, we need to remove our reference to it so it doesn't run us over twice.
+		if (entity.EntityState.AgentStateStore.ContainsKey(KEY_CURRENT_POI))
+		{
+			(entity.EntityState.AgentStateStore[KEY_CURRENT_POI] as PoiInteractionState).CleanUp ();
+		}
 		entity.EntityState.AgentStateStore.Remove (KEY_CURRENT_POI);
 	}
 }
