@@ -126,8 +126,8 @@ public class TargetBase : AgentBase {
 
     /// <summary>
     /// Starts from health -1, so zero-health units still qualify. Each accepted unit must have
-    /// health at least the best so far and be closer than the best so far; the result depends on
-    /// list order, not strictly on the highest health.
+    /// higher health than the best so far, or equal health and be closer than the best so far;
+    /// ties in health go to the nearest unit.
     /// </summary>
     private static UnitBase GetHighestHealthTarget(EntityBase entity, List<UnitBase> potentialTargets, float maxrange, TargetArea area = TargetArea.Everywhere) {
         EntityState state = entity.EntityState;
@@ -154,7 +154,7 @@ public class TargetBase : AgentBase {
 						// Unlike GetNearestZombieTarget, the outer range is inclusive here.
 						if (distSq <= minRange && distSq > myDeadzone)
 						{
-							if (distSq < distance)
+							if (unit.EntityState.CurrentHealth > highestHealth || distSq < distance)
 							{
 								distance = distSq;
 								highestHealth = unit.EntityState.CurrentHealth;
