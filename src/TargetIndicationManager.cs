@@ -318,15 +318,15 @@ public class TargetIndicationManager : MonoBehaviour {
     public void Update()
     {
         // Unregistering inside this loop, through ShowTargetIndication and UnregisterOnTarget,
-        // changes mEntityList while it is being enumerated.
-        foreach(var indication in mEntityList.Values)
+        // changes mEntityList, so a copy of the entries is enumerated.
+        foreach(var indication in new List<TargetIndicationEntityEntry>(mEntityList.Values))
         {
             EntityBase entity = indication.Entity;
             if(indication.InitialTargetFrameCounter > 0)
             {
                 indication.InitialTargetFrameCounter--;
                 // When the delay ends, an animation built during the delay is started; one made
-                // later is started only if it replaces a started animation.
+                // later is started when it is created.
                 if(indication.InitialTargetFrameCounter <= 0)
                 {
                     if(indication.CurrentAnimation != null)
@@ -393,9 +393,9 @@ public class TargetIndicationManager : MonoBehaviour {
     {
         PathAnimation animation = new PathAnimation(this, entry);
         
-        // A replacement inherits the started state, so retargeting after the delay does not wait
+        // An animation made after the delay starts at once, so retargeting after the delay does not wait
         // for the frame countdown again.
-        if(entry.CurrentAnimation != null && entry.CurrentAnimation.IsStarted())
+        if(entry.InitialTargetFrameCounter <= 0)
             animation.StartAnimation();
 
         entry.CurrentAnimation = animation;
