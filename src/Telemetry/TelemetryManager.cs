@@ -159,7 +159,6 @@ namespace Telemetry {
 			if (parameters != null) {
 				te.Parameters = parameters;
 			}
-			te.Parameters = parameters;
 			if (Time != 0) {
 				te.Time = Time;
 			}
