@@ -931,8 +931,8 @@ public class Terrain : ActivatedBehavior
     public bool IsPrimaryRoad(Vector2 cell)
     {
         // Intersection is always primary
-        if ((cell.x >= mMainRoadX) && (cell.x <= (mMainRoadX + MainRoadWidth)) ||
-            (cell.y >= mMainRoadY) && (cell.y <= (mMainRoadY + MainRoadHeight)))
+        if ((cell.x >= mMainRoadX) && (cell.x < (mMainRoadX + MainRoadWidth)) ||
+            (cell.y >= mMainRoadY) && (cell.y < (mMainRoadY + MainRoadHeight)))
         {
             return true;
         }
@@ -1060,7 +1060,7 @@ public class Terrain : ActivatedBehavior
             // Buildings that need no roads sort after those that do.
             if (!first.NeedsRoads)
             {
-                return 1;
+                return second.NeedsRoads ? 1 : 0;
             }
             if (!second.NeedsRoads)
             {
@@ -1074,8 +1074,8 @@ public class Terrain : ActivatedBehavior
             float secondDistance = Mathf.Min(Mathf.Abs(second.EntityState.EntranceCell.x - World.GetInstance().Terrain.MainRoadX),
                 Mathf.Abs(second.EntityState.EntranceCell.y - World.GetInstance().Terrain.MainRoadY));
 
-            // Equal distances never return 0. The order of tied buildings is not fixed.
-            return (firstDistance > secondDistance) ? 1 : -1;
+            // Equal distances return 0. The order of tied buildings is not fixed.
+            return firstDistance.CompareTo(secondDistance);
         }
     }
 
