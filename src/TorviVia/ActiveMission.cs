@@ -211,10 +211,10 @@ namespace TorviVia
                 // deserialize
                 if (!mMissionState.DeserializeMission(rawMissionData))
                 {
-                    // A failed deserialize ends the mission, but the method carries on and still
-                    // sends the hero out; CompleteMission is a no-op if the state is already
-                    // invalid.
+                    // A failed deserialize ends the mission and the hero is not sent out;
+                    // CompleteMission is a no-op if the state is already invalid.
                     CompleteMission();
+                    return;
                 }
 
                 // reset if someone forgot to call this originally
