@@ -64,6 +64,8 @@ namespace TorviVia
                     if (mAnimationState == AnimationState.STATE_ANIMATING_OUT)
                     {
                         mIsReselectingBuilding = true;
+                        mCurrentBuilding.BuildingMoved -= OnPositionUpdate;
+                        mCurrentBuilding.BuildingMoved += OnPositionUpdate;
                         AnimateIn(true);
                     }
                     return;
@@ -107,6 +109,7 @@ namespace TorviVia
         public void Hide()
         {
             mIsSwitchingBuildings = false;
+            mIsReselectingBuilding = false;
             if (mCurrentBuilding != null)
             {
                 mCurrentBuilding.BuildingMoved -= OnPositionUpdate;
