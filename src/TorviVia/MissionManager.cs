@@ -281,18 +281,19 @@ namespace TorviVia
 			object rawObject = null;
 			foreach (object missionObject in missionObjectList) {
 				Dictionary<string, object> missionData = missionObject as Dictionary<string, object>;
+				int rewardVal = 0;
 				if (missionData.TryGetValue("SGS", out rawObject)) {
 					List<object> rewardList = rawObject as List<object>;
-					// A reward is recorded only when the entry for the current bunker level has an
-					// "n" value. Missions without one add nothing to rawValueList, so this list
-					// can be shorter than the mission list and is then read out of step by index.
+					// A reward is read only when the entry for the current bunker level has an
+					// "n" value. Missions without one record zero, so this list stays in step
+					// with the mission list.
 					if( rewardList.Count >= mWorld.Bunker.Level &&
 						( rewardList[ mWorld.Bunker.Level - 1 ] as Dictionary<string, object> ).TryGetValue( "n", out rawObject ) ) {
-						int rewardVal = System.Convert.ToInt32( rawObject );
+						rewardVal = System.Convert.ToInt32( rawObject );
 						total += rewardVal;
-						rawValueList.Add( rewardVal );
 					}
 				}
+				rawValueList.Add( rewardVal );
 			}
 			
 			// The average divides by every mission, including missions that produced no reward
