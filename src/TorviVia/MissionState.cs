@@ -248,8 +248,9 @@ namespace TorviVia
 					long spawnDelay = 0;
 
 					// rawParam is the MissionInfo entry, so waves are read from there and not from
-					// Params. When "MissionInfo" is absent, rawParam is null and this line throws.
-					if ((rawParam as Dictionary<string, object>).TryGetValue("Waves", out obj)) {
+					// Params. When "MissionInfo" is absent, rawParam is null and no waves are read.
+					Dictionary<string, object> rawInfo = rawParam as Dictionary<string, object>;
+					if (rawInfo != null && rawInfo.TryGetValue("Waves", out obj)) {
 						MissionWaveEvent mwe = null;
 						List<object> rawMWEList = obj as List<object>;
 						foreach (object mObj in rawMWEList) {
