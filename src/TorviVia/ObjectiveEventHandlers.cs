@@ -13,6 +13,8 @@ namespace TorviVia {
         public ObjectiveManager ObjectiveManager;
 
         private bool mObjectivesEnabled;
+        private BuildMode mActiveBuildMode;
+        private RaidModeBase mActiveRaidMode;
         /// <summary>
         /// Zombie name fragments matched with Contains for the Howitzer-only per-type counters.
         /// Each entry builds the variable "A_" + entry + "Kills", so renaming an entry renames the
@@ -37,6 +39,14 @@ namespace TorviVia {
             World.Horde.UnitAdded += Horde_UnitAdded;
             World.Horde.UnitRemoved += Horde_UnitRemoved;
 
+            if (null != mActiveBuildMode) {
+                BuildModeActivated(mActiveBuildMode);
+            }
+
+            if (null != mActiveRaidMode) {
+                RaidModeActivated(mActiveRaidMode);
+            }
+
             // Units already in the horde before activation never raise UnitAdded, so they are
             // hooked here by hand. Without this, their kills would not be counted.
             foreach (UnitBase unit in World.Horde.Units) {
@@ -57,6 +67,17 @@ namespace TorviVia {
             World.Horde.UnitAdded -= Horde_UnitAdded;
             World.Horde.UnitRemoved -= Horde_UnitRemoved;
             World.WorldLoaded -= WorldLoaded;
+
+            BuildMode activeBuildMode = mActiveBuildMode;
+            RaidModeBase activeRaidMode = mActiveRaidMode;
+            if (null != activeBuildMode) {
+                BuildModeDeactivated(activeBuildMode);
+            }
+            if (null != activeRaidMode) {
+                RaidModeDeactivated(activeRaidMode);
+            }
+            mActiveBuildMode = activeBuildMode;
+            mActiveRaidMode = activeRaidMode;
             
             if (null != World.LocalHero) {
                 World.LocalHero.Stats.HeroLevelUp -= HeroLeveledUp;
@@ -98,6 +119,7 @@ namespace TorviVia {
         }
 
         private void BuildModeActivated(BuildMode buildMode) {
+            mActiveBuildMode = buildMode;
             //Register events
             buildMode.UnitRescued += BuildMode_UnitRescued;
             buildMode.UnitLeveledUp += BuildMode_UnitLeveledUp;
@@ -113,6 +135,7 @@ namespace TorviVia {
         }
 
         private void BuildModeDeactivated(BuildMode buildMode) {
+            mActiveBuildMode = null;
             buildMode.UnitRescued -= BuildMode_UnitRescued;
             buildMode.UnitLeveledUp -= BuildMode_UnitLeveledUp;
             World.SpellCastEvent -= World_SpellCast;
@@ -120,7 +143,9 @@ namespace TorviVia {
             World.AttackerTroops.UnitRemoved -= Survivor_UnitRemoved;
             // Unhooks the local hero's level-up in build mode. WorldLoaded hooks it again on the
             // next world load.
-            World.LocalHero.Stats.HeroLevelUp -= HeroLeveledUp;
+            if (null != World.LocalHero) {
+                World.LocalHero.Stats.HeroLevelUp -= HeroLeveledUp;
+            }
 
             foreach (UnitBase unit in World.AttackerTroops.Units) {
                 Survivor_UnitRemoved(unit, System.EventArgs.Empty);
@@ -128,6 +153,7 @@ namespace TorviVia {
         }
 
         private void RaidModeActivated(RaidModeBase raidMode) {
+            mActiveRaidMode = raidMode;
             //Register events, if we're in raid mode
             ScriptManager.CurrentGameMode.RaidMode.RaidCompleted += RaidMode_RaidCompleted;
             ScriptManager.CurrentGameMode.RaidMode.RaidUnitPlaced += RaidMode_RaidUnitPlaced;
@@ -136,6 +162,7 @@ namespace TorviVia {
         }
 
         private void RaidModeDeactivated(RaidModeBase raidMode) {
+            mActiveRaidMode = null;
             ScriptManager.CurrentGameMode.RaidMode.RaidCompleted -= RaidMode_RaidCompleted;
             ScriptManager.CurrentGameMode.RaidMode.RaidUnitPlaced -= RaidMode_RaidUnitPlaced;
             World.BuildingList.BuildingAdded -= RaidMode_BuildingAdded;
