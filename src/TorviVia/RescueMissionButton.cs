@@ -239,7 +239,14 @@ namespace TorviVia
                     }
                     else if (!canAffordStamina && (mCanAffordStamina || wasCoolingDown))
                     {
-                        SetMissionUnaffordableState();
+                        if (mArePrerequisitesMet && mWorld.Bunker.Level >= mMissionInfo.BunkerLevel && !mIsNewUnlock)
+                        {
+                            SetMissionUnaffordableState();
+                        }
+                        else
+                        {
+                            SetMissionUnavailableState();
+                        }
                         mCanAffordStamina = false;
                     }
                 }
