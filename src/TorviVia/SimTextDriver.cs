@@ -30,6 +30,7 @@ public class SimTextDriver
     private int mLastMessageFrame = int.MaxValue;
     private int mNextMessageFrame;
     private bool mHasTriggeredCountdown;
+    private bool mHasShownStartLine;
 
 
     public SimTextDriver()
@@ -50,6 +51,7 @@ public class SimTextDriver
         mLastMessageFrame = int.MaxValue;
         mNextMessageFrame = 0;
         mHasTriggeredCountdown = false;
+        mHasShownStartLine = false;
     }
 
     public void Update()
@@ -70,7 +72,7 @@ public class SimTextDriver
                 mUiMissionSimText.ShowLine(newMessageDispatch.Text);
             }
         }
-        else if (mMission.TimeToGeneration > 0 && mMission.TimeToGeneration <= 30.0)
+        else if ((mMission.TimeToGeneration > 0 && mMission.TimeToGeneration <= 30.0) || (mMission.TimeToGeneration == 0 && mHasTriggeredCountdown && !mHasShownStartLine))
         {
             float timeToGen = mMission.TimeToGeneration;
             int frameToGen = mMission.FramesToGeneration;
@@ -93,6 +95,7 @@ public class SimTextDriver
                     }
                     else if (timeToGen == 0)
                     {
+                        mHasShownStartLine = true;
                         SimTextParameters startParameters = new SimTextParameters(timeOfDay, jackpot, SimTextType.Start);
                         SimTextMessageInstance newMessageStart = SelectMessage(startParameters);
                         if (newMessageStart != null)
