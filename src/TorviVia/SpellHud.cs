@@ -81,9 +81,10 @@ public class SpellHud : MonoBehaviour {
 
     public SpellHudButton GetButtonForSpell(string spellName) {
         SpellHudButton retVal = null;
-        foreach (SpellHudButton btn in ButtonPool) {
-            // Only active buttons are matched. Returns null if no spell has that name.
-            if (btn.gameObject.activeSelf && btn.Spell.SpellTemplate.Name == spellName) {
+        for (int i = 0; i < ButtonPool.Length; ++i) {
+            SpellHudButton btn = ButtonPool[i];
+            // Only active buttons filled by the current spell list are matched. Returns null if no spell has that name.
+            if (btn.gameObject.activeSelf && null != mSpellList && i < mSpellList.Count && btn.Spell.SpellTemplate.Name == spellName) {
                 retVal = btn;
                 break;
             }
