@@ -77,9 +77,8 @@ namespace TorviVia
                 if (Mathf.Abs(HealthBar.Health - newHealth) > 0.001f || Mathf.Abs(HealthBar.MaxHealth - newMaxHealth) > 0.001f)
                 {
                     HealthBar.Health = newHealth;
-                    // Compares against TotalMaxHealth above but assigns the definition's MaxHealth
-                    // here.
-                    HealthBar.MaxHealth = CurrentHero.EntityDefinition.MaxHealth;
+                    // Assigns the same TotalMaxHealth value that is compared above.
+                    HealthBar.MaxHealth = newMaxHealth;
                     if (mIsHealthBarEnabled)
                     {
                         HealthBar.Show();
