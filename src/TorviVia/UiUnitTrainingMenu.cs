@@ -1149,10 +1149,10 @@ namespace TorviVia
 
 			do
 			{
-				// Only the previous-building handler increments its check counter; this loop
-				// leaves numTimesChecked at 0, so the 10-step limit never applies here and the
-				// loop ends only when it reaches a barracks whose construction is complete.
+				// As in the previous-building handler, the counter limits the walk to 10 steps,
+				// so the loop ends at a complete barracks or when the limit is reached.
 				barrackListIndex = (barrackListIndex + 1) % mBarracksList.Count;
+				numTimesChecked++;
 			} while (numTimesChecked < 10 && mBarracksList[barrackListIndex].EntityState.ConstructionState != ConstructionState.State_Complete);
 			
 			mCurrentBarracks = mBarracksList[barrackListIndex];
