@@ -57,6 +57,8 @@ namespace TorviVia
 		public override void Dispose()
 		{
 			mHostState.AnimationState.IsShocked = false;
+			if (mHostState.IsAlive)
+			{	mHostState.Parent.SpriteState.SetTint(SpriteLayer.Base, Color.white);	}
 			base.Dispose();
 		}
 		
