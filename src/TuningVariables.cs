@@ -337,12 +337,13 @@ internal class TuningVariables
 		return mInstance;
 	}	
 	/// <summary>
-	/// Clears only the plain table; cached indexed lists survive, so indexed reads after a reparse
-	/// return the old split values.
+	/// Clears the plain table and the cached indexed lists, so indexed reads after a reparse
+	/// split the new values.
 	/// </summary>
 	public void ClearVariables() 
 	{
 		mVariables.Clear();
+		mIndexedVariables.Clear();
 	}
 	
     /// <summary>
@@ -476,7 +477,7 @@ internal class TuningVariables
 	{
 		object obj = GetIndexedVariable(name, index);
 		if(obj != null) {
-			return System.Convert.ToSingle(obj);
+			return System.Convert.ToSingle(obj, System.Globalization.CultureInfo.InvariantCulture);
 		}
         return defaultValue;
 	}
