@@ -119,7 +119,7 @@ public class UIObjectiveList : UiScreenBase
 	
 	private void AnimateOut()
 	{
-		if (AnimationState == UiAnimationStateBasic.SHOWN)
+		if ((AnimationState == UiAnimationStateBasic.SHOWN) || (AnimationState == UiAnimationStateBasic.ANIMATING_IN))
 		{
 			AnimationState = UiAnimationStateBasic.ANIMATING_OUT;
 			DispatchAnimationState();
