@@ -355,18 +355,20 @@ public class UiHeroScreen : UiScreenBase
 				UpgradeButtonCost.text = resourceCount.PrimaryResourceCount.ToString();
 
 				// The icon changes only when the upgrade resource differs from
-				// mCurrentUpgradeResourceType. That field starts as Steel and is never reassigned,
-				// so steel never reloads its sprite and ammo reloads it on every refresh.
+				// mCurrentUpgradeResourceType. That field starts as Steel and records the resource
+				// whose icon was last loaded.
 				if (resourceCount.PrimaryResource == ResourceType.Steel)
 				{
 					if (mCurrentUpgradeResourceType != ResourceType.Steel)
 					{
 						UpgradeButtonIcon.sprite2D = UISpriteManager.Instance.FindSprite(ASSET_ICON_STEEL);
+						mCurrentUpgradeResourceType = ResourceType.Steel;
 					}
 				}
 				else if (mCurrentUpgradeResourceType != ResourceType.Ammo)
 				{
 					UpgradeButtonIcon.sprite2D = UISpriteManager.Instance.FindSprite(ASSET_ICON_AMMO);
+					mCurrentUpgradeResourceType = ResourceType.Ammo;
 				}
 				
 				
