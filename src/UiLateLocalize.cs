@@ -10,10 +10,16 @@ public class UiLateLocalize : MonoBehaviour
     public string StringId;
 
     bool mHasLocalized = false;
+    bool mFirstFrameDone = false;
 
     public void Update()
     {
-        // Localizes once, on the first Update, and leaves the label alone afterwards.
+        // Localizes once, on the second Update, and leaves the label alone afterwards.
+        if (!mFirstFrameDone)
+        {
+            mFirstFrameDone = true;
+            return;
+        }
         if (!mHasLocalized)
         {
             mHasLocalized = true;
