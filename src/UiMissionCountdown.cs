@@ -45,6 +45,7 @@ public class UiMissionCountdown : MonoBehaviour
         }
         else if (mCountdownValue != -1)
         {
+            mCountdownValue = -1;
             CountdownAlphaTween.PlayReverse();
         }
         else
