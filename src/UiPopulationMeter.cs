@@ -132,6 +132,10 @@ public class UiPopulationMeter : UiFocusableMeter
             mDisplayedAmount = World.Population.TotalPopulation;
             World.Population.PopulationChanged += Population_PopulationChanged;
         }
+        else
+        {
+            ResumeMeterUpdates();
+        }
     }
 
     private void Population_PopulationChanged(Population sender, int oldValue, int newValue)
