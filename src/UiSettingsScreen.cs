@@ -547,6 +547,7 @@ public class UiSettingsScreen : UiScreenBase
     /// </summary>
     private void OnImportFBAccountFailed(ServerRequest sender, RequestResultEventArgs e)
     {
+        PlayerPrefs.SetInt("FacebookInProgress", 0);
         SundownNimbleLoginConductor.Instance.ToggleFacebookLogin(false, null);
     }
 
