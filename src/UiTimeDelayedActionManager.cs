@@ -28,11 +28,12 @@ public class UiTimeDelayedActionManager : MonoBehaviour
 			if(this.mCountdownTimer <= 0f)
 			{
 				this.IsDelayingAction = false;
-				if(this.mAction != null)
-				{
-					this.mAction();
-				}
+				Action action = this.mAction;
 				this.mAction = null;
+				if(action != null)
+				{
+					action();
+				}
 			}
 		}
 	}
