@@ -54,6 +54,7 @@ public class UiUpgradeBuildingBase : UiScreenBase
 	{
 		// Resolves the resource manager and navigator once; every later step depends on them.
 		Initialize();
+		mRequestedDiscount = false;
 
         mBuilding = building;
 		mCurrBuildingDef = building.EntityDefinition as BuildingDefinition;
@@ -371,10 +372,10 @@ public class UiUpgradeBuildingBase : UiScreenBase
 
 	public void PurchaseDiscountedUpgrade()
 	{
-		// The discount flag is set before OnUpgradeButtonPressed so TryToUpgradeBuilding applies
+		// The discount flag is set before TryToUpgradeBuilding so it applies
 		// the discount percentage.
 		mRequestedDiscount = true;
-		OnUpgradeButtonPressed();
+		TryToUpgradeBuilding();
 	}
 
 	protected virtual bool HasMetAllRequirements()
