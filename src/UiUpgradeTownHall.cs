@@ -47,9 +47,9 @@ public class UiUpgradeTownHall : UiUpgradeBuildingBase
 
     public override void  Show (BuildingBase building, bool isDisplayingInfoScreen)
     {        
-        // mIsDisplayingInfoScreen is read here before base.Show sets it, so this branch sees the
-        // mode of the previous Show call.
-        if (!mIsDisplayingInfoScreen)
+        // base.Show has not yet set mIsDisplayingInfoScreen, so this branch reads the requested
+        // mode from the parameter.
+        if (!isDisplayingInfoScreen)
         {
             // check objective requirements
             mRequiresObjectives = true;
