@@ -217,9 +217,10 @@ public class UnitFactory : MonoBehaviour
             hero.OnEntityStateSetup();
             hero.SetInitialAgents(brainDefinition);
             
-            // Only the grid cell is set; the transform position is not converted from the grid as
+            // The grid cell is set and the transform position is converted from the grid as
             // it is for other units.
             hero.EntityState.CurrentCell = position;
+            hero.transform.position = mWorld.GridToWorldPosition(position);
             hero.transform.parent = mWorld.gameObject.transform;
         }
         
