@@ -375,9 +375,9 @@ public class UnitSpriteState : SpriteState
         }
         else
         {
-            // Building materials are chosen inversely to the night flag, unlike the character
+            // Building materials follow the night flag, as in the character
             // branch above.
-            mSpriteRenderer.sharedMaterial = SpriteManager.Instance.IsNightManager ? SpriteManager.Instance.BuildingDayMaterial : SpriteManager.Instance.BuildingNightMaterial;
+            mSpriteRenderer.sharedMaterial = SpriteManager.Instance.IsNightManager ? SpriteManager.Instance.BuildingNightMaterial : SpriteManager.Instance.BuildingDayMaterial;
         }
 
         SpriteManager.Instance.SetupCombineMaterials(this);
