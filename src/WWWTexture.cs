@@ -34,8 +34,16 @@ public class WWWTexture : MonoBehaviour
         }
         Sprite = null;
 
-        WWW = new WWW(URL);
-        yield return WWW;
+        WWW www = new WWW(URL);
+        WWW = www;
+        yield return www;
+
+        // A newer Load has replaced this request; drop this result and let the newer one finish.
+        if (WWW != www)
+        {
+            www.Dispose();
+            yield break;
+        }
 
         ReadyForReuse = false;
         // The 4x4 size is only a placeholder: LoadImageIntoTexture resizes the texture to the
