@@ -144,9 +144,9 @@ public class StrategyPatrol : StrategyBase {
 		
 		foreach (KeyValuePair<Direction, int> quad in quadrants) {
 			tempWeight += quad.Value;
-			// The draw uses less-or-equal, so a draw of exactly 0 always selects the first
-			// quadrant in dictionary order.
-			if (resultWeight <= tempWeight) {
+			// The first quadrant whose running weight exceeds the draw is chosen; the draw stops
+			// one short of the total.
+			if (resultWeight < tempWeight) {
 				resultDirection = quad.Key;
 				break;
 			}
