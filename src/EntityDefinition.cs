@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using TorviVia;
 using UnityEngine;
 
@@ -141,8 +142,8 @@ public class EntityDefinition
             // fails.
             if (NumbersSplitByComma.Length == 2)
             {
-                float.TryParse(NumbersSplitByComma[0], out returnValue.x);
-                float.TryParse(NumbersSplitByComma[1], out returnValue.y);
+                float.TryParse(NumbersSplitByComma[0], NumberStyles.Float, CultureInfo.InvariantCulture, out returnValue.x);
+                float.TryParse(NumbersSplitByComma[1], NumberStyles.Float, CultureInfo.InvariantCulture, out returnValue.y);
 
             }
 
@@ -165,9 +166,9 @@ public class EntityDefinition
             // and a bad part becomes 0.
             if (NumbersSplitByComma.Length == 3)
             {
-                float.TryParse(NumbersSplitByComma[0], out returnValue.x);
-                float.TryParse(NumbersSplitByComma[1], out returnValue.y);
-                float.TryParse(NumbersSplitByComma[2], out returnValue.z);
+                float.TryParse(NumbersSplitByComma[0], NumberStyles.Float, CultureInfo.InvariantCulture, out returnValue.x);
+                float.TryParse(NumbersSplitByComma[1], NumberStyles.Float, CultureInfo.InvariantCulture, out returnValue.y);
+                float.TryParse(NumbersSplitByComma[2], NumberStyles.Float, CultureInfo.InvariantCulture, out returnValue.z);
             }
 
             return returnValue;
