@@ -187,7 +187,7 @@ public class UiHealthBar : MonoBehaviour
         // delay and the fade delay.
         set {
             this.mCurrentHealth = value;
-			this.mLastUpdateTime = DateTime.UtcNow;
+			this.mLastUpdateTime = ServerClock.Now;
         }
     }
 
@@ -196,7 +196,7 @@ public class UiHealthBar : MonoBehaviour
         get { return this.mMaxHealth; }
         set {
             this.mMaxHealth = value;
-			this.mLastUpdateTime = DateTime.UtcNow;
+			this.mLastUpdateTime = ServerClock.Now;
         }
     }
 }
