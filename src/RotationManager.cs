@@ -40,6 +40,11 @@ public class RotationManager : MonoBehaviour
         Screen.autorotateToPortraitUpsideDown = false;
         Screen.orientation = ScreenOrientation.AutoRotation;
         
+        if (Application.platform != RuntimePlatform.Android)
+        {
+            return;
+        }
+
         AndroidJavaClass UnityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
         AndroidJavaObject currentActivity = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
         AndroidJavaObject contentResolver = currentActivity.Call<AndroidJavaObject>("getContentResolver");
