@@ -950,8 +950,8 @@ public class Terrain : ActivatedBehavior
         int nsRoad = quadrant.CurrentNSRoadPos;
 
         // Intersection is always secondary
-        if ((cell.x >= nsRoad) && (cell.x <= (nsRoad + MainRoadWidth)) ||
-            (cell.y >= ewRoad) && (cell.y <= (ewRoad + MainRoadHeight)))
+        if ((cell.x >= nsRoad) && (cell.x < (nsRoad + MainRoadWidth)) ||
+            (cell.y >= ewRoad) && (cell.y < (ewRoad + MainRoadHeight)))
         {
             return true;
         }
