@@ -35,8 +35,17 @@ public class ScriptWaitOnMainWeaponComponent : ScriptComponent
 
 	public override void Evaluate()
 	{
+		if(mSelectBuilding == null)
+		{
+			GameObject o = GameObject.Find("SelectBuilding");
+			if(o)
+			{
+				mSelectBuilding = o.GetComponent<SelectBuilding>();
+			}
+		}
+
 		mBuildings = ScriptManager.BuildingList.GetBuildingInstances(mBuildingType);
-		if(mBuildings.Count > 0)
+		if(mBuildings.Count > 0 && mSelectBuilding != null)
 		{
 			// The mBuildings[0] lookups below rely on the count check above.
 			if(mSelectBuilding.CurrentSelection == null || mSelectBuilding.CurrentSelection.EntityDefinition.Name != mBuildingType)
