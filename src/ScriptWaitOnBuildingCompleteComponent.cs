@@ -52,6 +52,15 @@ public class ScriptWaitOnBuildingCompleteComponent : ScriptComponent
 		
 	public override void Evaluate()
 	{
+		if(mSelectBuilding == null)
+		{
+			GameObject selectBuildingObject = GameObject.Find("SelectBuilding");
+			if(selectBuildingObject)
+			{
+				mSelectBuilding = selectBuildingObject.GetComponent<SelectBuilding>();
+			}
+		}
+
 		// Set the indicator to the building, if we have the proper building
 		mBuildings = this.ScriptManager.BuildingList.GetBuildingInstances(mBuildingType);
 		// Fewer instances than required sends the player down the store path in the else branches:
@@ -80,7 +89,7 @@ public class ScriptWaitOnBuildingCompleteComponent : ScriptComponent
 					Complete = true;
 					mObjectiveIndicator.TargetObject = null;
 				}
-				else if(mSelectBuilding.CurrentSelection == building && mSelectBuilding.SelectionContextMenu.GetComponentInChildren<ScmFinishButton>() != null)
+				else if(mSelectBuilding != null && mSelectBuilding.CurrentSelection == building && mSelectBuilding.SelectionContextMenu.GetComponentInChildren<ScmFinishButton>() != null)
 				{
 					mObjectiveIndicator.TargetObject = mSelectBuilding.SelectionContextMenu.GetComponentInChildren<ScmFinishButton>().gameObject;	
 				}
