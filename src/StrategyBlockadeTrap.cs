@@ -40,11 +40,13 @@ public class StrategyBlockadeTrap : StrategyBase {
 
 		if(entity.EntityState.IsStocked 
 		&& entity.EntityState.IsConstructionComplete) {
-			// If cost is on while stocked, it is switched off and the grid refreshed; the radius
-			// scan only runs once the cost is already off.
+			// If cost is on while stocked, it is switched off and the grid refreshed for traps with a
+			// primary load cost; the radius scan only runs once the cost is already off.
 			if(entity.EntityState.IsTraversalCostEnabled) {
-				entity.EntityState.IsTraversalCostEnabled = false;
-				mWorld.NavigationGrid.RequestRefresh(entity, ChangeType.Modification);
+				if(entity.EntityDefinition.LoadCost.PrimaryResourceCount > 0) {
+					entity.EntityState.IsTraversalCostEnabled = false;
+					mWorld.NavigationGrid.RequestRefresh(entity, ChangeType.Modification);
+				}
 			}
 			else {
 				if(IsActivationFrame(entity.EntityState)) {
