@@ -496,8 +496,9 @@ public class SundownNimbleLoginConductor : NimbleBridge_AuthenticationConductor,
 					mToggleFacebookInProgress = false;
 					if (mToggleFacebookCallback != null)
 					{
-						mToggleFacebookCallback(false);
+						System.Action<bool> toggleCallback = mToggleFacebookCallback;
 						mToggleFacebookCallback = null;
+						toggleCallback(false);
 					}
 				}
 			}
@@ -506,8 +507,9 @@ public class SundownNimbleLoginConductor : NimbleBridge_AuthenticationConductor,
 				mToggleFacebookInProgress = false;
 				if (mToggleFacebookCallback != null)
 				{
-					mToggleFacebookCallback(false);
+					System.Action<bool> toggleCallback = mToggleFacebookCallback;
 					mToggleFacebookCallback = null;
+					toggleCallback(false);
 				}
 			}
 		}
@@ -539,8 +541,9 @@ public class SundownNimbleLoginConductor : NimbleBridge_AuthenticationConductor,
 		mToggleFacebookInProgress = false;
 		if (mToggleFacebookCallback != null)
 		{
-			mToggleFacebookCallback(facebookDisabled);
+			System.Action<bool> toggleCallback = mToggleFacebookCallback;
 			mToggleFacebookCallback = null;
+			toggleCallback(facebookDisabled);
 		}
 	}
 
@@ -564,8 +567,9 @@ public class SundownNimbleLoginConductor : NimbleBridge_AuthenticationConductor,
 		mToggleFacebookInProgress = false;
 		if (mToggleFacebookCallback != null)
 		{
-			mToggleFacebookCallback(facebookDisabled);
+			System.Action<bool> toggleCallback = mToggleFacebookCallback;
 			mToggleFacebookCallback = null;
+			toggleCallback(facebookDisabled);
 		}
 	}
 
