@@ -28,10 +28,47 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void J13_AUnitLeftToFinishJoinsTheArmyAtItsResearchedLevel()
+        {
+            // Zombies are researched to level 2 (10 s to train) in a pharmacy, a research lab; one is queued and left to finish.
+            string data = HostRun.SeededTown(world =>
+            {
+                world["buildings"].AsArray().Add(JsonNode.Parse(Pharmacy));
+                world["unitlevels"] = JsonNode.Parse(@"{""ZombieMale"": 2}");
+            });
+            string menu = "send \"UI Root/Camera/UnitTrainingMenu\" ";
+            string train = TrainingMenuOpened + menu + "OnTrainUnitButtonPressed 0\n" + menu + "OnTrainUnitButtonReleased\n" + menu + "OnCloseButtonPressed\nwait 12\nframes 30\nquit\n";
+            Assert.Contains("SERVER   TX UnitTrainComplete", HostRun.Run(HostRun.Job("relogin.txt").Replace("quit\n", train), data));
+            Assert.Equal(1, (int)HostRun.StoredTown(data)["army"]["ZombieMale"]["2"]);
+        }
+
+        [Fact]
+        public void J13_NextInTheTrainingMenuWithNoOtherFinishedGraveyardStaysOnThisOne()
+        {
+            // The only graveyard is being upgraded: the walk to the next finished one gives up instead of looping for ever.
+            string data = HostRun.SeededTown(world =>
+            {
+                JsonObject graveyard = world["buildings"].AsArray().Single(b => (int)b["ID"] == 5006).AsObject();
+                graveyard["ConstructionType"] = "2";
+                graveyard["ConstructionTime"] = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            });
+            string next = TrainingMenuOpened + "frames 5\nsend \"UI Root/Camera/UnitTrainingMenu\" OnNextTrainingBuildingButtonPressed\nframes 5\nquit\n";
+            System.Threading.Tasks.Task<string> run = System.Threading.Tasks.Task.Run(() => HostRun.Run(HostRun.Job("relogin.txt").Replace("quit\n", next), data));
+            Assert.True(run.Wait(System.TimeSpan.FromSeconds(60)));
+            Assert.Contains("[Input] quit", run.Result);
+        }
+
+        /// <summary>A level 1 research lab, which the starting town lacks.</summary>
+        const string Pharmacy = @"{""ID"": 9001, ""BuildingName"": ""Pharmacy"", ""Level"": 1, ""CellX"": 24, ""CellY"": 36, ""Active"": ""true""}";
+
+        /// <summary>The start of j13-train.txt: the graveyard selected and its training menu opened.</summary>
+        static string TrainingMenuOpened => HostRun.Job("j13-train.txt").Split("send \"UI Root/Camera/UnitTrainingMenu\"")[0];
+
+        [Fact]
         public void J14_ResearchAZombieUpgradeCancelItAndFinishItForPremiumCurrency()
         {
             // The starting town has no lab: the server's town gets a pharmacy (a level 1 research lab) after the first visit.
-            string data = HostRun.SeededTown(world => world["buildings"].AsArray().Add(JsonNode.Parse(@"{""ID"": 9001, ""BuildingName"": ""Pharmacy"", ""Level"": 1, ""CellX"": 24, ""CellY"": 36, ""Active"": ""true""}")));
+            string data = HostRun.SeededTown(world => world["buildings"].AsArray().Add(JsonNode.Parse(Pharmacy)));
             string output = HostRun.InTown("j14-research.txt", data);
             Assert.Contains("[Host] screen UnitResearchMenu", output);
             foreach (string tx in new[] { "UnitResearchStart", "UnitResearchCancel", "UnitResearchComplete" })

@@ -95,6 +95,8 @@ namespace Game.Tests
             output = Job("j08-wall.txt");
             Assert.Contains("[Host] screen PopupUpgradeInfoSupportBuilding", output);
             Assert.Single(Regex.Matches(output, @"TX PerimeterWallUpdated #\d+"));
+            // The tapped piece (cell 29,8) is on the south wall, low y; north is high y, as for the gates and corners.
+            Assert.Contains("keyType01=15; keyValue01=SouthWall_West;", output);
             Assert.DoesNotContain("TX BuildingUpgrade", output);
         }
 
