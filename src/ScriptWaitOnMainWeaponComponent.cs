@@ -35,8 +35,17 @@ public class ScriptWaitOnMainWeaponComponent : ScriptComponent
 
 	public override void Evaluate()
 	{
+		if(mSelectBuilding == null)
+		{
+			GameObject o = GameObject.Find("SelectBuilding");
+			if(o)
+			{
+				mSelectBuilding = o.GetComponent<SelectBuilding>();
+			}
+		}
+
 		mBuildings = ScriptManager.BuildingList.GetBuildingInstances(mBuildingType);
-		if(mBuildings.Count > 0)
+		if(mBuildings.Count > 0 && mSelectBuilding != null)
 		{
 			// The mBuildings[0] lookups below rely on the count check above.
 			if(mSelectBuilding.CurrentSelection == null || mSelectBuilding.CurrentSelection.EntityDefinition.Name != mBuildingType)
@@ -63,6 +72,7 @@ public class ScriptWaitOnMainWeaponComponent : ScriptComponent
 
 		if(mBunkerTurret != null)
 		{
+			mBunkerTurret = World.Instance.Bunker.StackTop;
 			if(!EvalutionCondition && ConditionComplete())
 			{
 				Complete = true;
@@ -72,7 +82,7 @@ public class ScriptWaitOnMainWeaponComponent : ScriptComponent
 		}
 		else
 		{
-			// The turret is fetched here only while none is cached, so completion is checked from
+			// The turret is first fetched here while none is cached, so completion is checked from
 			// the next frame.
 			mBunkerTurret = World.Instance.Bunker.StackTop;
 		}
