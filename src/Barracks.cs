@@ -57,11 +57,11 @@ public class Barracks : BuildingBase
 				Dictionary<string, object>.Enumerator enumerator = jsonData.GetEnumerator();
 				enumerator.MoveNext();
 				string key = enumerator.Current.Key;
-				int num = Convert.ToInt32(enumerator.Current.Value);
+				int count = Convert.ToInt32(enumerator.Current.Value);
 				UnitTemplate templateByName = UnitTemplateModel.Instance().GetTemplateByName(key);
 				trainingGroup = new Barracks.TrainingGroup();
 				trainingGroup.Template = templateByName;
-				trainingGroup.Count = num;
+				trainingGroup.Count = count;
 			}
 			return trainingGroup;
 		}
@@ -269,9 +269,9 @@ public class Barracks : BuildingBase
 			UnitDefinition unitDefinition = trainingGroup.Template.FindDefinitionByLevel(this.GetUnitLevel(trainingGroup.Template));
 			this.mCurrentUnitTrainingTime = unitDefinition.BuildTime * 1000;
 			int currentUnitTrainingMillisecondsRemaining = this.GetCurrentUnitTrainingMillisecondsRemaining();
-			int num = this.mWorld.CalculateAttackerReservesHousingSpace();
+			int reservesHousingSpace = this.mWorld.CalculateAttackerReservesHousingSpace();
 			int totalHousingSpace = this.BuildingList.GetTotalHousingSpace();
-			this.mDoesCurrentUnitFitInStorage = (num + unitDefinition.HousingSpace <= totalHousingSpace);
+			this.mDoesCurrentUnitFitInStorage = (reservesHousingSpace + unitDefinition.HousingSpace <= totalHousingSpace);
 			// Paused means the current unit is done but has no housing room; a unit still counting
 			// down is never paused, even if it won't fit.
 			this.mIsPaused = (!this.mDoesCurrentUnitFitInStorage && currentUnitTrainingMillisecondsRemaining == 0);
@@ -468,16 +468,16 @@ public class Barracks : BuildingBase
 	{
 		// Total wait until the whole queue is trained: the current unit's remaining seconds plus
 		// the whole build time of every queued unit after it. Housing pauses are not counted.
-		double value = this.GetCurrentUnitTrainingMillisecondsRemaining() / 1000.0;
-		double num = (double)this.GetPendingTrainingSecondsRemaining();
-		double num2 = value + num;
+		double currentUnitSeconds = this.GetCurrentUnitTrainingMillisecondsRemaining() / 1000.0;
+		double pendingSeconds = (double)this.GetPendingTrainingSecondsRemaining();
+		double totalSeconds = currentUnitSeconds + pendingSeconds;
 
 		// With an empty or finished queue no notification is registered.
-		if (num2 > 0.0)
+		if (totalSeconds > 0.0)
 		{
 			string title = LocalizationUtil.LocPrint ("TXT_PUSH_SUNDOWN_TITLE");
 			string name = LocalizationUtil.LocPrint ("TXT_PUSH_ARMY_READY");
-			NotificationManager.Instance.RegisterLocalNotification ((int)num2, title, name, null, null, null, null, false);
+			NotificationManager.Instance.RegisterLocalNotification ((int)totalSeconds, title, name, null, null, null, null, false);
 		}
 	}
 
@@ -545,17 +545,17 @@ public class Barracks : BuildingBase
 
 	public int GetPendingTrainingSecondsRemaining()
 	{
-		int num = 0;
+		int totalSeconds = 0;
 		foreach (Barracks.TrainingGroup current in this.mBuildQueue)
 		{
 			// The head group's first unit is the one being timed, so it is left out here and
 			// counted from the remaining milliseconds instead. Example: head group of 3 units with
 			// BuildTime 20 gives 40 seconds here.
-			int num2 = (current.Equals(this.mBuildQueue[0])) ? (current.Count - 1) : current.Count;
+			int unitCount = (current.Equals(this.mBuildQueue[0])) ? (current.Count - 1) : current.Count;
 			UnitDefinition unitDefinition = current.Template.FindDefinitionByLevel(this.GetUnitLevel(current.Template));
-			num += num2 * unitDefinition.BuildTime;
+			totalSeconds += unitCount * unitDefinition.BuildTime;
 		}
-		return num;
+		return totalSeconds;
 	}
 
 	/// <summary>
@@ -570,50 +570,50 @@ public class Barracks : BuildingBase
 		{
 			// Free housing space left in the reserves; it can start at zero or below, and then
 			// nothing is hurryable.
-			int num = this.mWorld.BuildingList.GetTotalHousingSpace() - this.mWorld.CalculateAttackerReservesHousingSpace();
-			bool flag = true;
+			int freeHousingSpace = this.mWorld.BuildingList.GetTotalHousingSpace() - this.mWorld.CalculateAttackerReservesHousingSpace();
+			bool isFirstHurryable = true;
 			foreach (Barracks.TrainingGroup current in this.mBuildQueue)
 			{
-				Barracks.TrainingGroup trainingGroup = new Barracks.TrainingGroup();
-				trainingGroup.Template = current.Template;
-				Barracks.TrainingGroup trainingGroup2 = new Barracks.TrainingGroup();
-				trainingGroup2.Template = current.Template;
+				Barracks.TrainingGroup hurryableGroup = new Barracks.TrainingGroup();
+				hurryableGroup.Template = current.Template;
+				Barracks.TrainingGroup remainingGroup = new Barracks.TrainingGroup();
+				remainingGroup.Template = current.Template;
 				UnitDefinition unitDefinition = current.Template.FindDefinitionByLevel(this.GetUnitLevel(current.Template));
 				for (int i = 0; i < current.Count; i++)
 				{
-					if (num >= unitDefinition.HousingSpace)
+					if (freeHousingSpace >= unitDefinition.HousingSpace)
 					{
-						num -= unitDefinition.HousingSpace;
-						trainingGroup.Count++;
-						int num2;
+						freeHousingSpace -= unitDefinition.HousingSpace;
+						hurryableGroup.Count++;
+						int hurrySeconds;
 						// Only the first hurryable unit is charged its remaining time rather than
 						// its full build time. That unit is the current one only when the head
 						// unit fits the space.
-						if (flag)
+						if (isFirstHurryable)
 						{
-							num2 = Mathf.FloorToInt((float)this.GetCurrentUnitTrainingMillisecondsRemaining() / 1000f);
+							hurrySeconds = Mathf.FloorToInt((float)this.GetCurrentUnitTrainingMillisecondsRemaining() / 1000f);
 							// Rounded down, so a current unit with under one second left adds zero
 							// seconds.
-							flag = false;
+							isFirstHurryable = false;
 						}
 						else
 						{
-							num2 = unitDefinition.BuildTime;
+							hurrySeconds = unitDefinition.BuildTime;
 						}
-						trainingHurryInfo.TotalHurryableSeconds += num2;
+						trainingHurryInfo.TotalHurryableSeconds += hurrySeconds;
 					}
 					else
 					{
-						trainingGroup2.Count++;
+						remainingGroup.Count++;
 					}
 				}
-				if (trainingGroup.Count > 0)
+				if (hurryableGroup.Count > 0)
 				{
-					trainingHurryInfo.HurryableQueue.Add(trainingGroup);
+					trainingHurryInfo.HurryableQueue.Add(hurryableGroup);
 				}
-				if (trainingGroup2.Count > 0)
+				if (remainingGroup.Count > 0)
 				{
-					trainingHurryInfo.RemainingQueue.Add(trainingGroup2);
+					trainingHurryInfo.RemainingQueue.Add(remainingGroup);
 				}
 			}
 		}
@@ -633,8 +633,8 @@ public class Barracks : BuildingBase
 				this.mCurrentUnitTrainingTime = unitDefinition.BuildTime * 1000;
 			}
 			// Each template has at most one group; repeat adds raise its count.
-			int num = this.UnitCountInQueue(template);
-			if (num == 0)
+			int countInQueue = this.UnitCountInQueue(template);
+			if (countInQueue == 0)
 			{
 				Barracks.TrainingGroup trainingGroup = new Barracks.TrainingGroup();
 				trainingGroup.Template = template;
@@ -679,22 +679,22 @@ public class Barracks : BuildingBase
 					// Refund share of the primary build cost, clamped to 0..1 and 0 when the
 					// variable is absent. Example: cost 150 with modifier 0.5 refunds 75, rounded
 					// down.
-					float num = Mathf.Clamp(TuningVariables.Instance().GetVariableAsFloat("Unit Construction Refund Modifier", 0f), 0f, 1f);
+					float refundModifier = Mathf.Clamp(TuningVariables.Instance().GetVariableAsFloat("Unit Construction Refund Modifier", 0f), 0f, 1f);
 					ResourceCount buildCosts = definition.BuildCosts;
-					World.Instance.ResourceManager.StoreResources(buildCosts.PrimaryResource, Mathf.FloorToInt((float)buildCosts.PrimaryResourceCount * num));
-					UnitTrainModifiedTransaction xact = new UnitTrainModifiedTransaction(this.ID, definition, this.CurrentUnitStartTime, this.mBuildQueue, -1, num);
+					World.Instance.ResourceManager.StoreResources(buildCosts.PrimaryResource, Mathf.FloorToInt((float)buildCosts.PrimaryResourceCount * refundModifier));
+					UnitTrainModifiedTransaction xact = new UnitTrainModifiedTransaction(this.ID, definition, this.CurrentUnitStartTime, this.mBuildQueue, -1, refundModifier);
 					World.GetInstance().ServerSync.EnqueueTransaction(xact);
 				}
 				// Taken before removal, since the index is lost once the group is gone from the
 				// list.
-				bool flag = this.mBuildQueue.IndexOf(trainingGroupFromQueue) == 0;
+				bool wasHeadGroup = this.mBuildQueue.IndexOf(trainingGroupFromQueue) == 0;
 				if (trainingGroupFromQueue.Count <= 0)
 				{
 					this.mBuildQueue.Remove(trainingGroupFromQueue);
 					// Only the group being trained restarts the timer at now; removing a later
 					// group leaves the current unit's progress alone. Cancelling one unit of the
 					// head group while others remain keeps its progress too.
-					if (flag)
+					if (wasHeadGroup)
 					{
 						this.ResumeProcessingQueueAfterRemoveCurrentUnit();
 					}
@@ -787,24 +787,24 @@ public class Barracks : BuildingBase
 
 	public int GetCurrentQueueHousingSpace()
 	{
-		int num = 0;
+		int housingSpace = 0;
 		foreach (Barracks.TrainingGroup current in this.mBuildQueue)
 		{
 			UnitDefinition unitDefinition = current.Template.FindDefinitionByLevel(this.GetUnitLevel(current.Template));
-			num += current.Count * unitDefinition.HousingSpace;
+			housingSpace += current.Count * unitDefinition.HousingSpace;
 		}
-		return num;
+		return housingSpace;
 	}
 
 	public int GetCurrentCapacity()
 	{
-		int num = 0;
+		int capacity = 0;
 		foreach (Barracks.TrainingGroup current in this.mBuildQueue)
 		{
 			UnitDefinition unitDefinition = current.Template.FindDefinitionByLevel(this.GetUnitLevel(current.Template));
-			num += current.Count * unitDefinition.HousingSpace;
+			capacity += current.Count * unitDefinition.HousingSpace;
 		}
-		return num;
+		return capacity;
 	}
 
 	public bool CanAddToQueue(int spaceCost)
