@@ -84,7 +84,7 @@ public class AmbientZombieGenerator : ActivatedBehavior
         while (dateTime1 < endTime && mHorde.Units.Count < MaxZombies)
         {
             bool isNight = DayNightUtil.IsNight(dateTime1);
-            bool flag = false;
+            bool isTransition = false;
             DateTime transitionTimeBefore2 = DayNightUtil.GetTransitionTimeBefore(dateTime1);
             // On crossing a transition, snap to the transition time and spawn the transition batch
             // once. Example: MaxZombies 20 and Day->Night 1.0 gives RoundToInt(20) = 20 zombies.
@@ -92,12 +92,12 @@ public class AmbientZombieGenerator : ActivatedBehavior
             {
                 transitionTimeBefore = transitionTimeBefore2;
                 dateTime1 = transitionTimeBefore;
-                flag = true;
+                isTransition = true;
                 isNight = DayNightUtil.IsNight(dateTime1);
             }
             if (isNight)
             {
-                if (flag)
+                if (isTransition)
                     CreateZombie(Mathf.RoundToInt(MaxZombies * mDayToNightGenerationPercent), isNight, playSpawnSfx);
                 else
                     CreateZombie(Mathf.RoundToInt(MaxZombies * mNightGenerationPercent), isNight, playSpawnSfx);
@@ -105,7 +105,7 @@ public class AmbientZombieGenerator : ActivatedBehavior
             }
             else
             {
-                if (flag)
+                if (isTransition)
                     CreateZombie(Mathf.RoundToInt(MaxZombies * mNightToDayGenerationPercent), isNight, playSpawnSfx);
                 else
                     CreateZombie(Mathf.RoundToInt(MaxZombies * mDayGenerationPercent), isNight, playSpawnSfx);
@@ -195,8 +195,8 @@ public class AmbientZombieGenerator : ActivatedBehavior
 
     private void CacheSpawnableUnits(int level)
     {
-        int num1 = 0;
-        int num2 = 0;
+        int totalDayChance = 0;
+        int totalNightChance = 0;
         List<UnitDefinition> spawnableUnitDefinitions = new List<UnitDefinition>();
         foreach (KeyValuePair<string, UnitTemplate> template in UnitTemplateModel.Instance().Templates)
         {
@@ -204,14 +204,14 @@ public class AmbientZombieGenerator : ActivatedBehavior
             // Units with no day or night chance are left out of the pool entirely.
             if (unitDefinition != null && (unitDefinition.DaySpawnChance > 0 || unitDefinition.NightSpawnChance > 0))
             {
-                num1 += unitDefinition.DaySpawnChance;
-                num2 += unitDefinition.NightSpawnChance;
+                totalDayChance += unitDefinition.DaySpawnChance;
+                totalNightChance += unitDefinition.NightSpawnChance;
                 spawnableUnitDefinitions.Add(unitDefinition);
             }
         }
         mSpawnableUnits.Add(level, spawnableUnitDefinitions);
-        mNightProbabilities.Add(level, num2);
-        mDayProbabilities.Add(level, num1);
+        mNightProbabilities.Add(level, totalNightChance);
+        mDayProbabilities.Add(level, totalDayChance);
     }
 
     private UnitDefinition SelectUnit(bool isNight)
@@ -220,15 +220,15 @@ public class AmbientZombieGenerator : ActivatedBehavior
         if (!mSpawnableUnits.ContainsKey(level))
             CacheSpawnableUnits(level);
         // A roll against the total weight for the current time of day.
-        int num1 = mWorld.AIEngine.RandomRange(0, isNight ? mNightProbabilities[level] : mDayProbabilities[level]);
+        int roll = mWorld.AIEngine.RandomRange(0, isNight ? mNightProbabilities[level] : mDayProbabilities[level]);
         List<UnitDefinition> spawnableUnitDefinition = mSpawnableUnits[level];
-        int num2 = 0;
+        int runningWeight = 0;
         foreach (UnitDefinition unitDefinition in spawnableUnitDefinition)
         {
-            num2 += isNight ? unitDefinition.NightSpawnChance : unitDefinition.DaySpawnChance;
+            runningWeight += isNight ? unitDefinition.NightSpawnChance : unitDefinition.DaySpawnChance;
             // Returns the first unit whose running weight exceeds the roll. Returns null if the
             // pool for this level is empty.
-            if (num2 > num1)
+            if (runningWeight > roll)
                 return unitDefinition;
         }
         return null;
