@@ -27,12 +27,12 @@ public class TargetingReticleManager : MonoBehaviour
         GameObject result = null;
         // Set only for BigMortar, whose marker is sized through AnimateScale instead of by direct
         // scale.
-        bool flag = false;
+        bool isScaledByAnimation = false;
         switch (projectileName)
         {
             case "BigMortar":
                 result = this.BigReticlePool.Fetch();
-                flag = true;
+                isScaledByAnimation = true;
                 break;
             case "FireMortar":
                 result = this.FireReticlePool.Fetch();
@@ -65,36 +65,36 @@ public class TargetingReticleManager : MonoBehaviour
                 result = this.StandardReticlePool.Fetch();
                 break;
         }
-        if (!flag)
+        if (!isScaledByAnimation)
         {
             // Scale is radius over 1.86. The default radius 2 gives about 1.075, pulsing up to
             // about 1.29.
-            float num = radius / 1.86f;
+            float scale = radius / 1.86f;
             AnimatePulsing animatePulsing = result.GetComponent<AnimatePulsing>();
             if (animatePulsing != null)
             {
-                animatePulsing.MinScale = num;
-                animatePulsing.MaxScale = num * 1.2f;
+                animatePulsing.MinScale = scale;
+                animatePulsing.MaxScale = scale * 1.2f;
             }
             else
             {
                 Vector3 localScale = result.transform.localScale;
                 // Only x and y change; z keeps the prefab's value.
-                localScale.x = (localScale.y = num);
+                localScale.x = (localScale.y = scale);
                 result.transform.localScale = localScale;
             }
         }
         else
         {
-            AnimateScale componentInChildren = result.GetComponentInChildren<AnimateScale>();
-            if (componentInChildren != null)
+            AnimateScale animateScale = result.GetComponentInChildren<AnimateScale>();
+            if (animateScale != null)
             {
                 // The marker is drawn at 97.5% of the diameter: radius 2 gives 2 * 2 * 0.975 =
                 // 3.9.
-                float num2 = radius * 2f * TargetingReticleManager.INDICATOR_SIZE_FACTOR;
-                componentInChildren.ScaleTo = new Vector3(num2, num2, 1f);
-                componentInChildren.ResetAnimation();
-                componentInChildren.Apply();
+                float diameter = radius * 2f * TargetingReticleManager.INDICATOR_SIZE_FACTOR;
+                animateScale.ScaleTo = new Vector3(diameter, diameter, 1f);
+                animateScale.ResetAnimation();
+                animateScale.Apply();
             }
         }
         return result;

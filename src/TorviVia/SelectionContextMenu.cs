@@ -125,9 +125,9 @@ namespace TorviVia
 				else if (mActiveButtonList != null && mActiveButtonList.Count > 0)
 				{
 					{
-						foreach (SelectionContextMenuButtonBase mActiveButton in mActiveButtonList)
+						foreach (SelectionContextMenuButtonBase activeButton in mActiveButtonList)
 						{
-							mActiveButton.UpdateButton(this);
+							activeButton.UpdateButton(this);
 						}
 						return;
 					}
@@ -257,15 +257,15 @@ namespace TorviVia
 			{
 				return;
 			}
-			int num = 0;
+			int index = 0;
 			// Centres the row on 0. Example: 3 buttons, width 100, spacing 20 give -120, 0 and
 			// 120.
-			float num2 = (float)(mActiveButtonList.Count - 1) * (ButtonWidth + ButtonSpacing) / -2f;
-			foreach (SelectionContextMenuButtonBase mActiveButton in mActiveButtonList)
+			float firstPosition = (float)(mActiveButtonList.Count - 1) * (ButtonWidth + ButtonSpacing) / -2f;
+			foreach (SelectionContextMenuButtonBase activeButton in mActiveButtonList)
 			{
-				float inPosition = num2 + (float)num * (ButtonWidth + ButtonSpacing);
-				mActiveButton.SetAnimXPosition(inPosition);
-				num++;
+				float inPosition = firstPosition + (float)index * (ButtonWidth + ButtonSpacing);
+				activeButton.SetAnimXPosition(inPosition);
+				index++;
 			}
 		}
 
@@ -275,9 +275,9 @@ namespace TorviVia
 			{
 				return;
 			}
-			foreach (SelectionContextMenuButtonBase mActiveButton in mActiveButtonList)
+			foreach (SelectionContextMenuButtonBase activeButton in mActiveButtonList)
 			{
-				mActiveButton.IsAnimating = isAnimating;
+				activeButton.IsAnimating = isAnimating;
 			}
 		}
 
@@ -285,11 +285,11 @@ namespace TorviVia
 		{
 			if (mActiveButtonList != null)
 			{
-				foreach (SelectionContextMenuButtonBase mActiveButton in mActiveButtonList)
+				foreach (SelectionContextMenuButtonBase activeButton in mActiveButtonList)
 				{
-					mActiveButton.IsAnimating = false;
-					mActiveButton.ClearEntityReferences();
-					mActiveButton.gameObject.SetActive(false);
+					activeButton.IsAnimating = false;
+					activeButton.ClearEntityReferences();
+					activeButton.gameObject.SetActive(false);
 				}
 				mActiveButtonList.Clear();
 				// Reset here because a freshly built list may belong to a non-building entity.
@@ -300,8 +300,8 @@ namespace TorviVia
 		private void GetNewButtons(World world, EntityBase entity, bool shouldSetActive = false, bool shouldInitialize = false)
 		{
 			mNewButtons = null;
-			List<SelectionContextMenuButtonBase> list = null;
-			bool flag = false;
+			List<SelectionContextMenuButtonBase> newButtons = null;
+			bool buttonsChanged = false;
 			SelectionContextMenuPopulator selectionContextMenuPopulator = null;
 			if (entity.IsOfType(EntityType.Building | EntityType.Wall | EntityType.Gate | EntityType.Barricade))
 			{
@@ -309,50 +309,50 @@ namespace TorviVia
 				if (entity.IsOfType(EntityType.Gate))
 				{
 					selectionContextMenuPopulator = new ScmPopulatorGate();
-					list = selectionContextMenuPopulator.Initialize(world, entity, mSelectBuildingRef, ButtonPool, shouldSetActive, shouldInitialize);
+					newButtons = selectionContextMenuPopulator.Initialize(world, entity, mSelectBuildingRef, ButtonPool, shouldSetActive, shouldInitialize);
 				}
 				else
 				{
 					selectionContextMenuPopulator = new SelectionContextMenuPopulator();
-					list = selectionContextMenuPopulator.Initialize(world, entity, mSelectBuildingRef, ButtonPool, shouldSetActive, shouldInitialize);
+					newButtons = selectionContextMenuPopulator.Initialize(world, entity, mSelectBuildingRef, ButtonPool, shouldSetActive, shouldInitialize);
 				}
 			}
 			else if (entity.IsOfType(EntityType.Hero))
 			{
 				selectionContextMenuPopulator = new ScmPopulatorHero();
-				list = selectionContextMenuPopulator.Initialize(world, entity, mSelectBuildingRef, ButtonPool, shouldSetActive, shouldInitialize);
+				newButtons = selectionContextMenuPopulator.Initialize(world, entity, mSelectBuildingRef, ButtonPool, shouldSetActive, shouldInitialize);
 			}
 			// Buttons count as changed when the count or the type order differs. A null list
 			// against a non-null list also counts as changed.
-			if (list != null && mActiveButtonList != null)
+			if (newButtons != null && mActiveButtonList != null)
 			{
-				if (list.Count != mActiveButtonList.Count)
+				if (newButtons.Count != mActiveButtonList.Count)
 				{
-					flag = true;
+					buttonsChanged = true;
 				}
 				else
 				{
-					for (int i = 0; i < list.Count; i++)
+					for (int i = 0; i < newButtons.Count; i++)
 					{
-						if (!object.ReferenceEquals(list[i].GetType(), mActiveButtonList[i].GetType()))
+						if (!object.ReferenceEquals(newButtons[i].GetType(), mActiveButtonList[i].GetType()))
 						{
-							flag = true;
+							buttonsChanged = true;
 							break;
 						}
 					}
 				}
 			}
-			else if (list != mActiveButtonList)
+			else if (newButtons != mActiveButtonList)
 			{
-				flag = true;
+				buttonsChanged = true;
 			}
 			// A different entity, or the same entity with different buttons, replaces the stored
 			// entity and new list.
-			if (null == mEntityRef || mEntityRef.ID != entity.ID || mEntityRef != entity || flag)
+			if (null == mEntityRef || mEntityRef.ID != entity.ID || mEntityRef != entity || buttonsChanged)
 			{
 				mWorldRef = world;
 				mEntityRef = entity;
-				mNewButtons = list;
+				mNewButtons = newButtons;
 				mAreButtonsDirty = true;
 			}
 			else
@@ -391,9 +391,9 @@ namespace TorviVia
 		{
 			if (mActiveButtonList != null)
 			{
-				foreach (SelectionContextMenuButtonBase mActiveButton in mActiveButtonList)
+				foreach (SelectionContextMenuButtonBase activeButton in mActiveButtonList)
 				{
-					UIWidget component = mActiveButton.gameObject.GetComponent<UIWidget>();
+					UIWidget component = activeButton.gameObject.GetComponent<UIWidget>();
 					if (component != null)
 					{
 						component.alpha = alpha;
