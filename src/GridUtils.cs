@@ -20,12 +20,12 @@ public class GridUtils
 
 		// Solving the line through A and B for the x at height y: with A=(0,0), B=(2,2) and y=1,
 		// this gives 1.
-		float num = ((A.x * B.y) - (A.y * B.x) - ((A.x - B.x) * y)) / (-(A.y - B.y));
+		float intersectionX = ((A.x * B.y) - (A.y * B.x) - ((A.x - B.x) * y)) / (-(A.y - B.y));
 
-		// Clamp returns num unchanged only when num is within the bounds, so this is an inclusive
-		// range test.
-		if (Mathf.Clamp(num, Mathf.Min(x1, x2), Mathf.Max(x1, x2)) == num)
-			return (A - new Vector2(num, y)).magnitude;
+		// Clamp returns intersectionX unchanged only when it is within the bounds, so this is an
+		// inclusive range test.
+		if (Mathf.Clamp(intersectionX, Mathf.Min(x1, x2), Mathf.Max(x1, x2)) == intersectionX)
+			return (A - new Vector2(intersectionX, y)).magnitude;
 
 		return float.NaN;
 	}
@@ -39,10 +39,10 @@ public class GridUtils
 		if (A.x == B.x)
 			return float.NaN;
 
-		float num = ((A.x * B.y) - (A.y * B.x) + (A.y - B.y) * x) / (A.x - B.x);
+		float intersectionY = ((A.x * B.y) - (A.y * B.x) + (A.y - B.y) * x) / (A.x - B.x);
 
-		if (Mathf.Clamp(num, Mathf.Min(y1, y2), Mathf.Max(y1, y2)) == num)
-			return (A - new Vector2(x, num)).magnitude;
+		if (Mathf.Clamp(intersectionY, Mathf.Min(y1, y2), Mathf.Max(y1, y2)) == intersectionY)
+			return (A - new Vector2(x, intersectionY)).magnitude;
 
 		return float.NaN;
 	}

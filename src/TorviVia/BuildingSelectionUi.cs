@@ -130,10 +130,10 @@ namespace TorviVia
                 {
                     PopulateText();
                 }
-                bool flag = mCurrentBuilding.EntityState.ConstructionState != ConstructionState.State_Complete;
-                if (flag != mWasConstructing || mHasDynamicNameText)
+                bool isConstructing = mCurrentBuilding.EntityState.ConstructionState != ConstructionState.State_Complete;
+                if (isConstructing != mWasConstructing || mHasDynamicNameText)
                 {
-                    PositionText(flag);
+                    PositionText(isConstructing);
                 }
             }
         }

@@ -66,10 +66,10 @@ namespace TorviVia
 			// The list is cleared before casting so it only holds effects from the latest cast.
 			mOilSlickWorldEffects.Clear();
 		
-			int num = mOilSlickBuildings.Count;
+			int buildingCount = mOilSlickBuildings.Count;
 			// The count was read before the null check, so the null test cannot prevent an
 			// exception here.
-			if (mOilSlickBuildings != null && num > 0)
+			if (mOilSlickBuildings != null && buildingCount > 0)
 			{
 				foreach (RangeIndicatedBuilding oilSlickBuilding in mOilSlickBuildings)
 				{
