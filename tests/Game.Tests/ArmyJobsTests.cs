@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Step 6c, jobs from the start: army (J13), research (J14), rescue mission (J16), defence (J17), spells (J18), hero (J19).
+    // Jobs from the start: army (J13), research (J14), rescue mission (J16), defence (J17), spells (J18), hero (J19).
     public class ArmyJobsTests
     {
         [Fact]

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Step 6b, building the town (J5-J12, J15, J31): each job runs from the start with its input file.
+    // Building the town (J5-J12, J15, J31): each job runs from the start with its input file.
     public class BuildJobsTests
     {
         /// <summary>The output from the job's first input line on (the town's loading sends transactions of its own).</summary>

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Step 6a: jobs from the start — login (J2), start screen (J3), background and resume (J30),
+    // Jobs from the start — login (J2), start screen (J3), background and resume (J30),
     // encrypted prefs and files (J34). J1 (build index 0 leads to login) is on every run's path.
     public class LoginJobsTests
     {

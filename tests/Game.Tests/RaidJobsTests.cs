@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Step 6d: jobs from the start — raid another town (J21), raid tutorials (J22), inbox and replays (J23).
+    // Jobs from the start — raid another town (J21), raid tutorials (J22), inbox and replays (J23).
     public class RaidJobsTests
     {
 

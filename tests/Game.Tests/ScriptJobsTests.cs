@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Step 6e: jobs from the start — the tutorial scripts (J4) and the jobs they start: name yourself
+    // Jobs from the start — the tutorial scripts (J4) and the jobs they start: name yourself
     // (J20), objectives and account level (J26), rate the app (J29); store purchases (J25), settings
     // (J27), Facebook (J28), notifications (J32), telemetry (J33).
     public class ScriptJobsTests

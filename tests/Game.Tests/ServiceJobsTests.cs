@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Step 6e: jobs from the start — Facebook connect, link and import (J28), local notifications (J32),
+    // Jobs from the start — Facebook connect, link and import (J28), local notifications (J32),
     // telemetry (J33).
     public class ServiceJobsTests
     {

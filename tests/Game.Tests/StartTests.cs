@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Step 5, the start (J1, J2): a new account reaches the town, and a second run with the same
+    // The start (J1, J2): a new account reaches the town, and a second run with the same
     // player data logs in to that account.
     public class StartTests
     {
