@@ -109,7 +109,10 @@ namespace TorviVia
 			{
 				if (mAreButtonsDirty)
 				{
-					Refresh();
+					if (!mIsAnimating)
+					{
+						Refresh();
+					}
 					return;
 				}
 				if (HasConstructionStatusChanged())
@@ -120,6 +123,12 @@ namespace TorviVia
 					if (mAreButtonsDirty)
 					{
 						Refresh();
+					}
+					else
+					{
+						// The same buttons stay: the new states are kept so the buttons update again.
+						mLastBuildingState = (mEntityRef as BuildingBase).BuildingState;
+						mLastBuildingConstructionState = mEntityRef.EntityState.ConstructionState;
 					}
 				}
 				else if (mActiveButtonList != null && mActiveButtonList.Count > 0)

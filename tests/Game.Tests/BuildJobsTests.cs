@@ -36,6 +36,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void J5_ASecondBuildingTappedWhileTheMenuSlidesInKeepsTheMenuShown()
+        {
+            // The ammo factory is tapped, then the town hall before the factory's menu has slid in: the menu changes to
+            // the town hall's once the slide ends, and stays shown.
+            bool showing = false;
+            StringWriter output = new StringWriter();
+            TextReader stdin = Console.In;
+            Console.SetIn(new CheckedInput(HostRun.Job("town.txt") + "drag 640 400 846 227\nframes 30\ntap 300 150\nframes 2\ndrag 846 227 640 400\ntap 640 296\nframes 100\n# check\nquit\n",
+                () => showing = (bool)typeof(TorviVia.SelectionContextMenu).GetField("mIsShowing", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .GetValue(UnityEngine.GameObject.Find("SelectionContextMenuGo").GetComponent<TorviVia.SelectionContextMenu>())));
+            try { Assert.Equal(0, Host.Program.Run(new[] { "--data", Directory.CreateTempSubdirectory("j05").FullName }, output)); }
+            finally { Console.SetIn(stdin); }
+            Assert.DoesNotContain("[Exception]", output.ToString());
+            Assert.True(showing);
+        }
+
+        [Fact]
         public void J6_BoughtBuildingIsConstructedAndCompletedAndASecondPurchaseFindsTheBuilderBusy()
         {
             string output = Job("j06-store.txt");
