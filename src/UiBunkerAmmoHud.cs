@@ -122,12 +122,10 @@ public class UiBunkerAmmoHud : MonoBehaviour
 
     public void Hide()
     {
+        gameObject.SetActive(false);
+
         if (mDefenseGameplayStatTracker != null)
         {
-            // The HUD is deactivated only when a tracker was given. Without one, Hide leaves the
-            // object visible.
-            gameObject.SetActive(false);
-
             // Removing with a new delegate works because delegate equality compares the target and
             // method.
             mDefenseGameplayStatTracker.BunkerHitStreakIncremented -= new DefenseGameplayStatTracker.StreakEventHandler(OnBunkerHitStreakIncremented);
