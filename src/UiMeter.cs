@@ -246,17 +246,12 @@ public class UiMeter : MonoBehaviour {
 		if (!mInitialized)
 			Initialize();
 
-		// Unlike the secondary bar, omitting a duration here turns animation off rather than
-		// keeping the previous setting.
+		// As on the secondary bar, omitting a duration keeps the meter's own setting.
 		if (animNumDurationFrames >= 0)
 			FillAnimationNumDurationFrames = animNumDurationFrames;
-		else
-			FillAnimationNumDurationFrames = 0; // animation disabled
 
 		if (animNumDelayFrames >= 0)
 			FillAnimationNumDelayFrames = animNumDelayFrames;
-		else
-			FillAnimationNumDelayFrames = 0; // animation disabled
 
 		if (FillAnimationNumDurationFrames > 0)
         {
