@@ -55,7 +55,7 @@ public class ScriptActiveUnitsInRangeComponent : ScriptComponent
         foreach (UnitBase unit in list)
         {
             // Names must match exactly; Equals is case-sensitive.
-            if (unit.EntityDefinition.Name.Equals(unitName))
+            if (unit.EntityState.Active && unit.EntityDefinition.Name.Equals(unitName))
             {
                 float distSq = (mDistanceThresholdCenter - unit.EntityState.CurrentCell).sqrMagnitude;
                 if (distSq <= mDistanceThresholdSq)
