@@ -11,7 +11,12 @@ public class ScriptAddRaidHeroComponent : ScriptComponent
     public override void Start()
     {
         World world = World.GetInstance();
-        if (world.LocalRaidHero == null && world.LocalRaidHeroStats != null && world.LocalRaidHeroStats.Level == 0)
+        // Until the stats exist, Evaluate tries again each update.
+        if (world.LocalRaidHeroStats == null)
+        {
+            return;
+        }
+        if (world.LocalRaidHero == null && world.LocalRaidHeroStats.Level == 0)
         {
             Transaction heroTransaction = TransactionFactory.CreateHeroLevelUpTransaction(Hero.HeroType.Raider, 0);
             // The level-up is queued to the server before the local level is set to 1, so the
@@ -19,9 +24,11 @@ public class ScriptAddRaidHeroComponent : ScriptComponent
             World.GetInstance().ServerSync.EnqueueTransaction(heroTransaction);
             world.LocalRaidHeroStats.Level = 1;
             world.InstantiateRaidHero(world.LocalRaidHeroStats, EntityGroup.Build);
-            Complete = true;
         }
+        Complete = true;
     }
+
+    public override void Evaluate() { Start(); }
 
     public override void End() { }
 }
