@@ -152,14 +152,9 @@ public class CurrentGameMode : ActivatedBehavior
                     mTransitionSpinCount = 0;
                     mState = TransitionState.TransitionSpinOut;
 
-                    if (mTransitionOverlay != null)
+                    if (!mCurrentGameMode.gameObject.activeSelf)
                     {
-                        // The new mode is activated only when an overlay exists. Without one,
-                        // nothing in this class turns it on.
-                        if (!mCurrentGameMode.gameObject.activeSelf)
-                        {
-                            this.mCurrentGameMode.gameObject.SetActive(true);
-                        }
+                        this.mCurrentGameMode.gameObject.SetActive(true);
                     }
                 }
             }
