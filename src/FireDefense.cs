@@ -302,12 +302,13 @@ public class FireDefense : ActivatedBehavior
         {
             Vector2 cell = this.World.WorldToGridPosition(worldTapPoint);
 
-            // The cell is rounded to two decimals before firing and recording, so the replay
-            // records the same target that was fired at.
+            // The cell is rounded to two decimals before firing and recording. The replay records
+            // the cell that was fired at: a charged shot's press cell, else this one.
             cell = new Vector2((float)Math.Round(cell.x, 2), (float)Math.Round(cell.y, 2));
+            Vector2 targetCell = (mIsCharging && mChargeTimer >= mMinChargeTime) ? mChargeCell : cell;
 
             FireBunkerTurret(cell);
-            this.World.MissionReplay.RecordShotFired(cell);
+            this.World.MissionReplay.RecordShotFired(targetCell);
         }
     }
 
